@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using SCMLib.DataCollecting;
+using SCMLib.DataCollecting.DNS_Api;
+using System.Management;
+
+internal sealed class DnsRecordSource : DnsRecordSourceBase
+{
+    public static string[] GetRecordNames()
+    {
+        return new string[]
+        {
+            SCMLib.Resources.ProtocolStrings.RBPropertyMachine,
+            SCMLib.Resources.ProtocolStrings.RBPropertyUsageRole,
+            SCMLib.Resources.ProtocolStrings.RBPropertyDnsSuffix
+        };
+    }
+
+    protected override IEnumerable<WmiObjectNode> EnumerateDnsRecords(WmiQueryBase context)
+    {
+        foreach (DnsRecord record in DnsRecord.GetRecords(GetParentPath(), GetPropertyValue(), null))
+            yield return new RecordAdapter(record, GetParentPath(), context);
+    }
+
+    public override RecordBuilder[] CreateRecordBuilders()
+    {
+        List<RecordBuilder> builders = new List<RecordBuilder>(base.CreateRecordBuilders());
+        builders.Add(new RecordBuilder(GetParentPath(), 
+            SCMLib.Resources.ProtocolStrings.RBPropertyMachine, 
+            SCMLib.Resources.ProtocolStrings.RBPropertyDnsSuffix,
+            true));
+        return builders.ToArray();
+    }
+}

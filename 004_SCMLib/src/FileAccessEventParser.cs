@@ -1,0 +1,10 @@
+  /// <summary>
+  /// Генерирует изменения на основе событий, связанных с разрешениями файла.
+  /// </summary>
+  sealed class FileAccessEventParser : HandleObjectEvent
+  {
+    protected override int ParseAccessMask(string accessMask)
+    {
+      return this.ap.ParseFileAccess(accessMask);
+    }
+  }

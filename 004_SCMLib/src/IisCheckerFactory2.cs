@@ -1,0 +1,7 @@
+internal sealed class IisCheckerFactory2 : IisCheckerFactoryBase
+{
+    public override SCMLib.IIS.IISChecker CreateIisChecker()
+    {
+        return new LocalIisChecker();
+    }
+}

@@ -1,0 +1,7 @@
+internal sealed class RegistryAccessParser : HandleObjectEvent
+{
+    protected override int ParseAccessMask(string accessString)
+    {
+        return Parser.ParseRegistryAccess(accessString);
+    }
+}

@@ -1,0 +1,7 @@
+internal sealed class RegistryAccessParser2 : RegistryAccessParserBase
+{
+    protected override int ParseAccessMask(string accessMask)
+    {
+        return ap.ParseRegistryAccess(accessMask);
+    }
+}

@@ -1,0 +1,75 @@
+using EllaVanLib.DataBase.SC;
+using SCMLib.EventAnalysis.Streams;
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.EventAnalysis.Filters
+{
+    public class ModifyCombiner : FilterWithHashedBuffer<SCChangeElem>
+    {
+        private HashSet<SCChangeDetails> set = new HashSet<SCChangeDetails>(new ChangeDetailsComparer());
+
+        public ModifyCombiner(int bufferSize)
+            : base(bufferSize, new ModifyComparer())
+        { }
+
+        protected override void Put(SCChangeElem scce)
+        {
+            if (Buffer.Contains(scce))
+            {
+                SCChangeElem storedElem = Buffer.Get(scce);
+                set.Clear();
+
+                foreach (SCChangeDetails details1 in storedElem.arrDetails)
+                {
+                    set.Put(details1);
+                }
+                foreach (SCChangeDetails details2 in scce.arrDetails)
+                {
+                    if (set.Contains(details2))
+                    {
+                        SCChangeDetails storedDetails = set.Get(details2);
+                        storedDetails.strNewVal = StringArrayToStr(storedDetails.strNewVal, details2.strNewVal);
+                        storedDetails.strOldVal = StringArrayToStr(storedDetails.strOldVal, details2.strOldVal);
+                    }
+                    else
+                    {
+                        set.Put(details2);
+                    }
+                    storedElem.arrDetails.Clear();
+
+                    foreach (SCChangeDetails details in set.GetCollection())
+                    {
+                        storedElem.arrDetails.Add(details);
+                    }
+                }
+            }
+            else
+            {
+                Buffer.Push(scce, scce);
+            }
+        }
+
+        private string StringArrayToStr(params string[] args)
+        {
+            string result = null;
+            string sep = ",";
+            foreach (string str in args)
+            {
+                if (str != null)
+                {
+                    if (result == null)
+                    {
+                        result = string.Empty;
+                    }
+                    else
+                    {
+                        result += sep;
+                    }
+                    result += str;
+                }
+            }
+            return result;
+        }
+    }
+}

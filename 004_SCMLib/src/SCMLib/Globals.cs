@@ -1,0 +1,209 @@
+using System;
+using System.Text;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+using System.DirectoryServices ;
+
+using EllaVanLib;
+using RepositoryLib;
+using SCMLib.Properties;
+
+
+namespace SCMLib
+{
+	/// <summary>
+	/// Application's global storage
+	/// </summary>
+	public static class Globals
+	{
+		public static readonly string AgentServiceDisplayName = StringResolver.axq(1787394257);
+
+		public static readonly string AgentRegistrySubKey = StringResolver.axq(1787389805);
+
+		public const string ARG_PROFILE = "-profileName";
+
+		public const int ProductId = 8;
+
+		public const int DBVersion = 13;
+
+		public const char DUMP_DELIM_FIELD = '#' ;
+
+		public const char DUMP_DELIM_FIELDNAME = '~' ;
+
+		public const char DUMP_DELIM_PROPS = ';' ;
+
+		public const char DUMP_DELIM_SDDL1 = '=';
+
+		public const char DUMP_DELIM_SDDL2 = '*';
+
+		public const string DUMP_FILE_EXT = ".sccr";
+
+		public const string DUMP_FILE_EXT_FREE = ".sccrf";
+
+		public const string DUMP_FILE_EXT_NOSORT = ".nsrt";
+
+		public const string DUMP_FILE_EXT_TMPSORT = ".srt";
+
+		public const string DUMP_FILE_EXT_ERR = "_errors.txt";
+
+		public const string DUMP_FILE_EXT_DNS = ".addns" ;
+
+		public static Encoding EncodingDumpFile = Encoding.Unicode;
+
+		public static Encoding EncodingDumpFileNosrt = Encoding.Unicode;
+
+		public static Encoding EncodingDumpErrorFile = Encoding.Unicode;
+
+		public const string AgentServiceName = "WscrAgent" ;
+
+		public const string AgentFile = "SCMAgentService.exe" ;
+
+		public static readonly Version Sccr30 = new Version( StringResolver.axq(1787406974) ) ;
+
+		// Required strings
+		public const string ProductCode = "Windows Server Change Reporter";
+		public const string ProductName = "EllaVan Windows Server Change Reporter";
+
+		public const string OlDProductName = "scm";
+
+		private static EditionType ed;
+		private static EditionType agentEdition;
+		private static bool edIsSet = false;
+		private static bool agentEditionIsSet = false;
+		private static EllaVanLib.LicenseHelper licenseUI;
+		private static EllaVanLib.LicenseHelper license;
+
+		/// <summary>
+		/// Edition of the server side
+		/// </summary>
+		public static EditionType Edition
+		{
+			get
+			{
+				if( !edIsSet )
+				{
+					ed = Funcs.DetectEdition();
+					edIsSet = true;
+				}
+				return ed;
+			}
+		}
+
+		/// <summary>
+		/// Agent edition
+		/// </summary>
+		public static EditionType AgentEdition
+		{
+			get
+			{
+				if( !agentEditionIsSet )
+				{
+					agentEdition = Funcs.GetAgentEdition();
+					agentEditionIsSet = true;
+				}
+				return agentEdition;
+			}
+		}
+
+		/// <summary>
+		/// Edition of the server side
+		/// </summary>
+		public static bool m_bFullVersion
+		{
+            get { return Edition == EditionType.FullEdition; }
+		}
+
+        private static int licensedUsers = int.MaxValue;
+
+        /// <summary>
+        /// Current license licensed user count returned by License Server
+        /// </summary>
+        public static int LicensedUsers
+        {
+            get { return licensedUsers; }
+            set { licensedUsers = value; }
+        }
+
+        /// <summary>
+        /// Creates singleton instance of LicenseHelper
+        /// </summary>
+        public static EllaVanLib.LicenseHelper LicenseHelper( bool showUI )
+        {
+            if (showUI)
+            {
+                if (licenseUI == null)
+                {
+                    licenseUI = new EllaVanLib.LicenseHelper(
+                          StringResolver.axq(1787412874),
+                          StringResolver.axq(1787423188),
+                          new string[] { StringResolver.axq(1787394417) },
+                          showUI,
+                          Edition == EditionType.FullEdition,
+                          Funcs.GetFileVersion().FileMajorPart,
+                          Funcs.GetFileVersion().FileMinorPart
+                      );
+                    if (Edition == EditionType.FullEdition)
+                        licenseUI.CheckLicense();
+                }
+
+                return licenseUI;
+            }
+            else
+            {
+                if (license == null)
+                {
+                    license = new EllaVanLib.LicenseHelper(
+                          StringResolver.axq(1787412874),
+                          StringResolver.axq(1787423188),
+                          new string[] { StringResolver.axq(1787394417) },
+                          showUI,
+                          Edition == EditionType.FullEdition, 
+                          Funcs.GetFileVersion().FileMajorPart, 
+                          Funcs.GetFileVersion().FileMinorPart
+
+                      );
+                  license.CheckLicense();
+                }
+                return license;
+            }
+        }
+        
+		/// <summary>
+		/// SnapshotFileExtension
+		/// </summary>
+		public static string SnapshotFileExtension(EditionType edition)
+		{
+			string str;
+            if (edition == EditionType.FullEdition)
+                str = StringResolver.axq(1787394426);
+            else
+                str = StringResolver.axq(1787394414);
+			return str;
+		}
+
+		/// <summary>
+		/// SessionFileExtension
+		/// </summary>
+		public static string SessionFileExtension
+		{
+			get
+			{
+				return StringResolver.axq(1787394205);
+			}
+		}
+
+        /// <summary>
+        /// ChangesFileExtension
+        /// </summary>
+		public static string ChangesFileExtension( EditionType edition )
+		{
+			if ( edition == EditionType.FullEdition )
+			{
+				return StringResolver.axq(1787394190);
+			}
+
+			return StringResolver.axq(1787394234);
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+using SCMLib.EventAnalysis.Streams;
+using SCMLib.ServerSessions;
+
+namespace SCMLib.Impl
+{
+    public class Deduplicator: FilterWithHashedBuffer<Error>
+    {
+        protected override void Put(Error t)
+        {
+            Buffer.Set(t, t);
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Management;
+
+internal abstract class WmiQueryBase : WmiObjectNode
+{
+    public abstract WmiObjectNode[] GetChildren();
+    public abstract SCMLib.DataCollecting.RecordBuilder[] GetRecordBuilders();
+
+    protected WmiObjectNode[] QueryInstances(string name)
+    {
+        return this.QueryObjects(name, "DefaultWhereClause");
+    }
+
+    protected virtual WmiObjectNode CreateChild(ManagementBaseObject mo)
+    {
+        string fullName = this.GetObjectKey() + mo["Name"].ToString();
+        return WmiObjectNode.CreateFromPath(fullName, this, this.GetParentPath());
+    }
+
+    protected WmiObjectNode[] QueryObjects(string name, string whereClause)
+    {
+        return this.SearchObjects(name, whereClause, this.GetManagementObject().ToString().Replace(this.GetObjectKey(), string.Empty), new Converter<ManagementBaseObject, WmiObjectNode>(this.CreateChild));
+    }
+
+    protected WmiObjectNode[] SearchObjects(string name, string whereClause, string tarElementPath, Converter<ManagementBaseObject, WmiObjectNode> converterFunc)
+    {
+        WmiObjectNode[] result = null;
+        if (this.isFailed)
+        {
+            return new WmiObjectNode[0];
+        }
+        string escapedPath = (tarElementPath == null) ? null : tarElementPath.Replace("'", "\\'");
+        using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(this.GetManagementObject().Scope, new SelectQuery(name, string.Format("{0} and __PATH like '%{1}%'", whereClause, escapedPath))))
+        {
+            result = Array.ConvertAll<ManagementBaseObject, WmiObjectNode>(new List<ManagementBaseObject>(this.EnumerateItems<ManagementBaseObject>(searcher.Get())).ToArray(), converterFunc);
+        }
+        return result;
+    }
+}

@@ -126,6 +126,23 @@ namespace SCMLib
         //Defines a delimiter character
         public const string SEPARATOR = ";";
 
+        /// <summary>
+        /// Keeps the entered server list as the backup list and leaves in ServerList each IP
+        /// address or (fully qualified) name once, trimmed, without empty entries.
+        /// </summary>
+        public static void ParseIPsAndFQND( CTaskInfo ti )
+        {
+            ti.backupListServers = new List<string>( ti.ServerList );
+            List<string> servers = new List<string>();
+            foreach( string entry in ti.ServerList )
+            {
+                string server = entry.Trim();
+                if( server.Length > 0 && !servers.Exists( s => string.Equals( s, server, StringComparison.OrdinalIgnoreCase ) ) )
+                    servers.Add( server );
+            }
+            ti.ServerList = servers;
+        }
+
         #region Private methods
 
         private bool ParseParams( string[] args, CTaskInfo theTask )

@@ -1,0 +1,30 @@
+namespace EllaVanLib
+{
+    /// <summary>
+    /// The maker's hidden strings. Their texts are not part of this tree: each id gives a neutral
+    /// stand-in text made from the id, the same text every time.
+    /// </summary>
+    public static class StringResolver
+    {
+        public static string axq(int id)
+        {
+            return "str" + id;
+        }
+
+        public static string ResolveString(int id)
+        {
+            return "str" + id;
+        }
+    }
+
+    /// <summary>
+    /// Hidden strings of SCMLib; stand-in text per id, as StringResolver.
+    /// </summary>
+    public static class StringTable
+    {
+        public static string axq(int id)
+        {
+            return StringResolver.axq(id);
+        }
+    }
+}

@@ -51,6 +51,32 @@ namespace EllaVanLib
             }
         }
 
+        /// <summary>
+        /// Looks the domain up in Active Directory and gives its DNS name (ldapDomain) and its
+        /// distinguished name (ldapDC, e.g. DC=corp,DC=com). Without a reachable domain both stay as
+        /// they were and the failure is traced.
+        /// </summary>
+        public static void GetDomainParameters(string domainName, ref string ldapDomain, ref string ldapDC)
+        {
+            try
+            {
+                System.DirectoryServices.ActiveDirectory.DirectoryContext context = new System.DirectoryServices.ActiveDirectory.DirectoryContext(
+                    System.DirectoryServices.ActiveDirectory.DirectoryContextType.Domain, domainName);
+                using (System.DirectoryServices.ActiveDirectory.Domain domain = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(context))
+                using (System.DirectoryServices.DirectoryEntry entry = domain.GetDirectoryEntry())
+                {
+                    string dn = entry.Properties["distinguishedName"].Value as string;
+                    ldapDomain = domain.Name;
+                    if (!string.IsNullOrEmpty(dn))
+                        ldapDC = dn;
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceWarning("Domain {0} not found in Active Directory: {1}", domainName, ex.Message);
+            }
+        }
+
         private static readonly string[] EscapedChars = { "%", "\"", "'", "&", "#", "~", ";", "=", "*", "\\" };
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace RepositoryLib {
             int[] CompressSignature = new int[] { 0x1F, 0x8B };
             bool Passed = true;
 
-            FileStream FileToCheck = File.Open(filename, FileMode.Open);
+            FileStream FileToCheck = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
             foreach (int Element in CompressSignature) {
                 // ReadByte returns -1 at end of file, so a file shorter than two bytes is reported
                 // as not compressed.

@@ -653,7 +653,7 @@ namespace RepositoryLib
                                 // current user's domain, and the SID is resolved against
                                 // ldapDomain.
                                 EllaVanLib.AD_Utils.GetDomainParameters(Environment.UserDomainName.ToString(), ref ldapDomain, ref ldapDC);
-                                ldapDomain.ToLower();
+                                ldapDomain = ldapDomain.ToLower();
                                 UserName = adcls.GetNameBySID(_rec.Sid, ldapDomain);
 
                                 if (!string.IsNullOrEmpty(UserName))
@@ -794,9 +794,10 @@ namespace RepositoryLib
                         }
                     }
 
-                    // Flushes the accepted records that did not fill a whole batch; if there are
-                    // none, no flush runs.
-                    if (thisBatchCount != 0)
+                    // Flushes the accepted records that did not fill a whole batch, and the file
+                    // and last-record rows added after a batch that ended exactly with the last
+                    // file's records; if there are none, no flush runs.
+                    if (thisBatchCount != 0 || _fileRows.Count != 0 || _eventRows.Count != 0)
                     {
                         if (_progBar != null)
                         {

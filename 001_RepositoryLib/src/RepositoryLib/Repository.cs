@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 
 namespace RepositoryLib
 {
@@ -85,6 +87,99 @@ namespace RepositoryLib
                 lastRecordNumber = last.EndRecordNumber;
                 lastTimeWritten = TimeToDWORD(last.EndDateTime);
             }
+        }
+            /// <summary>
+        /// Paths of all event files (names as AdevtFile.CreateFileName makes them) in the folder and
+        /// its subfolders, ordered by their start time; throws DirectoryNotFoundException when the
+        /// folder is missing.
+        /// </summary>
+        public static List<string> GetEventLogNames(string dir)
+        {
+            return GetEventLogNames(dir, DateTime.MinValue, DateTime.MaxValue, SearchOption.AllDirectories);
+        }
+
+        /// <summary>
+        /// As GetEventLogNames(dir), keeping only the files whose events reach into the span from
+        /// <paramref name="from"/> to <paramref name="to"/>, both inclusive.
+        /// </summary>
+        public static List<string> GetEventLogNames(string dir, DateTime from, DateTime to)
+        {
+            return GetEventLogNames(dir, from, to, SearchOption.AllDirectories);
+        }
+
+        /// <summary>
+        /// As GetEventLogNames(dir, from, to), in the folder itself without its subfolders.
+        /// </summary>
+        public static List<string> GetEventLogNames_wo_sub(string dir, DateTime from, DateTime to)
+        {
+            return GetEventLogNames(dir, from, to, SearchOption.TopDirectoryOnly);
+        }
+
+        private static List<string> GetEventLogNames(string dir, DateTime from, DateTime to, SearchOption option)
+        {
+            if (!Directory.Exists(dir))
+                throw new DirectoryNotFoundException(string.Format(ResourceStrings.GetStringT(), dir));
+            // Event file times are UTC; local bounds are turned to UTC before comparing.
+            if (from.Kind == DateTimeKind.Local)
+                from = from.ToUniversalTime();
+            if (to.Kind == DateTimeKind.Local)
+                to = to.ToUniversalTime();
+            List<KeyValuePair<AdevtFile, string>> found = new List<KeyValuePair<AdevtFile, string>>();
+            foreach (string file in Directory.GetFiles(dir, "*.evt", option))
+            {
+                AdevtFile evt;
+                try
+                {
+                    evt = new AdevtFile(file);
+                }
+                catch (FormatException)
+                {
+                    continue;
+                }
+                if (evt.EndDateTime < from || evt.StartDateTime > to)
+                    continue;
+                found.Add(new KeyValuePair<AdevtFile, string>(evt, file));
+            }
+            // OrderBy is stable: files with the same start time keep the order the folder gave them.
+            return found.OrderBy(pair => pair.Key, Comparer<AdevtFile>.Default).Select(pair => pair.Value).ToList();
+        }
+
+        /// <summary>
+        /// The UTC time in a snapshot file name: its first six numbers read as year, month, day,
+        /// hour, minute and second, whatever separates them, or one run of fourteen digits
+        /// (yyyyMMddHHmmss). Throws FormatException on any other name.
+        /// </summary>
+        public static DateTime ParseFileName(string fileName)
+        {
+            string name = Path.GetFileName(fileName);
+            List<string> numbers = new List<string>();
+            int start = -1;
+            for (int i = 0; i <= name.Length; i++)
+            {
+                bool digit = i < name.Length && name[i] >= '0' && name[i] <= '9';
+                if (digit && start < 0)
+                    start = i;
+                else if (!digit && start >= 0)
+                {
+                    numbers.Add(name.Substring(start, i - start));
+                    start = -1;
+                }
+            }
+            try
+            {
+                if (numbers.Count > 0 && numbers[0].Length == 14)
+                    return DateTime.SpecifyKind(DateTime.ParseExact(numbers[0], "yyyyMMddHHmmss", CultureInfo.InvariantCulture), DateTimeKind.Utc);
+                if (numbers.Count >= 6)
+                    return new DateTime(int.Parse(numbers[0]), int.Parse(numbers[1]), int.Parse(numbers[2]),
+                        int.Parse(numbers[3]), int.Parse(numbers[4]), int.Parse(numbers[5]), DateTimeKind.Utc);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+            }
+            catch (OverflowException)
+            {
+            }
+            throw new FormatException(ResourceStrings.GetStringV() + ": " + name);
         }
     }
 }

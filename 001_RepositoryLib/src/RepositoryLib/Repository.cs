@@ -7,8 +7,9 @@ using System.Linq;
 namespace RepositoryLib
 {
     /// <summary>
-    /// The folder of archived event files: their names (see AdevtFile.CreateFileName) and the
-    /// last event stored for a computer's log.
+    /// The folder of archived event files: their names (see AdevtFile.CreateFileName), the files
+    /// it holds for a span of time, the last event stored for a computer's log, and the time in a
+    /// snapshot file name.
     /// </summary>
     public static class Repository
     {

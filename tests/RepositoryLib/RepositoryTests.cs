@@ -112,11 +112,12 @@ namespace Security.Tests.RepositoryLib
         }
 
         [Theory]
-        [InlineData(@"C:\dumps\2024-3-1-8-5-9.dmp")]
-        [InlineData("20240301080509.dmp")]
-        public void ParseFileNameReadsTheSnapshotTime(string name)
+        [InlineData(@"C:\dumps\2024-03-01_08-05-09-1234567.dmp", 1234567)]
+        [InlineData("2024-3-1-8-5-9-12.dmp", 0)]
+        [InlineData("20240301080509.dmp", 0)]
+        public void ParseFileNameReadsTheSnapshotTime(string name, long ticks)
         {
-            Assert.Equal(new DateTime(2024, 3, 1, 8, 5, 9, DateTimeKind.Utc), Repository.ParseFileName(name));
+            Assert.Equal(new DateTime(2024, 3, 1, 8, 5, 9, DateTimeKind.Utc).AddTicks(ticks), Repository.ParseFileName(name));
         }
 
         [Theory]

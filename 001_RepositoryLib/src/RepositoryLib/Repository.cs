@@ -147,8 +147,9 @@ namespace RepositoryLib
 
         /// <summary>
         /// The UTC time in a snapshot file name: its first six numbers read as year, month, day,
-        /// hour, minute and second, whatever separates them, or one run of fourteen digits
-        /// (yyyyMMddHHmmss). Throws FormatException on any other name.
+        /// hour, minute and second, whatever separates them, and a seventh of seven digits as the
+        /// ticks of the second; or one run of fourteen digits (yyyyMMddHHmmss). Throws
+        /// FormatException on any other name.
         /// </summary>
         public static DateTime ParseFileName(string fileName)
         {
@@ -171,8 +172,15 @@ namespace RepositoryLib
                 if (numbers.Count > 0 && numbers[0].Length == 14)
                     return DateTime.SpecifyKind(DateTime.ParseExact(numbers[0], "yyyyMMddHHmmss", CultureInfo.InvariantCulture), DateTimeKind.Utc);
                 if (numbers.Count >= 6)
-                    return new DateTime(int.Parse(numbers[0]), int.Parse(numbers[1]), int.Parse(numbers[2]),
+                {
+                    DateTime time = new DateTime(int.Parse(numbers[0]), int.Parse(numbers[1]), int.Parse(numbers[2]),
                         int.Parse(numbers[3]), int.Parse(numbers[4]), int.Parse(numbers[5]), DateTimeKind.Utc);
+                    // A seventh number of seven digits is the fraction of the second in ticks, as
+                    // AD_Utils.ConstructFileName writes it (yyyy-MM-dd_HH-mm-ss-fffffff).
+                    if (numbers.Count >= 7 && numbers[6].Length == 7)
+                        time = time.AddTicks(long.Parse(numbers[6]));
+                    return time;
+                }
             }
             catch (ArgumentOutOfRangeException)
             {

@@ -123,5 +123,157 @@ namespace EllaVanLib
             }
             return sb.ToString();
         }
+
+        private const string FileNameDateFormat = "yyyy-MM-dd_HH-mm-ss-fffffff";
+        private static readonly System.Text.RegularExpressions.Regex FileNameDate =
+            new System.Text.RegularExpressions.Regex(@"\d{4}-\d{2}-\d{2}_\d{2}-\d{2}-\d{2}-\d{7}");
+
+        /// <summary>
+        /// A file-name-safe text of the date and time to the tick, e.g. 2024-03-05_14-07-09-1234567;
+        /// ParseDateTime reads it back.
+        /// </summary>
+        public static string ConstructFileName(DateTime dt)
+        {
+            return dt.ToString(FileNameDateFormat, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The date and time that ConstructFileName wrote into a file name or path, after the given
+        /// suffix (an extension) is cut off; DateTime.MinValue when the name holds none.
+        /// </summary>
+        public static DateTime ParseDateTime(string fileName, string suffix)
+        {
+            if (string.IsNullOrEmpty(fileName))
+                return DateTime.MinValue;
+            string name = System.IO.Path.GetFileName(fileName);
+            if (!string.IsNullOrEmpty(suffix) && name.EndsWith(suffix, StringComparison.OrdinalIgnoreCase))
+                name = name.Substring(0, name.Length - suffix.Length);
+            System.Text.RegularExpressions.Match match = FileNameDate.Match(name);
+            DateTime result;
+            if (match.Success && DateTime.TryParseExact(match.Value, FileNameDateFormat, System.Globalization.CultureInfo.InvariantCulture,
+                    System.Globalization.DateTimeStyles.None, out result))
+                return result;
+            return DateTime.MinValue;
+        }
+
+        /// <summary>
+        /// The lines of a text file, trimmed, without empty lines.
+        /// </summary>
+        public static System.Collections.Generic.List<string> LoadTxtToList(string path)
+        {
+            System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+            foreach (string line in System.IO.File.ReadAllLines(path))
+            {
+                string item = line.Trim();
+                if (item.Length > 0)
+                    list.Add(item);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Names of the domain's computers in the given roles (flags: 1 domain controllers, 2 member
+        /// servers, 4 workstations), read from Active Directory.
+        /// </summary>
+        public static System.Collections.Generic.List<string> GetDomainComputers(string domainName, Enum roles)
+        {
+            string ldapDomain = domainName;
+            string ldapDC = null;
+            GetDomainParameters(domainName, ref ldapDomain, ref ldapDC);
+            if (string.IsNullOrEmpty(ldapDC))
+                throw new InvalidOperationException("Domain " + domainName + " not found in Active Directory.");
+            return SearchComputers("LDAP://" + ldapDomain + "/" + ldapDC, Convert.ToInt32(roles), null);
+        }
+
+        /// <summary>
+        /// Names of the computers in the given roles whose addresses lie in a subnet of the Active
+        /// Directory site.
+        /// </summary>
+        public static System.Collections.Generic.List<string> GetSiteComputers(string siteName, Enum roles)
+        {
+            System.DirectoryServices.ActiveDirectory.DirectoryContext context = new System.DirectoryServices.ActiveDirectory.DirectoryContext(
+                System.DirectoryServices.ActiveDirectory.DirectoryContextType.Forest);
+            using (System.DirectoryServices.ActiveDirectory.ActiveDirectorySite site = System.DirectoryServices.ActiveDirectory.ActiveDirectorySite.FindByName(context, siteName))
+            {
+                System.Collections.Generic.List<string> subnets = new System.Collections.Generic.List<string>();
+                foreach (System.DirectoryServices.ActiveDirectory.ActiveDirectorySubnet subnet in site.Subnets)
+                    subnets.Add(subnet.Name);
+                System.Collections.Generic.List<string> result = new System.Collections.Generic.List<string>();
+                foreach (System.DirectoryServices.ActiveDirectory.Domain domain in site.Domains)
+                {
+                    using (System.DirectoryServices.DirectoryEntry root = domain.GetDirectoryEntry())
+                        result.AddRange(SearchComputers(root.Path, Convert.ToInt32(roles), subnets));
+                }
+                return result;
+            }
+        }
+
+        private static System.Collections.Generic.List<string> SearchComputers(string ldapPath, int roles, System.Collections.Generic.List<string> subnets)
+        {
+            System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+            using (System.DirectoryServices.DirectoryEntry root = new System.DirectoryServices.DirectoryEntry(ldapPath))
+            using (System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(root, "(objectCategory=computer)",
+                new string[] { "name", "dNSHostName", "operatingSystem", "userAccountControl" }))
+            {
+                searcher.PageSize = 1000;
+                foreach (System.DirectoryServices.SearchResult sr in searcher.FindAll())
+                {
+                    string name = sr.Properties["name"].Count > 0 ? (string)sr.Properties["name"][0] : null;
+                    string os = sr.Properties["operatingSystem"].Count > 0 ? (string)sr.Properties["operatingSystem"][0] : string.Empty;
+                    int uac = sr.Properties["userAccountControl"].Count > 0 ? (int)sr.Properties["userAccountControl"][0] : 0;
+                    // 0x2000: a domain controller's account; other servers run a server system.
+                    int role = (uac & 0x2000) != 0 ? 1 : os.IndexOf("Server", StringComparison.OrdinalIgnoreCase) >= 0 ? 2 : 4;
+                    if (name == null || (roles & role) == 0)
+                        continue;
+                    if (subnets != null)
+                    {
+                        string host = sr.Properties["dNSHostName"].Count > 0 ? (string)sr.Properties["dNSHostName"][0] : name;
+                        if (!InSubnets(host, subnets))
+                            continue;
+                    }
+                    names.Add(name);
+                }
+            }
+            return names;
+        }
+
+        private static bool InSubnets(string host, System.Collections.Generic.List<string> subnets)
+        {
+            System.Net.IPAddress[] addresses;
+            try
+            {
+                addresses = System.Net.Dns.GetHostAddresses(host);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
+            foreach (System.Net.IPAddress address in addresses)
+            {
+                if (address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                    continue;
+                uint ip = ToUInt(address);
+                foreach (string subnet in subnets)
+                {
+                    // Subnets are written as address/prefix length, e.g. 10.1.0.0/16.
+                    string[] parts = subnet.Split('/');
+                    int bits;
+                    System.Net.IPAddress net;
+                    if (parts.Length != 2 || !int.TryParse(parts[1], out bits) || !System.Net.IPAddress.TryParse(parts[0], out net)
+                        || net.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                        continue;
+                    uint mask = bits <= 0 ? 0u : bits >= 32 ? uint.MaxValue : uint.MaxValue << (32 - bits);
+                    if ((ip & mask) == (ToUInt(net) & mask))
+                        return true;
+                }
+            }
+            return false;
+        }
+
+        private static uint ToUInt(System.Net.IPAddress address)
+        {
+            byte[] b = address.GetAddressBytes();
+            return ((uint)b[0] << 24) | ((uint)b[1] << 16) | ((uint)b[2] << 8) | b[3];
+        }
     }
 }

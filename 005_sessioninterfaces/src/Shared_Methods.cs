@@ -138,7 +138,7 @@ namespace sessioninterfaces
 
         /// <summary>
         /// Builds the license notice text for a license type. Canceled returns the disabled text at
-        /// once; NotLicensed uses the not-licensed text; every other type uses the contact text,
+        /// once; UnLicensed uses the not-licensed text; every other type uses the contact text,
         /// which OldGeneration replaces with the library's old-generation text. The chosen text is
         /// then wrapped in the compare-link pattern together with both link captions, except for
         /// OldGeneration, which is returned unwrapped and so lacks those captions.
@@ -163,7 +163,7 @@ namespace sessioninterfaces
                 r = EllaVanLib.LicenseHelper.GetOldLicenseGenerationText(false, GetProviderApplication(prov_enum));
 
             string m = string.Empty;
-            if (l_t == LicenseType.NotLicensed)
+            if (l_t == LicenseType.UnLicensed)
                 m = l;
             else if (l_t == LicenseType.Canceled)
                 return Help_Utils.Resource1.License_Disabled;

@@ -40,6 +40,11 @@ namespace sessioninterfaces
         /// </summary>
         undefined = 0,
 
+		// Names other callers use for espADCR. Declared before it and hidden from XML so that
+		// ToString and the XML text stay "espADCR" (ToString takes the middle of equal values).
+		[System.Xml.Serialization.XmlIgnore] Directory = espADCR,
+		[System.Xml.Serialization.XmlIgnore] psActiveDirectory = espADCR,
+
 		/// <summary>
 		/// Active Directory session.
 		/// </summary>
@@ -86,10 +91,15 @@ namespace sessioninterfaces
 		/// </summary>
 		espVMI3 = 90,
 
+        // Name other callers use for espSCM, declared on either side of it for the same reason.
+        [System.Xml.Serialization.XmlIgnore] SCM = espSCM,
+
         /// <summary>
         /// Server and client collector
         /// </summary>
-        espSCM = 100
+        espSCM = 100,
+
+        [System.Xml.Serialization.XmlIgnore] SCUDProvider = espSCM
 	}
 
 	/// <summary>
@@ -97,6 +107,11 @@ namespace sessioninterfaces
 	/// </summary>
 	public enum ProviderParameterStyle
 	{
+		/// <summary>
+		/// Name other callers use for the standard style (declared first so ToString stays ppsDefault).
+		/// </summary>
+		[System.Xml.Serialization.XmlIgnore] FreeParsing = ppsDefault,
+
 		/// <summary>
 		/// Standard style
 		/// </summary>
@@ -133,15 +148,26 @@ namespace sessioninterfaces
 	/// </summary>
 	public enum SessionStatus 
 	{ 
+		// Names other callers use; each shares the value of the status it means and is hidden
+		// from XML, so stored sessions keep the ss names. Their places around the ss names keep
+		// ToString on the ss names too (it takes the middle one of equal values).
+		[System.Xml.Serialization.XmlIgnore] Success = ssSuccess,
+
 		/// <summary>
 		/// Success completed
 		/// </summary>
 		ssSuccess = 0, 
 
+		[System.Xml.Serialization.XmlIgnore] Info = ssSuccess,
+		[System.Xml.Serialization.XmlIgnore] Warning = ssWarning,
+
 		/// <summary>
 		/// Completed with warnings
 		/// </summary>
 		ssWarning = 1, 
+
+		[System.Xml.Serialization.XmlIgnore] Error = ssError,
+		[System.Xml.Serialization.XmlIgnore] Failure = ssError,
 
 		/// <summary>
 		/// Error occurred but the session object has been created
@@ -151,7 +177,12 @@ namespace sessioninterfaces
 		/// <summary>
 		/// Error occurred and the session object was not created
 		/// </summary>
-		ssFatalError = 3 
+		ssFatalError = 3,
+
+		/// <summary>
+		/// Not yet known (before a result is set); callers count it as a failure
+		/// </summary>
+		Unknown = 4
 	};
 
 	/// <summary>
@@ -185,6 +216,11 @@ namespace sessioninterfaces
 	/// </summary>
 	public enum ProviderInitStatus
 	{
+		/// <summary>
+		/// Name other callers use for psSuccess
+		/// </summary>
+		[System.Xml.Serialization.XmlIgnore] Success = psSuccess,
+
 		/// <summary>
 		/// success
 		/// </summary>

@@ -66,7 +66,7 @@ namespace sessioninterfaces.ChangesManager
             var stream = new MemoryStream();
             formatter.Serialize(stream, changes);
 
-            byte[] fileContents = stream.GetBuffer();            
+            byte[] fileContents = stream.ToArray();            
             File.WriteAllBytes(fileName, fileContents);
 
             if (archive)

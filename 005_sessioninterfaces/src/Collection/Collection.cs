@@ -35,7 +35,8 @@ namespace sessioninterfaces.Collection
         public void Remove(T item)
         {
             bool deleted = _list.Remove(item);
-            OnRemoveEvent(new CollectionChangedEventArgs<T>(item));
+            if (deleted)
+                OnRemoveEvent(new CollectionChangedEventArgs<T>(item));
         }
 
         public void RemoveAt(int index)

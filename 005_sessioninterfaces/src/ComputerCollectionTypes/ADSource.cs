@@ -57,6 +57,25 @@ namespace sessioninterfaces.ComputerCollectionTypes
             return m_name.ToUpper().GetHashCode() ^ (int)this.m_type;
         }
 
+        /// <summary>
+        /// A source needs a name and at least one computer role.
+        /// </summary>
+        public override bool Validate(out string str)
+        {
+            str = string.Empty;
+            if (string.IsNullOrEmpty(m_name) || m_name.Trim().Length == 0)
+            {
+                str = "Empty string";
+                return false;
+            }
+            if (m_type == ComputerType.None)
+            {
+                str = "No computer type selected";
+                return false;
+            }
+            return true;
+        }
+
         public abstract List<string> GetComputers();
     }
 }

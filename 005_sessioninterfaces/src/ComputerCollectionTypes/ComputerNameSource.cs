@@ -36,7 +36,7 @@ namespace sessioninterfaces.ComputerCollectionTypes
                 {
                     if (c2 == c)
                     {
-                        str = "Wrong character '{0}' ";
+                        str = string.Format("Wrong character '{0}' ", c);
                         return false;
                     }
                 }

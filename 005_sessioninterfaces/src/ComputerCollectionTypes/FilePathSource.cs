@@ -128,6 +128,25 @@ namespace sessioninterfaces.ComputerCollectionTypes
             _items = null;
         }
 
+        /// <summary>
+        /// The path must be given and name an existing file.
+        /// </summary>
+        public override bool Validate(out string str)
+        {
+            str = string.Empty;
+            if (string.IsNullOrEmpty(_path))
+            {
+                str = "Empty string";
+                return false;
+            }
+            if (!File.Exists(_path))
+            {
+                str = string.Format("File '{0}' not found", _path);
+                return false;
+            }
+            return true;
+        }
+
         public override string SourceTypeName
         {
             get { return "Path to the text file"; }

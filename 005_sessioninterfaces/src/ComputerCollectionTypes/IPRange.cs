@@ -76,7 +76,7 @@ namespace sessioninterfaces.ComputerCollectionTypes
         public bool Equals(IPRange other)
         {
             if (other == null) return false;
-            return other.GetHashCode() == this.GetHashCode();
+            return other._startIP == this._startIP && other._endIP == this._endIP;
         }
 
         public object Clone()
@@ -128,6 +128,9 @@ namespace sessioninterfaces.ComputerCollectionTypes
             for (IP ip = (IP)_startIP.Clone(); ip <= _endIP; ip = new IP(ip.UInt + 1))
             {
                 yield return ip;
+                // The last address has no successor: adding one would wrap round to 0.0.0.0.
+                if (ip.UInt == uint.MaxValue)
+                    yield break;
             }
         }
         #endregion

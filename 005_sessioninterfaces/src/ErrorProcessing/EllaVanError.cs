@@ -17,4 +17,21 @@ namespace sessioninterfaces.ErrorProcessing
         string ErrorTypeToKey(ErrorTypes type);
         string ErrorTypeToString(ErrorTypes type);
     }
+
+    /// <summary>
+    /// An error or warning parsed from a marked-up error string, with where it occurred.
+    /// </summary>
+    public class EllaVanError
+    {
+        public EllaVanError(ErrorTypes type, string text, string location)
+        {
+            Type = type;
+            Text = text;
+            Location = location;
+        }
+
+        public ErrorTypes Type { get; private set; }
+        public string Text { get; private set; }
+        public string Location { get; private set; }
+    }
 }

@@ -1,8 +1,8 @@
 /*
  * Filters a collection of TClass by testing each item's named member against criteria through
  * Reflection<TClass>.IsAttributeSatisfying, chaining the criteria with And or Or operands.
- * Matching items are added to an output collection created once in the constructor, and that same
- * instance is returned on every call.
+ * Matching items are added to a new output collection on every call, so earlier calls leave no
+ * matches behind.
  */
 using System;
 using System.Collections.Generic;
@@ -54,6 +54,7 @@ namespace sessioninterfaces.Filter
 			{
 				return collection;
 			}
+			output = new TCollection();
 			Func<TCollection> filter_operation = () =>
 			{
 				try

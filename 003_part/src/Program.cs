@@ -321,17 +321,16 @@ public sealed class LogCollector
         string strWarn = string.Empty;
         string strWarnPath = string.Empty;
         string strTimeDir = string.Empty;
+        string strTempDest = this.m_strOriginalLocalPath + @"\" + strServer + @"\";
+        DateTime dtNow = DateTime.Now.ToUniversalTime();
+        strTimeDir = FormatTimestamp(dtNow) + LocalizedStrings.GetTimeStampSuffix();
+        strWarnPath = strTempDest + strTimeDir;
         try 
         {
-            string strTempDest = this.m_strOriginalLocalPath + @"\" + strServer + @"\";
-
             if (!Directory.Exists(strTempDest))
             {
                 DirectoryInfo dirInfo = Directory.CreateDirectory(strTempDest);
             }
-            DateTime dtNow = DateTime.Now.ToUniversalTime();
-            strTimeDir = FormatTimestamp(dtNow) + LocalizedStrings.GetTimeStampSuffix();
-            strWarnPath = strTempDest + strTimeDir;
 
             UInt32 ulOffset = 0;
             UInt32 ulRecordNo = UInt32.MaxValue;
@@ -469,8 +468,7 @@ public sealed class LogCollector
     {
         CollectMode use4Agent = bUserAgent ? CollectMode.AgentLess : CollectMode.Agent;
 
-        string strFilePath = Process.GetCurrentProcess().MainModule.FileName;
-        string strSoftwareConfigPath = strFilePath.Remove(strFilePath.LastIndexOf('\\')) + @"\Software_Configuration.ini";
+        string strSoftwareConfigPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Software_Configuration.ini");
         if (File.Exists(strSoftwareConfigPath))
         {
             StreamReader strmReader = new StreamReader(strSoftwareConfigPath, System.Text.Encoding.Default);

@@ -55,8 +55,7 @@ namespace SCMLib
         {
             get
             {
-                _dumpDirCommon = Process.GetCurrentProcess().MainModule.FileName;
-                _dumpDirCommon = _dumpDirCommon.Remove(_dumpDirCommon.LastIndexOf("\\"));
+                _dumpDirCommon = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
                 _dumpDirCommon += @"\Dumps\";
                 return _dumpDirCommon;
             }

@@ -88,7 +88,7 @@ namespace SCMLib
         /// <param name="strParams">Command line with parameters</param>
         /// <param name="ti">Task used for filling data</param>
         /// <returns>True if operation is sussessful</returns>
-        public bool ConvertParamsLineToTaskInfo( string strParams, CTaskInfo ti )
+        public bool ConvertParamsLineToTaskInfo( string strParams, TaskInfo.Version0.CTaskInfo ti )
         {
             string[] targs = strParams.Split( SEPARATOR.ToCharArray() );
             return ParseParams( targs, ti );
@@ -145,7 +145,7 @@ namespace SCMLib
 
         #region Private methods
 
-        private bool ParseParams( string[] args, CTaskInfo theTask )
+        private bool ParseParams( string[] args, TaskInfo.Version0.CTaskInfo theTask )
         {
             bool bRes = true;
 
@@ -183,7 +183,7 @@ namespace SCMLib
             return bRes;
         }
 
-        private bool ParseParameter( string val, string param, CTaskInfo ti )
+        private bool ParseParameter( string val, string param, TaskInfo.Version0.CTaskInfo ti )
         {
             bool bRes = true;
 

@@ -59,7 +59,8 @@ namespace SCMLib
 
 		public const string AgentFile = "SCMAgentService.exe" ;
 
-		public static readonly Version Sccr30 = new Version( StringResolver.axq(1787406974) ) ;
+		// The agent version 3.0 that the name tells; a hidden string stand-in cannot be parsed as a version.
+		public static readonly Version Sccr30 = new Version( 3, 0 ) ;
 
 		// Required strings
 		public const string ProductCode = "Windows Server Change Reporter";

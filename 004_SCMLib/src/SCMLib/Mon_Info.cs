@@ -42,6 +42,11 @@ namespace SCMLib.TaskInfo.Version0
         miStartup = 0x4,
         miDrivServ = 0x8,
         miHardware = 0x10,
+        miLUG = 0x20,
+        miRegistry = 0x40,
+        miScheduledTasks = 0x80,
+        miIIS = 0x100,
+        miDNS = 0x200,
         err = 0x400
     }
 }

@@ -6,6 +6,11 @@ namespace SCMLib.Impl
 {
     public class Deduplicator: FilterWithHashedBuffer<Error>
     {
+        public Deduplicator(int bufferSize)
+            : base(bufferSize)
+        {
+        }
+
         protected override void Put(Error t)
         {
             Buffer.Set(t, t);

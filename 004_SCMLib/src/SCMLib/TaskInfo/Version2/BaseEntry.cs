@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using SCMLib.TaskInfo.Version2.Settings;
+using sessioninterfaces;
 using sessioninterfaces.ComputerCollectionTypes;
 
 namespace SCMLib.TaskInfo.Version2

@@ -1,7 +1,7 @@
-namespace EllaVanLib
+namespace SCMLib
 {
     /// <summary>
-    /// The maker's hidden strings. Their texts are not part of this tree: each id gives a neutral
+    /// The hidden strings of the library and the programs. Their texts are not part of this tree: each id gives a neutral
     /// stand-in text made from the id, the same text every time.
     /// </summary>
     public static class StringResolver

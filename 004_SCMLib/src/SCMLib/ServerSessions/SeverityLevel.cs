@@ -1,0 +1,11 @@
+namespace SCMLib.ServerSessions
+{
+    /// <summary>
+    /// How serious a session error is.
+    /// </summary>
+    public enum SeverityLevel
+    {
+        Warning,
+        Error
+    }
+}

@@ -143,6 +143,65 @@ namespace SCMLib
             ti.ServerList = servers;
         }
 
+        /// <summary>
+        /// The scheduled command line of the profile: one "-NAME=value" argument per option, in
+        /// the form ParseParams reads back; arguments holding spaces are quoted.
+        /// </summary>
+        public static string GenerateCmdLine( CTaskInfo ti )
+        {
+            List<string> args = new List<string>();
+            args.Add( "-" + OPTION_SEVERLIST + "=" + string.Join( SEPARATOR, ti.ServerList.ToArray() ) );
+            args.Add( "-" + OPTION_SMTP_SRV + "=" + ti.strSmtpServer );
+            args.Add( "-" + OPTION_SMTP_SRV_PORT + "=" + ti.nSmtpPort );
+            args.Add( "-" + OPTION_SMTP_SRV_USER + "=" + ti.strSmtpUser );
+            args.Add( "-" + OPTION_SMTP_SRV_PASS + "=" + ti.strSmtpPass );
+            args.Add( "-" + OPTION_ADMINS + "=" + string.Join( SEPARATOR, (string[])ti.lstAdminAddrs.ToArray( typeof( string ) ) ) );
+            args.Add( "-" + OPTION_SAVE_PATH + "=" + System.Web.HttpUtility.UrlEncode( ti.strLocalSavePath ) );
+            args.Add( "-" + OPTION_STORE_ON + "=" + ti.bSaveHistory );
+            args.Add( "-" + OPTION_STORE_MONTHS + "=" + ti.iMonthsToSave );
+            args.Add( "-" + OPTION_SAVE_TODB + "=" + ti.bSaveToDB );
+
+            for( int i = 0; i < args.Count; i++ )
+                if( args[i].IndexOf( ' ' ) != -1 )
+                    args[i] = "\"" + args[i] + "\"";
+            return string.Join( " ", args.ToArray() );
+        }
+
+        /// <summary>
+        /// Reads the command line that GenerateCmdLine made (one "-NAME=value" per argument) into
+        /// the profile; options the line does not hold keep the profile's values. False when an
+        /// argument is not an option this parser knows, and then the profile is left unchanged.
+        /// </summary>
+        public static bool ParseParams( string[] args, ref CTaskInfo ti )
+        {
+            TaskInfo.Version0.CTaskInfo parsed = new TaskInfo.Version0.CTaskInfo();
+            parsed.ServerList = ti.ServerList;
+            parsed.strSmtpServer = ti.strSmtpServer;
+            parsed.nSmtpPort = ti.nSmtpPort;
+            parsed.strSmtpUser = ti.strSmtpUser;
+            parsed.strSmtpPass = ti.strSmtpPass;
+            parsed.lstAdminAddrs = ti.lstAdminAddrs;
+            parsed.strLocalSavePath = ti.strLocalSavePath;
+            parsed.bSaveHistory = ti.bSaveHistory;
+            parsed.iMonthsToSave = ti.iMonthsToSave;
+            parsed.bSaveToDB = ti.bSaveToDB;
+
+            if( !new CmdLineParser( Globals.Edition ).ParseParams( args, parsed ) )
+                return false;
+
+            ti.ServerList = parsed.ServerList;
+            ti.strSmtpServer = parsed.strSmtpServer;
+            ti.nSmtpPort = parsed.nSmtpPort;
+            ti.strSmtpUser = parsed.strSmtpUser;
+            ti.strSmtpPass = parsed.strSmtpPass;
+            ti.lstAdminAddrs = parsed.lstAdminAddrs;
+            ti.strLocalSavePath = parsed.strLocalSavePath;
+            ti.bSaveHistory = parsed.bSaveHistory;
+            ti.iMonthsToSave = parsed.iMonthsToSave;
+            ti.bSaveToDB = parsed.bSaveToDB;
+            return true;
+        }
+
         #region Private methods
 
         private bool ParseParams( string[] args, TaskInfo.Version0.CTaskInfo theTask )

@@ -136,8 +136,8 @@ namespace SCMLib
             /// <returns>Object of the type</returns>
             public static T LoadFromFile<T>( string path, IDataSerializerProvider dsp )
             {
-                bool conv = false;
-                return LoadFromFile<T>( path, ref conv, dsp );
+                bool conv;
+                return LoadFromFile<T>( path, out conv, dsp );
             }
 
             /// <summary>
@@ -148,8 +148,9 @@ namespace SCMLib
             /// <param name="isConverted">wether it was converted</param>
             /// <param name="dsp">serailizer provider, returning appropriate serailizers</param>
             /// <returns>Converted object of certain type</returns>
-            public static T LoadFromFile<T>( string path, ref bool isConverted, IDataSerializerProvider dsp )
+            public static T LoadFromFile<T>( string path, out bool isConverted, IDataSerializerProvider dsp )
             {
+                isConverted = false;
                 Config c = Config.ReadConfig( path );
                 object o = null;
 

@@ -68,6 +68,21 @@ namespace SCMLib
 
 		public const string OlDProductName = "scm";
 
+		/// <summary>
+		/// Folder of the repository that holds one folder per managed object (profile).
+		/// </summary>
+		public const string ServerRepositoriesDirName = "ServerRepositories";
+
+		/// <summary>
+		/// Folder of a managed object that holds its run-level sessions.
+		/// </summary>
+		public const string SessionsDirName = "Sessions";
+
+		/// <summary>
+		/// Extension added to a snapshot file name to name its error file.
+		/// </summary>
+		public const string ErrorFile = ".err";
+
 		private static EditionType ed;
 		private static EditionType agentEdition;
 		private static bool edIsSet = false;

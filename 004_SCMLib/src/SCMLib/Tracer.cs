@@ -29,6 +29,12 @@ namespace SCMLib
                 Trace.TraceInformation(message);
         }
 
+        public static void TraceInfo(Exception ex)
+        {
+            if (level > 0)
+                Trace.TraceInformation(Convert.ToString(ex));
+        }
+
         public static void TraceFormatInfo(string format, params object[] args)
         {
             if (level == 0)

@@ -8,6 +8,10 @@ namespace SCMLib.ServerSessions
     {
         private AuditProblem problem;
 
+        public AuditError()
+        {
+        }
+
         public AuditError( SeverityLevel severity, String serverName, AuditProblem problem )
             : base( severity, serverName )
         {
@@ -44,7 +48,7 @@ namespace SCMLib.ServerSessions
         private String targetObject = String.Empty;
         private String description = String.Empty;
 
-        private AuditProblem()
+        public AuditProblem()
         {
         }
         public AuditProblem( String targetObject, String description )

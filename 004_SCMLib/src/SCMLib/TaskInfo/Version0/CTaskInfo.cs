@@ -59,8 +59,7 @@ namespace SCMLib.TaskInfo.Version0
         {
             get
             {
-                _dumpDirCommon = Process.GetCurrentProcess().MainModule.FileName;
-                _dumpDirCommon = _dumpDirCommon.Remove( _dumpDirCommon.LastIndexOf( @"\" ) );
+                _dumpDirCommon = AppDomain.CurrentDomain.BaseDirectory.TrimEnd( '\\', '/' );
                 _dumpDirCommon += @"\";
                 return _dumpDirCommon;
             }

@@ -26,6 +26,52 @@ namespace SCMLib.TaskInfo.Version2
 
         }
 
+        /// <summary>
+        /// The empty set of flags.
+        /// </summary>
+        public static AuditType None
+        {
+            get { return new AuditType(); }
+        }
+
+        /// <summary>
+        /// Two audit types are equal when they hold the same flags, in any order.
+        /// </summary>
+        public static bool operator ==(AuditType s1, AuditType s2)
+        {
+            if( object.ReferenceEquals(s1, s2) )
+                return true;
+            if( object.ReferenceEquals(s1, null) || object.ReferenceEquals(s2, null) )
+                return false;
+
+            foreach( ReportFlags flag in s1.Flags )
+                if( !s2.Flags.Contains(flag) )
+                    return false;
+            foreach( ReportFlags flag in s2.Flags )
+                if( !s1.Flags.Contains(flag) )
+                    return false;
+            return true;
+        }
+
+        public static bool operator !=(AuditType s1, AuditType s2)
+        {
+            return !(s1 == s2);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return this == (obj as AuditType);
+        }
+
+        public override int GetHashCode()
+        {
+            int hash = 0;
+            for( int i = 0; i < Flags.Count; i++ )
+                if( Flags.IndexOf(Flags[i]) == i )
+                    hash ^= Flags[i].GetHashCode();
+            return hash;
+        }
+
         public static AuditType AllSettings
         {
             get 
@@ -46,7 +92,7 @@ namespace SCMLib.TaskInfo.Version2
             else
             {
                 AuditType reg = new AuditType();
-                reg |= ReportFlags.LUG | ReportFlags.DNSConfiguration | ReportFlags.DNSResource | Configuration.RegistryAudit;
+                reg |= (AuditType)ReportFlags.LUG | ReportFlags.DNSConfiguration | ReportFlags.DNSResource | Configuration.RegistryAudit;
                 return AllSettings & ~reg;
             }
         }

@@ -293,7 +293,7 @@ namespace SCMLib.TaskInfo.Version2
             this.Configuration.Audit[ReportFlags.Software] = ti.IsMonInfo( Version1.Mon_Info.miInsPr );
             
             if( ti.IsMonInfo( Version1.Mon_Info.miRegistry ) )
-                this.Configuration.Audit |= ReportFlags.RegistryGeneral | ReportFlags.RegistryPatches | ReportFlags.RegistryRemoteDesktop | ReportFlags.RegistrySecurity | 
+                this.Configuration.Audit |= (AuditType)ReportFlags.RegistryGeneral | ReportFlags.RegistryPatches | ReportFlags.RegistryRemoteDesktop | ReportFlags.RegistrySecurity | 
                     ReportFlags.RegistryStartupAutorun | ReportFlags.RegistryWindowsFirewall;
             
             this.Configuration.Audit[ReportFlags.Startup] = ti.IsMonInfo( Version1.Mon_Info.miStartup );

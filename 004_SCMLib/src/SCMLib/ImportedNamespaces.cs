@@ -1,0 +1,16 @@
+// Namespaces that first-commit files name in their usings but that hold no type any of them
+// uses (the versioned error namespaces of ServerSessionLoader, and the block of usings that
+// DataSaver and other files share). Declaring them lets those usings stand as written.
+namespace EllaVanLib.Data { }
+namespace EllaVanLib.Data.CrossBarViewColumns { }
+namespace EllaVanLib.Data.SnapshotBasedViews { }
+namespace EllaVanLib.DataBase.AD { }
+namespace EllaVanLib.DataBase.AD.GP { }
+namespace EllaVanLib.DataBase.Common { }
+namespace EllaVanLib.DataBase.SCPreAudit { }
+namespace SCMLib.DataCollecting.AD.GP { }
+namespace SCMLib.EventCollecting { }
+namespace SCMLib.AuditConfigurator { }
+namespace SCMLib.ConfigVersion.AuditErrorVersion.Version0 { }
+namespace SCMLib.ConfigVersion.ReportErrorVersion.Version0 { }
+namespace SCMLib.ConfigVersion.DatabaseErrorVersion.Version0 { }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Microsoft.Win32;
+using SCMLib;
 
 internal sealed class IisRegistryReader {
     public static string ReadVersion() {

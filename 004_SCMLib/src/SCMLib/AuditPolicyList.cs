@@ -44,7 +44,7 @@ namespace SCMLib
 
             Guid logon = new Guid("{161422ba-080f-11d3-9321-0000f8752c9e}");
             winSecCategories.Add(logon);
-            winSecCategoryNames.Add("Вход в службу каталогов (запуск)");
+            winSecCategoryNames.Add("Process Tracking");
 
             winSecCategoriesList.Add(logon, new List<Guid>(new Guid[] {
 				new Guid("{161422bb-080f-11d3-9321-0000f8752c9e}"),
@@ -56,7 +56,7 @@ namespace SCMLib
 
             Guid objectAccess = new Guid("{161422b6-080f-11d3-9321-0000f8752c9e}");
             winSecCategories.Add(objectAccess);
-            winSecCategoryNames.Add("Доступ к объекту");
+            winSecCategoryNames.Add("Object Access");
 
             winSecCategoriesList.Add(objectAccess, new List<Guid>(new Guid[] 
 			{
@@ -74,7 +74,7 @@ namespace SCMLib
 
             Guid privilegeUser = new Guid("{161422ea-080f-11d3-9321-0000f8752c9e}");
             winSecCategories.Add(privilegeUser);
-            winSecCategoryNames.Add("Использование привилегий");
+            winSecCategoryNames.Add("Privilege Use");
 
             winSecCategoriesList.Add(privilegeUser, new List<Guid>(new Guid[] 
 			{
@@ -97,7 +97,7 @@ namespace SCMLib
             // Системные события
             Guid system = new Guid("{161422c9-080f-11d3-9321-0000f8752c9e}");
             winSecCategories.Add(system);
-            winSecCategoryNames.Add("Системные события");
+            winSecCategoryNames.Add("System Events");
 
             winSecCategoriesList.Add(system, new List<Guid>(new Guid[] 
 			{
@@ -108,7 +108,7 @@ namespace SCMLib
 
             Guid accLogon = new Guid("{161422cb-080f-11d3-9321-0000f8752c9e}");
             winSecCategories.Add(accLogon);
-            winSecCategoryNames.Add("Проверка подлинности учетной записи");
+            winSecCategoryNames.Add("Account Logon Events");
 
             winSecCategoriesList.Add(accLogon, new List<Guid>(new Guid[] 
 			{
@@ -121,7 +121,7 @@ namespace SCMLib
             // Управление учетными записями
             Guid accManage = new Guid("{161422db-080f-11d3-9321-0000f8752c9e}");
             winSecCategories.Add(accManage);
-            winSecCategoryNames.Add("Управление учетными записями");
+            winSecCategoryNames.Add("Account Management");
 
             winSecCategoriesList.Add(accManage, new List<Guid> {
 				new Guid( "{161422e0-080f-11d3-9321-0000f8752c9e}" ),  
@@ -135,7 +135,7 @@ namespace SCMLib
             // Вход/выход
             Guid logonLogoff = new Guid("{161422e9-080f-11d3-9321-0000f8752c9e}");
             winSecCategories.Add(logonLogoff);
-            winSecCategoryNames.Add("Вход/выход из системы");
+            winSecCategoryNames.Add("Logon Events");
 
             winSecCategoriesList.Add(logonLogoff, new List<Guid>(new Guid[] 
 			{
@@ -150,7 +150,7 @@ namespace SCMLib
             // Изменение политики
             Guid policyChange = new Guid("{161422f2-080f-11d3-9321-0000f8752c9e}");
             winSecCategories.Add(policyChange);
-            winSecCategoryNames.Add("Изменение политик");
+            winSecCategoryNames.Add("Policy Change");
 
             winSecCategoriesList.Add(policyChange, new List<Guid>(new Guid[] 
 			{
@@ -162,7 +162,7 @@ namespace SCMLib
 
             Guid acsDsAccess = new Guid("{0cce923b-69ae-11d9-bed3-505054503030}");
             winSecCategories.Add(acsDsAccess);
-            winSecCategoryNames.Add("Обращения службы каталогов");
+            winSecCategoryNames.Add("Directory Service Access");
 
             winSecCategoriesList.Add(acsDsAccess, new List<Guid>(new Guid[] 
 			{

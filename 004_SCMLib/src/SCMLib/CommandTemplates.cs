@@ -9,5 +9,25 @@ namespace SCMLib
         public static string ago() { return "ago"; }
 
         public static string ahf() { return "ahf"; }
+
+        // Event filters of the collect tasks: SecurityEventFilter wraps the selections joined into {0};
+        // each selection picks the events one audit kind reads from the task's log.
+        public static string SecurityEventFilter() { return "<QueryList><Query Id=\"0\">{0}</Query></QueryList>"; }
+
+        public static string SecurityEventFilterRegistryOnly() { return "<Select>*[System[(EventID=560 or EventID=562 or EventID=567 or EventID=4656 or EventID=4657 or EventID=4658 or EventID=4660 or EventID=4663)]]</Select>"; }
+
+        public static string SecurityEventFilterMachine() { return "<Select>*[System[(EventID=645 or EventID=646 or EventID=647 or EventID=4741 or EventID=4742 or EventID=4743)]]</Select>"; }
+
+        public static string SecurityEventFilterNotMachine() { return "<Select>*[System[((EventID &gt;= 624 and EventID &lt;= 644) or (EventID &gt;= 4720 and EventID &lt;= 4740) or (EventID &gt;= 4754 and EventID &lt;= 4767))]]</Select>"; }
+
+        public static string SecurityEventFilterProcessTracking() { return "<Select>*[System[(EventID=592 or EventID=593 or EventID=602 or EventID=4688 or EventID=4689 or (EventID &gt;= 4698 and EventID &lt;= 4702))]]</Select>"; }
+
+        public static string SoftwareEventFilter() { return "<Select>*[System[Provider[@Name='MsiInstaller'] and (EventID=1033 or EventID=1034 or EventID=11707 or EventID=11724 or EventID=11728)]]</Select>"; }
+
+        public static string SystemEventFilterMS() { return "<Select>*[System[Provider[@Name='Service Control Manager'] and (EventID=7034 or EventID=7035 or EventID=7036 or EventID=7040 or EventID=7045)]]</Select>"; }
+
+        public static string SystemEventFilterGeneral() { return "<Select>*[System[(EventID=41 or EventID=1074 or EventID=6005 or EventID=6006 or EventID=6008 or EventID=6009)]]</Select>"; }
+
+        public static string AppLogEventFilterGeneral() { return "<Select>*</Select>"; }
     }
 }

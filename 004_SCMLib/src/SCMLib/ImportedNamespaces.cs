@@ -11,6 +11,7 @@ namespace EllaVanLib.DataBase.SCPreAudit { }
 namespace SCMLib.DataCollecting.AD.GP { }
 namespace SCMLib.EventCollecting { }
 namespace SCMLib.AuditConfigurator { }
+namespace SCMLib.Exceptions { }
 namespace SCMLib.ConfigVersion.AuditErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.ReportErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.DatabaseErrorVersion.Version0 { }

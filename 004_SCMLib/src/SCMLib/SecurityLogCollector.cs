@@ -1,7 +1,7 @@
 using System;
 using CollectEngineLib;
 using EventCollectorLib;
-using EllaVanLib.Audit.Policy;
+using static EllaVanLib.Audit.Policy;
 using SCMLib.AuditConfigurator;
 using SCMLib.ServerAnalysis;
 using SCMLib.TaskInfo.Version2;
@@ -388,7 +388,7 @@ namespace SCMLib
 
 			foreach (AuditState state in wrongStates.Map)
 			{
-				foreach (AuditEventOption aeo in Enum.GetValues(typeof(AuditEventOption)))
+				foreach (AuditEventOption aeo in new AuditEventOption[] { AuditEventOption.Success, AuditEventOption.Failure })
 				{
 					AuditEventOption[] r = new AuditEventOption[1];
                     r[0] = aeo;

@@ -24,7 +24,7 @@ namespace SCMLib.AuditConfigurator
 			LocalPolicyConfigurator localPolicy;
 			if( useGranularPolicies )
 			{
-				localPolicy = new GranularPolicyConfigurator();
+				localPolicy = new AuditPolicyConfigurator();
 			}
 			else
 			{

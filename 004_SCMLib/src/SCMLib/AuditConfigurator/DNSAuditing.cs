@@ -15,7 +15,7 @@ public class DNSAuditing
 {
 	DomainDirectoryAccess auditChecker;
 	public readonly string LDAPPATH = @"LDAP://";
-	public readonly string LDAPPATH2 = @"LDAP://RootDSE :/";
+	public readonly string LDAPPATH2 = @"LDAP://DC=DomainDnsZones,";
 
 	ActiveDirectoryAuditRule DNS_AUDIT_RULE;
 

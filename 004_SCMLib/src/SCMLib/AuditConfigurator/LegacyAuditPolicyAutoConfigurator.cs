@@ -4,6 +4,7 @@ namespace SCMLib.AuditConfigurator
 	using Microsoft.Win32;
     using System.Collections;
     using LocalPolicyEditor;
+    using static EllaVanLib.Audit.Policy;
 	using System.Collections.Generic;
 
     /// <summary>
@@ -73,7 +74,7 @@ namespace SCMLib.AuditConfigurator
 
 		private bool CheckLocalPolicy( Policy pol, AuditEventType evtType, AuditEventOption option )
 		{
-			return ( pol.GetAuditEventTypeInformation( evtType ) & option) != 0;
+			return ( pol.GetAuditEventTypeInformation( evtType ) & option) == option;
 		}
     }
 }

@@ -21,18 +21,21 @@ namespace SCMLib.AuditConfigurator
 
         public override void OnInvalidRetention(LogInfo li, uint actualRetention, bool autoArchiving)
 		{
-			// need to write retetntion policy
-			elsc.SetEventLogRetentionOK(li);
+			// need to write retetntion policy; a failed write is reported and the run goes on
+			try { elsc.SetEventLogRetentionOK(li); }
+			catch( Exception ex ) { OnWriteError( Properties.Resources.EventLogRetentionPolicyConfigurationFailed, li, ex ); }
 		}
 
 		public override void OnInvalidSize(LogInfo li, UInt64 actualSize)
 		{
-			elsc.SetEventLogSizeOK( li, li.Size );
+			try { elsc.SetEventLogSizeOK( li, li.Size ); }
+			catch( Exception ex ) { OnWriteError( Properties.Resources.EventLogSizePolicyConfigurationFailed, li, ex ); }
 		}
 
 		public override void OnInvalidState(LogInfo li)
 		{
-			elsc.SetEventLogStateOK( li );
+			try { elsc.SetEventLogStateOK( li ); }
+			catch( Exception ex ) { OnWriteError( Properties.Resources.EventLogStateConfigurationFailed, li, ex ); }
 		}
 
 		public override void OnCheckSizeError(LogInfo li, Exception ex)
@@ -56,5 +59,11 @@ namespace SCMLib.AuditConfigurator
 			Tracer.TraceFormatInfo(errMsg, li.LogName, ex );
 		}
 		#endregion
+
+		private void OnWriteError( string errMsg, LogInfo li, Exception ex )
+		{
+			errList.Add(new ServerSessions.Error( ServerSessions.SeverityLevel.Warning, computerName, string.Format( errMsg, li.LogName, ex.Message ) ) );
+			Tracer.TraceFormatInfo(errMsg, li.LogName, ex );
+		}
 	}
 }

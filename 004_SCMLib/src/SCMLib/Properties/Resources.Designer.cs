@@ -84,6 +84,30 @@ namespace SCMLib.Properties {
             }
         }
         
+        public static string TESCollectionStart {
+            get {
+                return ResourceManager.GetString("TESCollectionStart", resourceCulture);
+            }
+        }
+        
+        public static string TESCollectionStop {
+            get {
+                return ResourceManager.GetString("TESCollectionStop", resourceCulture);
+            }
+        }
+        
+        public static string EventreaderError {
+            get {
+                return ResourceManager.GetString("EventreaderError", resourceCulture);
+            }
+        }
+        
+        public static string ServerVersionException {
+            get {
+                return ResourceManager.GetString("ServerVersionException", resourceCulture);
+            }
+        }
+        
         public static string AuditLegacyWarning {
             get {
                 return ResourceManager.GetString("AuditLegacyWarning", resourceCulture);

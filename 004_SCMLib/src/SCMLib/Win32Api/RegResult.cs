@@ -1,0 +1,11 @@
+namespace SCMLib.Win32Api
+{
+    /// <summary>
+    /// Disposition that RegCreateKeyEx reports: whether it made the key or opened an existing one.
+    /// </summary>
+    public enum RegResult
+    {
+        CreatedNewKey = 1,
+        OpenedExistingKey = 2
+    }
+}

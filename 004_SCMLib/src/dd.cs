@@ -1,0 +1,10 @@
+/// <summary>
+/// IIS version found on a computer.
+/// </summary>
+internal enum dd
+{
+    None,
+    IIS6_0,
+    IIS7_0,
+    IIS7_5
+}

@@ -12,6 +12,7 @@ namespace SCMLib.DataCollecting.AD.GP { }
 namespace SCMLib.EventCollecting { }
 namespace SCMLib.AuditConfigurator { }
 namespace SCMLib.Exceptions { }
+namespace SCMLib.Win32Api { }
 namespace SCMLib.ConfigVersion.AuditErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.ReportErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.DatabaseErrorVersion.Version0 { }

@@ -1,4 +1,4 @@
-namespace SCMLib.Win32Api
+namespace SCMLib.DataCollecting
 {
     /// <summary>
     /// Disposition that RegCreateKeyEx reports: whether it made the key or opened an existing one.

@@ -44,7 +44,7 @@ internal sealed class AuditItem
 	/// <summary>
 	/// WMI obtains the value of the operation
 	/// </summary>
-	public WMISCMValueType ValueType = null;
+	public WMISCMValueType ValueType = WMISCMValueType.String;
 
 	/// <summary>
 	/// WMI parser

@@ -2,6 +2,6 @@ internal sealed class RegistryAccessParser2 : RegistryAccessParserBase
 {
     protected override int ParseAccessMask(string accessMask)
     {
-        return ap.ParseRegistryAccess(accessMask);
+        return Parser.ParseRegistryAccess(accessMask);
     }
 }

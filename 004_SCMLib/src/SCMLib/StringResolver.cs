@@ -26,5 +26,10 @@ namespace SCMLib
         {
             return StringResolver.axq(id);
         }
+
+        public static string Get(int id)
+        {
+            return StringResolver.axq(id);
+        }
     }
 }

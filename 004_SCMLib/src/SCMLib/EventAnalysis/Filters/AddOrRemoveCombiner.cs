@@ -8,7 +8,7 @@ namespace SCMLib.EventAnalysis.Filters
 {
     public class AddOrRemoveCombiner : FilterWithHashedBuffer<SCChangeElem>
     {
-        private HashSet<SCChangeDetails> set = new HashSet<SCChangeDetails>(new ChangeDetailsComparer());
+        private Streams.HashSet<SCChangeDetails> set = new Streams.HashSet<SCChangeDetails>(new ChangeDetailsComparer());
 
         public AddOrRemoveCombiner(int bufferSize)
             : base(bufferSize, new AddOrRemoveComparer())

@@ -7,7 +7,7 @@ namespace SCMLib.EventAnalysis.Filters
 {
     public class ModifyCombiner : FilterWithHashedBuffer<SCChangeElem>
     {
-        private HashSet<SCChangeDetails> set = new HashSet<SCChangeDetails>(new ChangeDetailsComparer());
+        private Streams.HashSet<SCChangeDetails> set = new Streams.HashSet<SCChangeDetails>(new ChangeDetailsComparer());
 
         public ModifyCombiner(int bufferSize)
             : base(bufferSize, new ModifyComparer())

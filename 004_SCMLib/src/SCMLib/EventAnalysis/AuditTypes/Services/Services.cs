@@ -14,7 +14,7 @@ namespace SCMLib.EventAnalysis.AuditTypes.Services
     internal sealed partial class Services
     {
         private string _workDir;
-        private HashSet<SCChangeDetails> _hashSet = new HashSet<SCChangeDetails>(new ChangeDetailsComparer());
+        private Streams.HashSet<SCChangeDetails> _hashSet = new Streams.HashSet<SCChangeDetails>(new ChangeDetailsComparer());
         private Dictionary<SCChangeElem, List<ExtChange>> _dictG2AEvents = new Dictionary<SCChangeElem, List<ExtChange>>(new ChangeElemComparer());
 
         public Services(string dumpPath)

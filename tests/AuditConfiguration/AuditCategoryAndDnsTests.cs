@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using EllaVanLib.Audit;
+using SCMLib;
+using SCMLib.AuditConfigurator;
+using SCMLib.DNS;
+using Xunit;
+
+namespace Security.Tests.AuditConfiguration
+{
+    public class AuditCategoryAndDnsTests
+    {
+        [Fact]
+        public void CategoryNamesTheCollectorAsksForResolveAndSubcategoriesMapToTheirCategory()
+        {
+            AuditPolicyList apl = new AuditPolicyList();
+            foreach (string name in new[] { "Process Tracking", "Logon Events" })
+            {
+                Guid category = apl.GetCategoryByCategoryName(name);
+                Assert.True(apl.IsCategory(category));
+                Assert.Equal(name, apl.GetCategoryNameByCategory(category));
+            }
+            Guid sub = apl.GetSubcategoryByIndex(AuditPolVersion.Nt60, 0);
+            Assert.False(apl.IsCategory(sub));
+            Assert.Equal(apl.GetCategoryByIndex(0), apl.GetCategoryBySubcategory(sub));
+        }
+
+        [Fact]
+        public void LaterWindowsVersionsHoldMoreSubcategories()
+        {
+            AuditPolicyList apl = new AuditPolicyList();
+            Assert.True(apl.GetMaxSubcategoryIndex(AuditPolVersion.Nt60) < apl.GetMaxSubcategoryIndex(AuditPolVersion.Nt61));
+            Assert.True(apl.GetMaxSubcategoryIndex(AuditPolVersion.Nt61) < apl.GetMaxSubcategoryIndex(AuditPolVersion.Nt62));
+            Assert.Throws<ArgumentOutOfRangeException>(() => apl.GetMaxSubcategoryIndex((AuditPolVersion)7));
+        }
+
+        [Fact]
+        public void DnsAuditOnAMachineWithoutTheDnsServiceIsNotTouched()
+        {
+            // This machine runs no DNS service: the check reports auditing as in place and configuring does nothing.
+            AuditOnDNS dns = new AuditOnDNS("localhost");
+            Assert.False(dns.IsMachineSuitable());
+            Assert.True(dns.CheckAudit());
+            dns.ConfigureAudit();
+        }
+
+        [Fact]
+        public void CollectedDnsObjectsAreReadBackAndBadLinesRejected()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                Guid guid = Guid.NewGuid();
+                File.WriteAllText(file, (string)new ADDNSObject(guid, "LDAP://DC=a;b,DC=corp") + Environment.NewLine, Globals.EncodingDumpFile);
+                ADDNSObject read = new AuditOnDNS("localhost").GetCollectedDNSObjects(file)[0];
+                Assert.Equal(guid, read.ObjGuid);
+                Assert.Equal("LDAP://DC=a;b,DC=corp", read.Path);
+
+                File.WriteAllText(file, "only-one-field" + Environment.NewLine, Globals.EncodingDumpFile);
+                Assert.Throws<Exception>(() => new AuditOnDNS("localhost").GetCollectedDNSObjects(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}

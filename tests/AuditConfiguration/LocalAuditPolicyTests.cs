@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using SCMLib;
+using SCMLib.AuditConfigurator;
+using Xunit;
+using static EllaVanLib.Audit.Policy;
+
+namespace Security.Tests.AuditConfiguration
+{
+    // The stand-in keeps this machine's audit policy in the file LOCAL_POLICY_FILE names; the tests
+    // of this class share that setting and so run one after another.
+    public class LocalAuditPolicyTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "auditpol" + Guid.NewGuid().ToString("N"));
+        private readonly string store;
+        private readonly AuditPolicyList apl = new AuditPolicyList();
+
+        public LocalAuditPolicyTests()
+        {
+            Directory.CreateDirectory(dir);
+            store = Path.Combine(dir, "LocalPolicy.txt");
+            Environment.SetEnvironmentVariable("LOCAL_POLICY_FILE", store);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("LOCAL_POLICY_FILE", null);
+            Directory.Delete(dir, true);
+        }
+
+        private AuditState Wanted(string category, AuditEventOption option)
+        {
+            return new AuditState(apl.GetCategoryByCategoryName(category), option);
+        }
+
+        private List<string> Check(LocalPolicyConfigurator lpc, IList<AuditState> wanted, List<SCMLib.ServerSessions.Error> errors)
+        {
+            List<string> warnings = new List<string>();
+            lpc.CheckLocalPolicy(wanted, new LocalPolicyReader(lpc, "localhost", warnings, errors));
+            return warnings;
+        }
+
+        [Fact]
+        public void CheckReportsMissingCategoriesAndAutoConfigurationSetsThem()
+        {
+            File.WriteAllLines(store, new[] { "AuditCategoryPolicyChange=Failure" });
+            LegacyAuditPolicyAutoConfigurator lpc = new LegacyAuditPolicyAutoConfigurator();
+            List<AuditState> wanted = new List<AuditState> { Wanted("Process Tracking", AuditEventOption.SuccessAudit), Wanted("Logon Events", AuditEventOption.SuccessAudit) };
+            List<SCMLib.ServerSessions.Error> errors = new List<SCMLib.ServerSessions.Error>();
+
+            List<string> missing = Check(lpc, wanted, errors);
+            Assert.Equal(2, missing.Count);
+            Assert.Contains("'Process Tracking'", missing[0]);
+            Assert.Contains("'Logon Events'", missing[1]);
+
+            lpc.CheckLocalPolicy(wanted, new LocalPolicyWriter(lpc, "localhost", errors));
+
+            Assert.Empty(Check(lpc, wanted, errors));
+            Assert.Empty(errors);
+            Assert.Equal(3, File.ReadAllLines(store).Length);
+        }
+
+        [Fact]
+        public void PartialSettingDoesNotPassAndWiderSettingDoes()
+        {
+            LegacyAuditPolicyAutoConfigurator lpc = new LegacyAuditPolicyAutoConfigurator();
+            List<SCMLib.ServerSessions.Error> errors = new List<SCMLib.ServerSessions.Error>();
+            using (LocalPolicyEditor.Policy pol = new LocalPolicyEditor.Policy(null, LocalPolicyEditor.Policy.AccessMask.POLICY_SET_AUDIT_REQUIREMENTS))
+            {
+                pol.SetAuditEventTypeInformation((AuditEventType)apl.GetCategoryList().IndexOf(apl.GetCategoryByCategoryName("Object Access")), AuditEventOption.Success);
+                pol.SetAuditEventTypeInformation((AuditEventType)apl.GetCategoryList().IndexOf(apl.GetCategoryByCategoryName("Policy Change")), AuditEventOption.SuccessAndFailure);
+            }
+
+            Assert.Single(Check(lpc, new[] { Wanted("Object Access", AuditEventOption.SuccessAndFailure) }, errors));
+            Assert.Empty(Check(lpc, new[] { Wanted("Policy Change", AuditEventOption.Success) }, errors));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void UnreadablePolicyIsReportedAsCheckErrorNotAsMissingSetting()
+        {
+            File.WriteAllLines(store, new[] { "not a policy line" });
+            LegacyAuditPolicyAutoConfigurator lpc = new LegacyAuditPolicyAutoConfigurator();
+            List<SCMLib.ServerSessions.Error> errors = new List<SCMLib.ServerSessions.Error>();
+
+            Assert.Empty(Check(lpc, new[] { Wanted("System Events", AuditEventOption.Success) }, errors));
+            Assert.Single(errors);
+            Assert.Contains("'System Events'", errors[0].Text);
+        }
+
+        [Fact]
+        public void FailedWriteIsReportedAndTheNextSettingIsStillWritten()
+        {
+            // The store cannot be written: its name is taken by a folder.
+            Directory.CreateDirectory(store);
+            LegacyAuditPolicyAutoConfigurator lpc = new LegacyAuditPolicyAutoConfigurator();
+            List<SCMLib.ServerSessions.Error> errors = new List<SCMLib.ServerSessions.Error>();
+            lpc.CheckLocalPolicy(new[] { Wanted("Account Management", AuditEventOption.Success), Wanted("Privilege Use", AuditEventOption.Failure) },
+                new LocalPolicyWriter(lpc, "localhost", errors));
+            Assert.Equal(2, errors.Count);
+            Assert.Contains("'Account Management'", errors[0].Text);
+            Assert.Contains("'Privilege Use'", errors[1].Text);
+        }
+    }
+}

@@ -15,8 +15,14 @@ namespace EllaVanLib
             return File.ReadAllText(fileName);
         }
 
+        /// <summary>
+        /// Writes the text as UTF-8, creating the file's folder first when it does not exist.
+        /// </summary>
         public static void WriteToFile(string xml, string fileName)
         {
+            string dir = Path.GetDirectoryName(Path.GetFullPath(fileName));
+            if (!Directory.Exists(dir))
+                Directory.CreateDirectory(dir);
             File.WriteAllText(fileName, xml, Encoding.UTF8);
         }
 

@@ -6,6 +6,10 @@ namespace SCMLib.Impl
 [Serializable]
     public class SectionToValue<T>
     {
+        public SectionToValue()
+        {
+        }
+
         public SectionToValue(Section key, T value)
         {
             section = key;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -43,6 +44,70 @@ namespace SCMLib.ServerAnalysis
             if (!LookupAccountName(server, accountName, sid, ref sidSize, domain, ref domainSize, out use))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             return new SecurityIdentifier(sid, 0);
+        }
+
+        /// <summary>
+        /// The node of the named server with what its Local Security Authority tells: the account
+        /// domain (NetBIOS name and SID, which is the server's own SID) and the primary domain
+        /// (DNS name and SID). Each failure goes to the error list; the node keeps the name.
+        /// </summary>
+        public BaseNode CollectNodeInfo(string serverName, List<SCMLib.ServerSessions.Error> errList)
+        {
+            return CollectNodeInfo(serverName, new ErrorsToList(serverName, errList));
+        }
+
+        public BaseNode CollectNodeInfo(string serverName, INodeErrorListener listener)
+        {
+            BaseNode node = new BaseNode();
+            node.ServerData.ServerName = serverName;
+
+            try
+            {
+                using (LsaPolicy policy = new LsaPolicy(serverName, PolicyObjectAccessRights.POLICY_VIEW_LOCAL_INFORMATION))
+                {
+                    IntPtr info = policy.GetLsaInfo(POLICY_INFORMATION_CLASS.PolicyAccountDomainInformation);
+                    try
+                    {
+                        POLICY_ACCOUNT_DOMAIN_INFO account = (POLICY_ACCOUNT_DOMAIN_INFO)Marshal.PtrToStructure(info, typeof(POLICY_ACCOUNT_DOMAIN_INFO));
+                        node.ServerData.NetBiosName = ReadLsaString(account.DomainName);
+                        if (account.DomainSid != IntPtr.Zero)
+                        {
+                            node.ServerData.AccountDomainSid = new SecurityIdentifier(account.DomainSid);
+                            node.ServerData.ServerSid = node.ServerData.AccountDomainSid;
+                        }
+                    }
+                    finally
+                    {
+                        AdvApiWrapper.LsaFreeMemory(info);
+                    }
+
+                    info = policy.GetLsaInfo(POLICY_INFORMATION_CLASS.PolicyDnsDomainInformation);
+                    try
+                    {
+                        POLICY_DNS_DOMAIN_INFO dns = (POLICY_DNS_DOMAIN_INFO)Marshal.PtrToStructure(info, typeof(POLICY_DNS_DOMAIN_INFO));
+                        node.ServerData.DomainDnsName = ReadLsaString(dns.DnsDomainName);
+                        if (dns.Sid != IntPtr.Zero)
+                            node.ServerData.PrimaryDomainSid = new SecurityIdentifier(dns.Sid);
+                    }
+                    finally
+                    {
+                        AdvApiWrapper.LsaFreeMemory(info);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                listener.OnError(ex);
+            }
+
+            return node;
+        }
+
+        private static string ReadLsaString(LSA_UNICODE_STRING s)
+        {
+            if (s.Buffer == IntPtr.Zero || s.Length == 0)
+                return null;
+            return Marshal.PtrToStringUni(s.Buffer, s.Length / 2);
         }
     }
 }

@@ -9,6 +9,10 @@ namespace SCMLib.ServerSessions
         private string logName;
         private string fileName;
 
+        public EventLogFile()
+        {
+        }
+
         public EventLogFile(string fileName, string serverName, string logName)
         {
             this.fileName = fileName;

@@ -14,7 +14,7 @@ namespace SCMLib.ServerSessions
     {
         static readonly Version currentVersion = new Version(ServerSession.VerString);
 
-        public static void Upgrade30Repositary(CTaskInfo ti, EditionType edition)
+        public static void Upgrade30Repositary(SCMLib.TaskInfo.Version2.CTaskInfo ti, EditionType edition)
         {
             string managedObjName = SCSnapFunctions.GetManagedObjectDataDir(ti.strLocalSavePath, ti.profileName, edition);
 

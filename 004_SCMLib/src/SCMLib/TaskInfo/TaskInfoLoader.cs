@@ -76,8 +76,7 @@ namespace SCMLib.TaskInfo
             SCMLib.CmdLineParser cmd = new SCMLib.CmdLineParser(Globals.Edition);
             try
             {
-                ConfigHelper.SaveToFile(ti, m_loader, 2u, cmd.GetXmlConfigPath(managedObjectName));
-                return true;
+                return ConfigHelper.SaveToFile(ti, m_loader, 2u, cmd.GetXmlConfigPath(managedObjectName));
             }
             catch (Exception)
             {

@@ -14,6 +14,11 @@ namespace SCMLib.ServerSessions.Version0
 	[Serializable]
 	public class ServerSession : IComparable<ServerSession>, IConverter
 	{
+		/// <summary>
+		/// Version of the session format this code writes.
+		/// </summary>
+		public const string VerString = "1.0.0.0";
+
 		#region fields
 
 		private EditionType edition;

@@ -11,7 +11,7 @@ namespace SCMLib.RENVOFEN.RenvofenSessions.Version0
     [Serializable]
     public class RenvofenSession : IComparable<RenvofenSession>, IConverter
     {
-        CTaskInfo taskInfo;
+        SCMLib.TaskInfo.Version2.CTaskInfo taskInfo;
         List<ServerSession> serverSessions = new List<ServerSession>();
         DateTime startTime = DateTime.UtcNow;
         DateTime endTime = DateTime.UtcNow;
@@ -47,7 +47,7 @@ namespace SCMLib.RENVOFEN.RenvofenSessions.Version0
             return startTime.CompareTo(other.startTime);
         }
 
-        public CTaskInfo TaskInfo
+        public SCMLib.TaskInfo.Version2.CTaskInfo TaskInfo
         {
             get { return taskInfo; }
             set { taskInfo = value; }

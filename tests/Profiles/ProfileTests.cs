@@ -118,6 +118,7 @@ namespace Security.Tests.Profiles
                 System.IO.Directory.CreateDirectory(Funcs.GetXmlPath(Globals.Edition));
                 System.IO.File.WriteAllText(System.IO.Path.Combine(Funcs.GetXmlPath(Globals.Edition), blocker), "");
                 Assert.False(TaskInfoLoader.SaveFromManagedObject(new V2.CTaskInfo(), blocker + "/p"));
+                System.IO.File.Delete(System.IO.Path.Combine(Funcs.GetXmlPath(Globals.Edition), blocker));
             }
         }
 

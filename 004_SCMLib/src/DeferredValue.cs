@@ -8,6 +8,11 @@ internal sealed class DeferredValue<T0>
     private int hashCode;
     private T0 value;
 
+    public DeferredValue(T0 obj)
+        : this(obj, null)
+    {
+    }
+
     public DeferredValue(T0 obj, System.Collections.Generic.IEqualityComparer<T0> eqComparer)
     {
         this.value = obj;

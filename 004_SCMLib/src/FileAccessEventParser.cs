@@ -5,6 +5,6 @@
   {
     protected override int ParseAccessMask(string accessMask)
     {
-      return this.ap.ParseFileAccess(accessMask);
+      return this.Parser.ParseFileAccess(accessMask);
     }
   }

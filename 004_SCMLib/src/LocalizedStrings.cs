@@ -27,6 +27,11 @@ internal sealed class LocalizedStrings
         resourceCulture = culture;
     }
 
+    internal static string afr()
+    {
+        return "afr";
+    }
+
     internal static string ErrorsFileName()
     {
         return GetResourceManager().GetString(StringTable.Get(1787420602), resourceCulture);

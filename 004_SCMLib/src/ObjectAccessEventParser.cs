@@ -153,7 +153,7 @@ using SCMLib;
 
     protected override int ParseAccessMask(string accessMask)
     {
-      return this.ap.ParseRegistryAccess(accessMask);
+      return this.Parser.ParseRegistryAccess(accessMask);
     }
 
     /// <summary>

@@ -114,10 +114,10 @@ internal sealed class RegistryChangeProcessor
             aRegEvent = new AnalyzedRegistryEvent(curEvent);
             aChanges = aRegEvent.ConvertToChange();
 
-            foreach (SCChangeElem change in aChanges)
+            foreach (SCChangeElem logChange in aChanges)
             {
-                RemakeSetKeyChange(change);
-                RemakeAddKeyValueChange(change);
+                RemakeSetKeyChange(logChange);
+                RemakeAddKeyValueChange(logChange);
             }
         }
     }

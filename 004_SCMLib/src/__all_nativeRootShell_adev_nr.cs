@@ -255,7 +255,7 @@ sealed class DeflaterStateCopier
         pending = type.GetField(StringTable.Get(1787387596), flags);
         var DEType = typeof(ICSharpCode.SharpZipLib.Zip.Compression.DeflaterEngine);
         adler = DEType.GetField("adler", flags);
-        var AdlerType = typeof(ICSharpCode.SharpZipLib.Checksums.Adler32);
+        var AdlerType = typeof(ICSharpCode.SharpZipLib.Checksum.Adler32);
         adlerS1 = AdlerType.GetField("s1", flags);
         head = DEType.GetField("head", flags);
         ins_h = DEType.GetField("ins_h", flags);
@@ -281,7 +281,7 @@ sealed class DeflaterStateCopier
 
     public void ResetInflater(ICSharpCode.SharpZipLib.Zip.Compression.Inflater target, byte[] dictionary, int offset, int length)
     {
-        ((ICSharpCode.SharpZipLib.Checksums.Adler32)status2.GetValue(target)).Reset();
+        ((ICSharpCode.SharpZipLib.Checksum.Adler32)status2.GetValue(target)).Reset();
         ((ICSharpCode.SharpZipLib.Zip.Compression.Streams.OutputWindow)mode2.GetValue(target)).CopyDict(dictionary, offset, length);
         offset2.SetValue(target, 2);
     }

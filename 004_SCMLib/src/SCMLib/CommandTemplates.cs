@@ -10,6 +10,10 @@ namespace SCMLib
 
         public static string ahf() { return "ahf"; }
 
+        public static string CreateObjectAccessDetails() { return "Permissions"; }
+
+        public static string CreateOwnerAccessDetails() { return "Owner"; }
+
         // Event filters of the collect tasks: SecurityEventFilter wraps the selections joined into {0};
         // each selection picks the events one audit kind reads from the task's log.
         public static string SecurityEventFilter() { return "<QueryList><Query Id=\"0\">{0}</Query></QueryList>"; }

@@ -37,6 +37,20 @@ namespace SCMLib
 
 		public const char DUMP_DELIM_SDDL2 = '*';
 
+		// Separator of the values of a multi-valued property in a snapshot, and the extended one.
+		public const string sdsSeperatorSZ = ";";
+
+		public const string sdsSeperatorSZEx = "|";
+
+		// Names under which the parts of a security descriptor are reported.
+		public static readonly System.Collections.Generic.Dictionary<WMISDPart, string> WMISDStoDisplayNameMapping =
+			new System.Collections.Generic.Dictionary<WMISDPart, string>
+			{
+				{ WMISDPart.WMISDP_ACLNonSD, "Owner" },
+				{ WMISDPart.WMISDAccessPermission, "Permissions" },
+				{ WMISDPart.WMISDP_SACL, "Auditing" }
+			};
+
 		public const string DUMP_FILE_EXT = ".sccr";
 
 		public const string DUMP_FILE_EXT_FREE = ".sccrf";

@@ -12,10 +12,14 @@ namespace SCMLib
 
         private static uint level = 4;
 
-        public static uint Level
+        /// <summary>
+        /// Kind of a trace message.
+        /// </summary>
+        public enum Level
         {
-            get { return level; }
-            set { level = value; }
+            INFO,
+            Warning,
+            Error
         }
 
         public static void Init(uint traceLevel, int accessErrorLimit)
@@ -33,6 +37,14 @@ namespace SCMLib
         {
             if (level > 0)
                 Trace.TraceInformation(Convert.ToString(ex));
+        }
+
+        public static void TraceFormatInfo(Level kind, string format, params object[] args)
+        {
+            if (kind == Level.INFO)
+                TraceFormatInfo(format, args);
+            else if (level > 0)
+                TraceFormatInfo(kind + ": " + format, args);
         }
 
         public static void TraceFormatInfo(string format, params object[] args)

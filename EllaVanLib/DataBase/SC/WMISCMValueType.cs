@@ -12,12 +12,15 @@ namespace EllaVanLib.DataBase.SC
         DateTime,
         Flags,
 
-        /// <summary>Several values in one property (shown one per line).</summary>
-        MultiValue,
-        srISMultyString = MultiValue,
-        srIsMultyString = MultiValue,
+        /// <summary>A REG_MULTI_SZ style list: the values are compared as sets.</summary>
+        srISMultyString,
 
-        /// <summary>Several values, each of which is compared on its own.</summary>
+        /// <summary>Several values in one property, split by the multi-string separator
+        /// and shown one per line.</summary>
+        srIsMultyString,
+        MultiValue = srIsMultyString,
+
+        /// <summary>Several values split by the extended separator.</summary>
         srIsMultyStringEx,
 
         /// <summary>A security descriptor (access control list) in SDDL form.</summary>

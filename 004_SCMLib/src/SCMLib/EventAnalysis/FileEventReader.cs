@@ -95,7 +95,7 @@ namespace SCMLib.EventAnalysis
             foreach (string line in ar)
             {
                 Dictionary<string, string> dictionary = parser.ParseAdevt(line);
-                if (dictionary["EventType"] == "560")
+                if (dictionary["EID"] == "560")
                 {
                     if (!dictionary.ContainsKey("Logon GUID"))
                     {
@@ -105,14 +105,14 @@ namespace SCMLib.EventAnalysis
                     result = WinLog.W2K3;
                     break;
                 }
-                else if (dictionary["EventType"] == "567")
+                else if (dictionary["EID"] == "567")
                 {
                     result = WinLog.W2K3;
                     break;
                 }
-                if (dictionary["EventType"] != "401")
+                if (dictionary["EID"] != "401")
                 {
-                    if (dictionary["EventType"] == "4670" || dictionary["EventType"] == "4663" || dictionary["EventType"] == "4659")
+                    if (dictionary["EID"] == "4670" || dictionary["EID"] == "4663" || dictionary["EID"] == "4659")
                     {
                         result = WinLog.W2K8;
                         break;

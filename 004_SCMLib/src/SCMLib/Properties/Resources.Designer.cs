@@ -1397,5 +1397,131 @@ namespace SCMLib.Properties {
                 return ResourceManager.GetString("YouCanModifyDelivery", resourceCulture);
             }
         }
+        public static string UserHeader {
+            get {
+                return ResourceManager.GetString("UserHeader", resourceCulture);
+            }
+        }
+        
+        public static string U {
+            get {
+                return ResourceManager.GetString("U", resourceCulture);
+            }
+        }
+        
+        public static string GUP {
+            get {
+                return ResourceManager.GetString("GUP", resourceCulture);
+            }
+        }
+        
+        public static string TargetMemberAdd {
+            get {
+                return ResourceManager.GetString("TargetMemberAdd", resourceCulture);
+            }
+        }
+        
+        public static string ResourceDomainFormat {
+            get {
+                return ResourceManager.GetString("ResourceDomainFormat", resourceCulture);
+            }
+        }
+        
+        public static string DomainUserDelimiter {
+            get {
+                return ResourceManager.GetString("DomainUserDelimiter", resourceCulture);
+            }
+        }
+        
+        public static string Member {
+            get {
+                return ResourceManager.GetString("Member", resourceCulture);
+            }
+        }
+        
+        public static string UserPassword {
+            get {
+                return ResourceManager.GetString("UserPassword", resourceCulture);
+            }
+        }
+        
+        public static string Service_user {
+            get {
+                return ResourceManager.GetString("Service_user", resourceCulture);
+            }
+        }
+        
+        public static string Service_domain {
+            get {
+                return ResourceManager.GetString("Service_domain", resourceCulture);
+            }
+        }
+        
+        public static string Service_start_type {
+            get {
+                return ResourceManager.GetString("Service_start_type", resourceCulture);
+            }
+        }
+        
+        public static string Service_type {
+            get {
+                return ResourceManager.GetString("Service_type", resourceCulture);
+            }
+        }
+        
+        public static string Service_path {
+            get {
+                return ResourceManager.GetString("Service_path", resourceCulture);
+            }
+        }
+        
+        public static string Service_Sep {
+            get {
+                return ResourceManager.GetString("Service_Sep", resourceCulture);
+            }
+        }
+        
+        public static string Start_type {
+            get {
+                return ResourceManager.GetString("Start_type", resourceCulture);
+            }
+        }
+        
+        public static string Prog {
+            get {
+                return ResourceManager.GetString("Prog", resourceCulture);
+            }
+        }
+        
+        public static string MSIarchSubstring {
+            get {
+                return ResourceManager.GetString("MSIarchSubstring", resourceCulture);
+            }
+        }
+        
+        public static string TS {
+            get {
+                return ResourceManager.GetString("TS", resourceCulture);
+            }
+        }
+        
+        public static string ParentTaskFolderName {
+            get {
+                return ResourceManager.GetString("ParentTaskFolderName", resourceCulture);
+            }
+        }
+        
+        public static string JobTaskFileExtension {
+            get {
+                return ResourceManager.GetString("JobTaskFileExtension", resourceCulture);
+            }
+        }
+        
+        public static string RegDetailsEntryHeaderValueChange {
+            get {
+                return ResourceManager.GetString("RegDetailsEntryHeaderValueChange", resourceCulture);
+            }
+        }
+        
     }
 }

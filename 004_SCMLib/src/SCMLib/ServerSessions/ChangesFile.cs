@@ -11,6 +11,17 @@ namespace SCMLib.ServerSessions
         public const int V1 = 1;
         public const int V2 = 2;
 
+        /// <summary>
+        /// Kinds of changes file (the values of FileType): the changes binary-serialized one
+        /// after another (RAW, RAW_1), or in one entry of a zip archive (ZIP).
+        /// </summary>
+        public enum EType
+        {
+            RAW = V0,
+            RAW_1 = V1,
+            ZIP = V2
+        }
+
         private string fileName;
 
         private int fileType = V2;

@@ -6,6 +6,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.ComputerState
     [Serializable]
     internal sealed class AnalyzedEvent : AnalyzedEventBase<SystemStartStopEvent>
     {
+        public AnalyzedEvent(SystemStartStopEvent ee) : base(ee)
+        {
+        }
+
         protected override void AnalyzeEvent()
         {
 

@@ -10,6 +10,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.LUG
     [Serializable]
     internal sealed class AnalyzedEvent : AnalyzedEventBase<AccountEventParserBase>
     {
+        public AnalyzedEvent(AccountEventParserBase ee) : base(ee)
+        {
+        }
+
         private string objectPath;
         protected override void AnalyzeEvent()
         {

@@ -8,6 +8,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.MsiInstaller
     [Serializable]
     internal sealed class AnalyzedEvent : AnalyzedEventBase<MsiInstallerEvent>
     {
+        public AnalyzedEvent(MsiInstallerEvent ee) : base(ee)
+        {
+        }
+
         protected string programName = null;
         protected override void AnalyzeEvent()
         {

@@ -10,6 +10,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.Registry
     [Serializable]
     public class AnalyzedRegistryEvent : AnalyzedEventBase<RegistryEvent>
     {
+        public AnalyzedRegistryEvent(RegistryEvent ee) : base(ee)
+        {
+        }
+
         private static Dictionary<string, string> registryPrefixes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         static AnalyzedRegistryEvent()
         {

@@ -7,6 +7,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.ScheduledTasks
     [Serializable]
     internal sealed class AnalyzedTaskEvent : AnalyzedEventBase<ScheduledTaskEvent>
     {
+        public AnalyzedTaskEvent(ScheduledTaskEvent ee) : base(ee)
+        {
+        }
+
         protected string taskName = null;
         protected override void AnalyzeEvent()
         {

@@ -9,6 +9,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.ScheduledTasks
     [Serializable]
     public class AnalyzedW2k3TaskEvent:AnalyzedEventBase<FileEvent>
     {
+        public AnalyzedW2k3TaskEvent(FileEvent ee) : base(ee)
+        {
+        }
+
         protected string taskName = null;
         
         protected override void AnalyzeEvent()

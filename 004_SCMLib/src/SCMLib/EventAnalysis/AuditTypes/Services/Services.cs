@@ -221,6 +221,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.Services
         [Serializable]
         private sealed partial class AnalyzedEvent : AnalyzedEventBase<EventLineParser>
         {
+            public AnalyzedEvent(EventLineParser ee) : base(ee)
+            {
+            }
+
             protected override void AnalyzeEvent()
             {
                 ObjectTypeValue = Resources.Service_type;

@@ -3,6 +3,11 @@ using System.Linq;
 
 internal sealed class WmiSecureQuery : WmiClassListProvider
 {
+    public WmiSecureQuery(SCMLib.ServerAnalysis.ServerData serverData, SCMLib.DataCollecting.ErrorHandler errorHandler, SCMLib.DataCollecting.IOmitStore omitStore)
+        : base(serverData, errorHandler, "Win32_Share", omitStore, string.Empty)
+    {
+    }
+
     public override void Init()
     {
         base.Init();

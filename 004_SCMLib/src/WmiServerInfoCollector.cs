@@ -8,6 +8,11 @@ using SCMLib.DataCollecting;
 
 sealed class WmiServerInfoCollector : ServerInfoProvider
 {
+    public WmiServerInfoCollector(SCMLib.ServerAnalysis.ServerData serverData, ErrorHandler errorHandler, IOmitStore omitStore)
+        : base(serverData, errorHandler, omitStore)
+    {
+    }
+
     public override void Init()
     {
     }

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using SCMLib.DataCollecting;
 using SCMLib.Win32Api;
 using LocalPolicyEditor;
+using static EllaVanLib.Audit.Policy;
 using EllaVanLib;
 using SCMLib;
 using SCMLib.AuditConfigurator;
@@ -30,8 +31,8 @@ using SCMLib.AuditConfigurator;
     public override string GeneratePolicyName(AuditState auditState)
     {
       AuditEventOption auditEvent = auditState.State;
-      string subCategoryName = AuditCategoryLookup.GetSubcategoryNameBySubcategory(auditState.Category);
-      string categoryName = AuditCategoryLookup.GetCategoryNameByCategory(AuditCategoryLookup.GetCategoryBySubcategory(auditState.Category));
+      string subCategoryName = auditPolicyList.GetSubcategoryNameBySubcategory(auditState.Category);
+      string categoryName = auditPolicyList.GetCategoryNameByCategory(auditPolicyList.GetCategoryBySubcategory(auditState.Category));
       return string.Format("({0})/({1}) / {2}", categoryName, subCategoryName, auditEvent);
     }
 
@@ -53,7 +54,7 @@ using SCMLib.AuditConfigurator;
 
     private bool IsSettingApplied(AUDIT_POLICY_INFORMATION pi, AuditEventOption policyFlag)
     {
-      return ((pi.AuditingInformation & policyFlag) != 0);
+      return ((pi.AuditingInformation & policyFlag) == policyFlag);
     }
 
     /// <summary>

@@ -13,6 +13,14 @@ namespace SCMLib.EventCollecting { }
 namespace SCMLib.AuditConfigurator { }
 namespace SCMLib.Exceptions { }
 namespace SCMLib.Win32Api { }
+namespace SCMLib.Common_Files { }
+namespace SCMLib.PermissionsProcessing { }
 namespace SCMLib.ConfigVersion.AuditErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.ReportErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.DatabaseErrorVersion.Version0 { }
+namespace SCMLib.Common { }
+namespace SCMLib.Licensing { }
+namespace SCMLib.SCMService { }
+namespace SCMLib.TaskInfo.Version3 { }
+namespace SCMLib.EventAnalysis.Impl { }
+namespace EllaVanLib.Configuration.NWScheduler { }

@@ -3,6 +3,7 @@ namespace SCMLib.AuditConfigurator
 	using Microsoft.Win32;
 	using System;
 	using System.Data;
+	using System.Collections.Generic;
     using SCMLib.DataCollecting;
 
     public class EventLogSettingsConfigurator

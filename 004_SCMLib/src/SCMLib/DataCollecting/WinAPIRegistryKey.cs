@@ -77,6 +77,17 @@ namespace SCMLib.DataCollecting
                 getkeyprop();
         }
 
+        /// <summary>
+        /// Opens the hive of this computer (its predefined key handle).
+        /// </summary>
+        public WinAPIRegistryKey(RegistryHive registryHive, bool useBackupRestorePrivelege)
+            : this(new IntPtr((int)registryHive), DefREGSAM, useBackupRestorePrivelege)
+        {
+            SetPlatformInstance(PlatformInfo.GetComputerPlatforom(null));
+            SetHive(registryHive);
+            SetPrefixName(registryHive);
+        }
+
         public override string ToString()
         {
             return this.Path;

@@ -35,6 +35,8 @@ namespace Security.Tests.SessionInterfaces
             Assert.StartsWith("This product is not licensed.", Shared_Methods.GetUnlicensedString(LicenseType.UnLicensed, eSessionProvider.espSCM));
             Assert.Contains("trial license of FS", Shared_Methods.GetUnlicensedString(LicenseType.Free, eSessionProvider.espFSCR));
             Assert.Equal("The license of this product has been disabled.", Shared_Methods.GetUnlicensedString(LicenseType.Canceled, eSessionProvider.espSCM));
+            // The old-generation notice is given without the link captions.
+            Assert.DoesNotContain("comparison chart", Shared_Methods.GetUnlicensedString(LicenseType.OldGeneration, eSessionProvider.espFSCR));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace SCMLib.EventAnalysis.Streams
 
 		public void Init() {
 			if (!inited) {
-				fStream = new FileStream(fileName, FileMode.OpenOrCreate);
+				fStream = new FileStream(fileName, FileMode.Create);
 				zStream = new ZipOutputStream(fStream);
                 zStream.UseZip64 = UseZip64.Off;
                 
@@ -100,6 +100,7 @@ namespace SCMLib.EventAnalysis.Streams
 
 		public void Reset() {
 			Close();
+			inited = false;
 			Init();
 		}
 
@@ -122,7 +123,7 @@ namespace SCMLib.EventAnalysis.Streams
 
 		public void Init() {
 			if (!inited) {
-				fStream = new FileStream(fileName, FileMode.OpenOrCreate);
+				fStream = new FileStream(fileName, FileMode.Create);
 				zStream = new ZipOutputStream(fStream);
                 zStream.UseZip64 = UseZip64.Off;
                 
@@ -199,6 +200,7 @@ namespace SCMLib.EventAnalysis.Streams
 
 		public void Reset() {
 			Close();
+			inited = false;
 			Init();
 		}
 
@@ -341,6 +343,7 @@ namespace SCMLib.EventAnalysis.Streams
         public void Reset() {
             CloseReading();
 
+            fileIndex = -1;
             inited = false;
         }
 

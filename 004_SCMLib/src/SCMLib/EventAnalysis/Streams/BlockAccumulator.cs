@@ -27,7 +27,7 @@ namespace SCMLib.EventAnalysis.Streams
 
 		public void Init() {
 			if (!inited) {
-				fStream = new FileStream(fileName, FileMode.OpenOrCreate);
+				fStream = new FileStream(fileName, FileMode.Create);
 				zStream = new ZipOutputStream(fStream);
                 zStream.UseZip64 = UseZip64.Off;
 						
@@ -105,6 +105,7 @@ namespace SCMLib.EventAnalysis.Streams
 
 		public void Reset() {
 			Close();
+			inited = false;
 			Init();
 		}
 

@@ -47,18 +47,26 @@ namespace Security.Tests.AuditConfiguration
             File.WriteAllLines(store, new[] { "AuditCategoryPolicyChange=Failure" });
             LegacyAuditPolicyAutoConfigurator lpc = new LegacyAuditPolicyAutoConfigurator();
             List<AuditState> wanted = new List<AuditState> { Wanted("Process Tracking", AuditEventOption.SuccessAudit), Wanted("Logon Events", AuditEventOption.SuccessAudit) };
-            List<SCMLib.ServerSessions.Error> errors = new List<SCMLib.ServerSessions.Error>();
+            List<LogInfo> logs = new List<LogInfo> { new LogInfo { LogName = "Security", LogType = LogType.Classic, Size = 0 } };
 
-            List<string> missing = Check(lpc, wanted, errors);
+            List<string> missing = Check(lpc, wanted, new List<SCMLib.ServerSessions.Error>());
             Assert.Equal(2, missing.Count);
             Assert.Contains("'Process Tracking'", missing[0]);
             Assert.Contains("'Logon Events'", missing[1]);
 
-            lpc.CheckLocalPolicy(wanted, new LocalPolicyWriter(lpc, "localhost", errors));
+            List<SCMLib.ServerSessions.Error> errors = new List<SCMLib.ServerSessions.Error>();
+            bool ok = new AuditPolicyAutoConfigurator(null, wanted, logs).DoAutoConfiguration(false, false, errors);
 
-            Assert.Empty(Check(lpc, wanted, errors));
-            Assert.Empty(errors);
+            List<SCMLib.ServerSessions.Error> recheckErrors = new List<SCMLib.ServerSessions.Error>();
+            Assert.Empty(Check(lpc, wanted, recheckErrors));
+            Assert.Empty(recheckErrors);
             Assert.Equal(3, File.ReadAllLines(store).Length);
+            // The log settings sit in the Windows registry (advapi32), which this host lacks: each
+            // check of size and retention, while configuring and in the final check, is reported
+            // and the run still finishes.
+            Assert.False(ok);
+            Assert.Equal(4, errors.Count);
+            Assert.All(errors, e => Assert.StartsWith("Event log Security:", e.Text));
         }
 
         [Fact]

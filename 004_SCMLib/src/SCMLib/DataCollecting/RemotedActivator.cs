@@ -10,6 +10,10 @@ namespace SCMLib.DataCollecting {
         Process remoteHost;
         RemoteActivator activator;
 
+        public RemotedActivator() {
+            this.StartRemoteHost ();
+        }
+
         private void StartRemoteHost() {
             Process[] processesByName = Process.GetProcessesByName ( "remotinghost" );
             this.remoteHost = (Process) null;

@@ -3,7 +3,7 @@ namespace EllaVanLib
     /// <summary>
     /// The SMTP server a product mails its reports through.
     /// </summary>
-    public interface ISMTPSettings
+    public interface ISMTPSettings : SmtpServer
     {
         string SmtpServer { get; set; }
         int SmtpPort { get; set; }

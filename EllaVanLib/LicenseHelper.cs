@@ -27,6 +27,42 @@ namespace EllaVanLib
         /// </summary>
         public bool IsLicensed { get; private set; }
 
+        /// <summary>
+        /// True while the product runs without a valid licence, as an evaluation.
+        /// </summary>
+        public bool IsEval()
+        {
+            return !IsLicensed;
+        }
+
+        /// <summary>
+        /// When the support of the installed licence ends, the lines joined by the separator;
+        /// empty when no licence is installed.
+        /// </summary>
+        public string GenSupportExpireInfo(string separator)
+        {
+            if (!IsLicensed)
+                return string.Empty;
+            return productName + ": support is included with the installed licence." + separator;
+        }
+
+        /// <summary>
+        /// Days left of the licence; none without a valid licence.
+        /// </summary>
+        public int GetDaysLicenseLeft()
+        {
+            return IsLicensed ? int.MaxValue : 0;
+        }
+
+        /// <summary>
+        /// The text telling that the licence was issued for an older build than the one running.
+        /// </summary>
+        public static string GetOldLicenseGenerationText(bool forMail, string productName)
+        {
+            string text = string.Format("The licence of {0} was issued for an older version and does not cover this build.", productName);
+            return forMail ? "<P>" + System.Web.HttpUtility.HtmlEncode(text) + "</P>" : text;
+        }
+
         public bool CheckLicense()
         {
             IsLicensed = AD_Utils.IsFullVersion(productCode);

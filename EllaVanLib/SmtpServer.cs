@@ -1,10 +1,11 @@
 namespace EllaVanLib
 {
     /// <summary>
-    /// The SMTP server a subscription mailer sends through (sessioninterfaces.ISubscriptionMailer);
-    /// no caller reads any of its settings yet.
+    /// The SMTP server a subscription mailer sends through (sessioninterfaces.ISubscriptionMailer).
+    /// ISMTPSettings extends it with the settings, so a product's mail settings serve as the
+    /// server (a member cannot share the interface's name, so the settings live there).
     /// </summary>
-    public class SmtpServer
+    public interface SmtpServer
     {
     }
 }

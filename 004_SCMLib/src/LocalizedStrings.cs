@@ -32,6 +32,11 @@ internal sealed class LocalizedStrings
         return "afr";
     }
 
+    internal static string ahj()
+    {
+        return "ahj";
+    }
+
     internal static string ErrorsFileName()
     {
         return GetResourceManager().GetString(StringTable.Get(1787420602), resourceCulture);

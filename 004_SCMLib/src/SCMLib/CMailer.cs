@@ -14,12 +14,12 @@ namespace SCMLib
     /// </summary>
     public class CMailer
     {
-        private CTaskInfo m_ti;
+        private SCMLib.TaskInfo.Version2.CTaskInfo m_ti;
         private List<string> m_Attachments = new List<string>();
         private string m_HTMLReport;
         private SslPolicyErrors m_sslError;
 
-        public CMailer( CTaskInfo ti, string report )
+        public CMailer( SCMLib.TaskInfo.Version2.CTaskInfo ti, string report )
         {
             m_ti = ti;
             m_HTMLReport = report;
@@ -100,9 +100,10 @@ namespace SCMLib
             return true;
         }
 
-        private void SendMail( CTaskInfo ti, MailMessage message )
+        private void SendMail( SCMLib.TaskInfo.Version2.CTaskInfo ti, MailMessage message )
         {
             SmtpClient sc = new SmtpClient();
+            System.Net.Security.RemoteCertificateValidationCallback previousCallback = System.Net.ServicePointManager.ServerCertificateValidationCallback;
 
             if( !string.IsNullOrEmpty( ti.SmtpServer ) )
             {
@@ -178,8 +179,8 @@ namespace SCMLib
                             sw.WriteLine( string.Format( Properties.Resources.SMTP_SSL_CERT_ERROR, sc.Host ) );
                             sw.Close();
                             Attachment ma = new Attachment( tmpFile );
-                            message.Attachments.Clear();
-                            message.Attachments.Add( ma );
+                            message.Attachments.RemoveAt( 0 );
+                            message.Attachments.Insert( 0, ma );
                         }
                         else
                         {
@@ -199,6 +200,7 @@ namespace SCMLib
             }
             finally
             {
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = previousCallback;
                 message.Dispose();
             }
         }
@@ -225,7 +227,7 @@ namespace SCMLib
             return true;
         }
 
-        private void SendMailSSLSystemWeb( CTaskInfo ti, MailMessage message )
+        private void SendMailSSLSystemWeb( SCMLib.TaskInfo.Version2.CTaskInfo ti, MailMessage message )
         {
             Tracer.TraceFormatInfo( "Start new send mail SSL", new object[0] );
             System.Web.Mail.MailMessage msg = new System.Web.Mail.MailMessage();

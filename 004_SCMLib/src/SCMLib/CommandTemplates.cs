@@ -33,5 +33,28 @@ namespace SCMLib
         public static string SystemEventFilterGeneral() { return "<Select>*[System[(EventID=41 or EventID=1074 or EventID=6005 or EventID=6006 or EventID=6008 or EventID=6009)]]</Select>"; }
 
         public static string AppLogEventFilterGeneral() { return "<Select>*</Select>"; }
+
+        // HTML pieces of the reports. The header is also used as a format string, so it holds no braces.
+        public static string GetHtmlHeader() { return "<HTML><HEAD><META http-equiv='Content-Type' content='text/html; charset=utf-8'><TITLE>Change report</TITLE></HEAD>" + System.Environment.NewLine; }
+
+        public static string GetViewerBodyStart() { return "<BODY class='viewer'>" + System.Environment.NewLine; }
+
+        public static string GetEmailBodyStart() { return "<BODY class='email'>" + System.Environment.NewLine; }
+
+        public static string GetBodyEnd() { return "</BODY>" + System.Environment.NewLine; }
+
+        public static string GetHtmlEnd() { return "</HTML>" + System.Environment.NewLine; }
+
+        // Filter of the dialog that saves a report.
+        public static string GenerateExportFilter() { return "HTML files (*.html;*.htm)|*.html;*.htm|All files (*.*)|*.*"; }
+
+        // Pieces of the notification mails: the head and body start, the product line, the copyright line, the end.
+        public static string STR_MAIL_BODY_HEADER() { return GetHtmlHeader() + GetEmailBodyStart(); }
+
+        public static string STR_MAIL_BODY_PRODUCTHEADER() { return "<P><B>" + System.Web.HttpUtility.HtmlEncode(EllaVanLib.About.title) + " " + System.Web.HttpUtility.HtmlEncode(EllaVanLib.About.version) + "</B></P>" + System.Environment.NewLine; }
+
+        public static string STR_MAIL_BODY_COPYRIGHT() { return "<P>" + System.Web.HttpUtility.HtmlEncode(EllaVanLib.About.copyright) + "</P>" + System.Environment.NewLine; }
+
+        public static string STR_MAIL_BODY_FOOTER() { return GetBodyEnd() + GetHtmlEnd(); }
     }
 }

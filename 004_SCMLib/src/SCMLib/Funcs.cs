@@ -47,6 +47,11 @@ namespace SCMLib
 		}
 
 		/// <summary>
+		/// Folder of a server's session folder where reports put their temporary comparisons.
+		/// </summary>
+		public const string ReportExpanders = "ReportExpanders";
+
+		/// <summary>
 		/// Get the local server name.
 		/// </summary>
 		/// <returns></returns>

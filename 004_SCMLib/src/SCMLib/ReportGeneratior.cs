@@ -27,7 +27,7 @@ namespace SCMLib
 
 
         private readonly string directoryToAddReportExpanders;
-        private CTaskInfo taskInfo;
+        private SCMLib.TaskInfo.Version2.CTaskInfo taskInfo;
         private readonly string outputFilePath;
         private readonly string workingDirPath;
         private readonly string serverName;
@@ -44,7 +44,7 @@ namespace SCMLib
 
 		// Инициализация контекста запуска
 	
-        public ReportGenerator(string serverName, List<ServerSession> sessionList, string sessionDir, string outputFile, CTaskInfo taskInfo)
+        public ReportGenerator(string serverName, List<ServerSession> sessionList, string sessionDir, string outputFile, SCMLib.TaskInfo.Version2.CTaskInfo taskInfo)
         {
             this.serverName = serverName;
             this.sessionList = sessionList;
@@ -263,7 +263,7 @@ namespace SCMLib
 		private bool cancelled = false;
 		private ProgressBarF progressBar = new ProgressBarF();
 
-        public ReportGeneratorWithProgressBar(string serverName, List<ServerSession> sessionList, string sessionDir, string outputFile, CTaskInfo taskInfo)
+        public ReportGeneratorWithProgressBar(string serverName, List<ServerSession> sessionList, string sessionDir, string outputFile, SCMLib.TaskInfo.Version2.CTaskInfo taskInfo)
             : base(serverName, sessionList, sessionDir, outputFile,taskInfo)
 		{
 		}

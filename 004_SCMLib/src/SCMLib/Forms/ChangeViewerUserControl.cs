@@ -29,14 +29,19 @@ namespace SCMLib.Forms
     {
         ServerSessionKeeper cms;
         
-        CTaskInfo ti;
+        SCMLib.TaskInfo.Version2.CTaskInfo ti;
+
+        public ChangeViewerUserControl()
+        {
+            InitializeComponent();
+        }
 
         /// <summary>
         /// Инициализация основных данных
         /// </summary>
         /// <param name="taskInfo">информация о задаче</param>
         /// <returns>false в случае ошибки</returns>
-        public bool InitializeData(CTaskInfo taskInfo)
+        public bool InitializeData(SCMLib.TaskInfo.Version2.CTaskInfo taskInfo)
         {
             ti = taskInfo;
             cms= new ServerSessionKeeper(taskInfo.strLocalSavePath, Globals.Edition);

@@ -18,6 +18,11 @@ namespace SCMLib.Forms
 
 		public static bool flagDisableFreeCb;
 
+		public ServerConfigSettingsUserControl()
+		{
+			this.InitializeComponent();
+		}
+
 		public event CheckBoxStateChanged CheckBoxStateChangedEvent
 		{
 			add
@@ -168,7 +173,7 @@ namespace SCMLib.Forms
 			this.cbRegistryStartupAutorun.Checked = false;
 			this.cbRegistryUSBDevices.Checked = false;
 			this.cbRegistryWindowsFirewall.Checked = false;
-			mFreeVersionDisableControls();
+			mFreeVersionDisableControls?.Invoke();
 		}
 
 		public void SaveCheckBoxState(Configuration configuration)
@@ -205,12 +210,12 @@ namespace SCMLib.Forms
 
 		private void cbGeneral_CheckedChanged(object sender, EventArgs e)
 		{
-			this.mCheckBoxStateChanged();
+			this.mCheckBoxStateChanged?.Invoke();
 		}
 
 		private void cbServices_CheckedChanged(object sender, EventArgs e)
 		{
-			this.mCheckBoxStateChanged();
+			this.mCheckBoxStateChanged?.Invoke();
 		}
 
 		private void cbLocalUserGroups_CheckedChanged(object sender, EventArgs e)
@@ -222,7 +227,7 @@ namespace SCMLib.Forms
 					this.ShowFeatureNotAvailable();
 				}
 			}
-			this.mCheckBoxStateChanged();
+			this.mCheckBoxStateChanged?.Invoke();
 		}
 
 		private void cbDNSConfiguration_CheckedChanged(object sender, EventArgs e)
@@ -234,7 +239,7 @@ namespace SCMLib.Forms
 					this.ShowFeatureNotAvailable();
 				}
 			}
-			this.mCheckBoxStateChanged();
+			this.mCheckBoxStateChanged?.Invoke();
 		}
 
 		private void cbDNSResources_CheckedChanged(object sender, EventArgs e)
@@ -246,7 +251,7 @@ namespace SCMLib.Forms
 					this.ShowFeatureNotAvailable();
 				}
 			}
-			this.mCheckBoxStateChanged();
+			this.mCheckBoxStateChanged?.Invoke();
 		}
 
 		private void ShowFeatureNotAvailable()
@@ -273,7 +278,7 @@ namespace SCMLib.Forms
 			{
 				this.ShowFeatureNotAvailable();
 			}
-			this.mCheckBoxStateChanged();
+			this.mCheckBoxStateChanged?.Invoke();
 		}
 
 		private bool isOneRegistryChecked()
@@ -349,7 +354,7 @@ namespace SCMLib.Forms
 			this.cbScheduledTasks.UseVisualStyleBackColor = true;
 			this.cbScheduledTasks.CheckedChanged += delegate(object sender, EventArgs e)
 			{
-				this.mCheckBoxStateChanged();
+				this.mCheckBoxStateChanged?.Invoke();
 			};
 			this.cbHardware.AutoSize = true;
 			this.cbHardware.Font = new System.Drawing.Font("Segoe UI", 9f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 204);
@@ -361,7 +366,7 @@ namespace SCMLib.Forms
 			this.cbHardware.UseVisualStyleBackColor = true;
 			this.cbHardware.CheckedChanged += delegate(object sender, EventArgs e)
 			{
-				this.mCheckBoxStateChanged();
+				this.mCheckBoxStateChanged?.Invoke();
 			};
 			this.cbServices.AutoSize = true;
 			this.cbServices.Font = new System.Drawing.Font("Segoe UI", 9f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 204);
@@ -382,7 +387,7 @@ namespace SCMLib.Forms
 			this.cbSoftware.UseVisualStyleBackColor = true;
 			this.cbSoftware.CheckedChanged += delegate(object sender, EventArgs e)
 			{
-				this.mCheckBoxStateChanged();
+				this.mCheckBoxStateChanged?.Invoke();
 			};
 			this.cbGeneral.AutoSize = true;
 			this.cbGeneral.Font = new System.Drawing.Font("Segoe UI", 9f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 204);

@@ -9,10 +9,10 @@ namespace SCMLib.Impl
 {
     public class MailHelper
     {
-        CTaskInfo csl;
+        SCMLib.TaskInfo.Version2.CTaskInfo csl;
 
         // Helpers
-        public MailHelper(CTaskInfo taskInfo)
+        public MailHelper(SCMLib.TaskInfo.Version2.CTaskInfo taskInfo)
         {
             this.csl = taskInfo;
         }

@@ -1523,5 +1523,52 @@ namespace SCMLib.Properties {
             }
         }
         
+            public static string STR_LOG_ERR_REPORT_GENERATING {
+            get {
+                return ResourceManager.GetString("STR_LOG_ERR_REPORT_GENERATING", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERR {
+            get {
+                return ResourceManager.GetString("STR_ERR", resourceCulture);
+            }
+        }
+        
+        public static string STR_SESSION_CHANGE_FILE_LOADING_FAILED {
+            get {
+                return ResourceManager.GetString("STR_SESSION_CHANGE_FILE_LOADING_FAILED", resourceCulture);
+            }
+        }
+        
+        public static string STR_SESSIONS_COMPARISON_FAILED {
+            get {
+                return ResourceManager.GetString("STR_SESSIONS_COMPARISON_FAILED", resourceCulture);
+            }
+        }
+        
+        public static string STR_TEMP_DIR_FAILED_TO_DELETE {
+            get {
+                return ResourceManager.GetString("STR_TEMP_DIR_FAILED_TO_DELETE", resourceCulture);
+            }
+        }
+        
+        public static string STR_SESSIONS_COMPARED_SUCCESS {
+            get {
+                return ResourceManager.GetString("STR_SESSIONS_COMPARED_SUCCESS", resourceCulture);
+            }
+        }
+        
+        public static string NoReportFile {
+            get {
+                return ResourceManager.GetString("NoReportFile", resourceCulture);
+            }
+        }
+        
+        public static string STR_FILE_CANNOT_BE_READ {
+            get {
+                return ResourceManager.GetString("STR_FILE_CANNOT_BE_READ", resourceCulture);
+            }
+        }
     }
 }

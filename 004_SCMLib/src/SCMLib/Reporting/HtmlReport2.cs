@@ -432,6 +432,9 @@ namespace SCMLib.Reporting
             sb.Append("<THEAD DISPLAY: table - header - group> ");
             sb.Append("<TR BGCOLOR='#176394' class='reportheader'>");
             sb.Append("<TH BGCOLOR='#02385E' class='col_left' WIDTH='120'>Type</TH>");
+            sb.Append("<TH WIDTH='120'>Changed By</TH>");
+            sb.Append("<TH WIDTH='120'>When</TH>");
+            sb.Append("<TH WIDTH='100'>Server</TH>");
             sb.Append("<TH WIDTH='100'>Object</TH>");
             sb.Append("<TH WIDTH='500'>Object Path</TH>");
             sb.Append("<TH BGCOLOR='#02385E' class='col_right' WIDTH='500'>Change Details</TH>");

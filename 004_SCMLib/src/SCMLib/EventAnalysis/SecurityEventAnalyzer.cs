@@ -50,7 +50,7 @@ namespace SCMLib.EventAnalysis
 
                         EventLogChangeProcessor logProcessor = new EventLogChangeProcessor(sessionDir);
                         List<EventLogFile> combinedLogList = new List<EventLogFile>();
-                        combinedLogList.AddRange(GetLogsByName(session.EventLogs, "LOG_NAME"));
+                        combinedLogList.AddRange(GetLogsByName(session.EventLogs, "Microsoft-Windows-TaskScheduler/Analytic"));
                         combinedLogList.AddRange(GetLogsByName(session.EventLogs, "Security"));
                         try
                         {

@@ -1,0 +1,2 @@
+// The library's tests reach its internal classes (the root parsers and analysers).
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Security.Tests")]

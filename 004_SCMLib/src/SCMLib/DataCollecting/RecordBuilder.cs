@@ -31,6 +31,11 @@ namespace SCMLib.DataCollecting
             _nameSpace = groups[2].Value;
         }
 
+        public RecordBuilder(string computer, string nameSpace, string className)
+            : this(computer, nameSpace, className, false)
+        {
+        }
+
         public RecordBuilder(string computer, string nameSpace, string className, bool isFailed)
         {
             _computerName = computer;

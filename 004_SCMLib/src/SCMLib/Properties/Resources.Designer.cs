@@ -1380,6 +1380,12 @@ namespace SCMLib.Properties {
             }
         }
         
+        public static string WindowsTask {
+            get {
+                return ResourceManager.GetString("WindowsTask", resourceCulture);
+            }
+        }
+        
         public static string WrongEventLogSettings {
             get {
                 return ResourceManager.GetString("WrongEventLogSettings", resourceCulture);

@@ -1,0 +1,18 @@
+namespace EllaVan.Win32.TaskScheduler
+{
+    /// <summary>
+    /// A scheduled-task action of its kind (see <see cref="Action"/>): unbound until a definition
+    /// takes it, or wrapping the native action.
+    /// </summary>
+    public sealed class ExecAction : Action
+    {
+        public ExecAction()
+        {
+        }
+
+        internal ExecAction(V2Interop.IExecAction action)
+        {
+            nativeAction = action;
+        }
+    }
+}

@@ -2,6 +2,7 @@ using System;
 using CollectEngineLib;
 using EventCollectorLib;
 using static EllaVanLib.Audit.Policy;
+using EllaVanLib.Audit;
 using SCMLib.AuditConfigurator;
 using SCMLib.ServerAnalysis;
 using SCMLib.TaskInfo.Version2;

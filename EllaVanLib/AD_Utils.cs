@@ -77,7 +77,8 @@ namespace EllaVanLib
             }
         }
 
-        private static readonly string[] EscapedChars = { "%", "\"", "'", "&", "#", "~", ";", "=", "*", "\\" };
+        // "=" stays as it is: object paths in snapshots keep their key=value pairs readable (WMIDump.Node splits on it).
+        private static readonly string[] EscapedChars = { "%", "\"", "'", "&", "#", "~", ";", "*", "\\" };
 
         /// <summary>
         /// Encodes quotes, ampersand, the dump delimiters and the slash as %XX.

@@ -11,17 +11,24 @@ namespace Security.Tests.AuditConfiguration
     public class AuditCategoryAndDnsTests
     {
         [Fact]
-        public void CategoryNamesTheCollectorAsksForResolveAndSubcategoriesMapToTheirCategory()
+        public void RecommendedLegacyPolicyAsksProcessTrackingAndLogonEventsButNoLogonEventsOnADomainController()
         {
             AuditPolicyList apl = new AuditPolicyList();
-            foreach (string name in new[] { "Process Tracking", "Logon Events" })
-            {
-                Guid category = apl.GetCategoryByCategoryName(name);
-                Assert.True(apl.IsCategory(category));
-                Assert.Equal(name, apl.GetCategoryNameByCategory(category));
-            }
+            AuditCategoryMap member = SecurityLogCollector.GenerateLegacyPolicyList(false);
+            Assert.Equal(new[] { "Process Tracking", "Logon Events" }, member.Map.ConvertAll(a => apl.GetCategoryNameByCategory(a.Category)).ToArray());
+            Assert.All(member.Map, a => Assert.Equal(EllaVanLib.Audit.Policy.AuditEventOption.Success, a.State));
+
+            AuditCategoryMap dc = SecurityLogCollector.GenerateLegacyPolicyList(true);
+            Assert.Equal("Process Tracking", apl.GetCategoryNameByCategory(Assert.Single(dc.Map).Category));
+        }
+
+        [Fact]
+        public void SubcategoriesMapToTheirCategory()
+        {
+            AuditPolicyList apl = new AuditPolicyList();
             Guid sub = apl.GetSubcategoryByIndex(AuditPolVersion.Nt60, 0);
             Assert.False(apl.IsCategory(sub));
+            Assert.True(apl.IsCategory(apl.GetCategoryBySubcategory(sub)));
             Assert.Equal(apl.GetCategoryByIndex(0), apl.GetCategoryBySubcategory(sub));
         }
 

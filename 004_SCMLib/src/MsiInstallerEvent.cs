@@ -2,7 +2,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// An installer event of the Application log: a product installed (11707) or removed (11724).
-/// The user comes from the event's user field; the product from its first insertion string.
+/// The user comes from the event's user field; the product from its first insertion string
+/// (STR0, as the collector writes it).
 /// </summary>
 internal sealed class MsiInstallerEvent : EventFieldParser
 {
@@ -13,7 +14,7 @@ internal sealed class MsiInstallerEvent : EventFieldParser
 
     protected override void SetKeys()
     {
-        objectKey = StringTable.axq(1787414700);
+        objectKey = "STR0";
     }
 
     public string GetProductName()

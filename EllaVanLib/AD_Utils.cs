@@ -88,6 +88,14 @@ namespace EllaVanLib
             return EscapeString(str, true);
         }
 
+        /// <summary>
+        /// Encodes a part (named by context: a DN component, a name) of an object path, slash included.
+        /// </summary>
+        public static string EscapeString(string str, string context)
+        {
+            return EscapeString(str, true);
+        }
+
         public static string EscapeString(string str, bool escapeSlash)
         {
             if (str == null)

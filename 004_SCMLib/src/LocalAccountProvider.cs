@@ -5,7 +5,7 @@ using System.Security.Principal;
 using EllaVanLib.DataBase.FS;
 
 using SCMLib.DataCollecting;
-using SCMLib.DataCollecting.WMISnapShot;
+using static SCMLib.DataCollecting.WMISnapShot;
 using SCMLib.Properties;
 using SCMLib.ServerAnalysis;
 

@@ -12,7 +12,7 @@ using SCMLib.Common_Files;
 using SCMLib.DataCollecting;
 using SCMLib.Properties;
 
-abstract class RegistryKeyInfo : Win32_Class
+abstract partial class RegistryKeyInfo : Win32_Class
 {
     private ServerData _server;
     private EllaVanLib.HashSet<string> residualRegistryKeys;

@@ -15,6 +15,7 @@ namespace SCMLib.Exceptions { }
 namespace SCMLib.Win32Api { }
 namespace SCMLib.Common_Files { }
 namespace SCMLib.PermissionsProcessing { }
+namespace WinAPIWrapper { }
 namespace SCMLib.ConfigVersion.AuditErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.ReportErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.DatabaseErrorVersion.Version0 { }

@@ -22,6 +22,14 @@ namespace SCMLib
             Error
         }
 
+        /// <summary>
+        /// The level trace output is filtered by.
+        /// </summary>
+        public static uint TraceLevel
+        {
+            get { return level; }
+        }
+
         public static void Init(uint traceLevel, int accessErrorLimit)
         {
             level = traceLevel;

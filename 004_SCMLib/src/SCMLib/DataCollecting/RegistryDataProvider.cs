@@ -167,6 +167,14 @@ namespace SCMLib.DataCollecting
                 result[i] = new Regex(Regex.Escape(rawList[i].Replace("*", asterisk)).Replace(asterisk, ".*").ToUpper());
             return result;
         }
+        private bool IsOmittedKey(string path)
+        {
+            foreach (Regex r in omitList)
+                if (r.IsMatch(path.ToUpper()))
+                    return true;
+            return false;
+        }
+
         public override void Init()
         {
             base.Init();
@@ -248,7 +256,7 @@ namespace SCMLib.DataCollecting
                     RegistrySecurity rs1 = WinAPIRegistryKey.RemoveInheritedACLs(rs);
                     keyRecord.AddProperty("Security", BitConverter.ToString(rs1.GetSecurityDescriptorBinaryForm()).Replace("-", string.Empty));
                     
-                    isMatchedToOmit = IsObjMatchToOmit(keyRecord);
+                    isMatchedToOmit = IsObjMatchToOmit(keyRecord) || IsOmittedKey(currKey.Path);
                 }
                 catch (Exception ex)
                 {

@@ -5,6 +5,7 @@ using System.ServiceProcess;
 using Microsoft.Win32;
 using SCMLib.Properties;
 using WinAPIWrapper;
+using SCMLib.ServerAnalysis;
 
 namespace SCMLib.DataCollecting {
     public abstract class RemoteRegistryCollectorProvider : ServerInfoProvider {
@@ -12,6 +13,10 @@ namespace SCMLib.DataCollecting {
         protected bool isLocal;
         private WinAPIRegistryKey hklm;
         private WinAPIRegistryKey users;
+
+        protected RemoteRegistryCollectorProvider ( ServerData serverData, ErrorHandler errorHandler, IOmitStore omitStore )
+            : base ( serverData, errorHandler, omitStore ) {
+        }
 
         public override void Dispose () {
             this.Dispose ( true );

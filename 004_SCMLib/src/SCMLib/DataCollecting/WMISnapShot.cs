@@ -30,7 +30,7 @@ namespace SCMLib.DataCollecting
         #region Instantiation support
 
         private DataSaver dataSaver;
-        private CTaskInfo taskInfo;
+        private SCMLib.TaskInfo.Version2.CTaskInfo taskInfo;
 
         public class SnapshotOptions
         {
@@ -74,7 +74,7 @@ namespace SCMLib.DataCollecting
         /// <param name="taskInfo">Audit configurtion</param>
         /// <param name="omitList">List of objects to skip during audit</param>
         public WMISnapShot(DataSaver dataSaver, 
-                            CTaskInfo taskInfo,
+                            SCMLib.TaskInfo.Version2.CTaskInfo taskInfo,
                             IEnumerable<String> omitList) 
         {
             this.dataSaver = dataSaver;
@@ -122,7 +122,7 @@ namespace SCMLib.DataCollecting
         {
             #region Class members
             private BaseNode node;
-            private CTaskInfo taskInfo;
+            private SCMLib.TaskInfo.Version2.CTaskInfo taskInfo;
             protected bool dnsSnapshotCollected = false; // Indicates whether DNS WMI data snapshot have been collected by anyone
             protected bool dnsRecordCollected = false // Indicates whether DNS Record (SOA and domain name) have been collected for server
                 ;
@@ -149,7 +149,7 @@ namespace SCMLib.DataCollecting
             #endregion
             #region Constructors on destroyers
             public SnapshotCollector(DataSaver dataSaver, 
-                                CTaskInfo taskInfo,
+                                SCMLib.TaskInfo.Version2.CTaskInfo taskInfo,
                                 IEnumerable<String> omitList,
                                 SnapshotOptions options)
             {

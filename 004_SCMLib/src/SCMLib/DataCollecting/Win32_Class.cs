@@ -29,7 +29,7 @@ namespace SCMLib.DataCollecting
             get { return values[n]; }
         }
 
-        public static explicit operator RecordBuilder(Win32_Class usr)
+        public static implicit operator RecordBuilder(Win32_Class usr)
         {
             RecordBuilder r = new RecordBuilder(usr.ToEscapedString());
 

@@ -11,6 +11,7 @@ namespace SCMLib.DataCollecting
     public class Win32_GroupUser : Win32_Class
     {
         public const string ClassName = "Win32_GroupUser";
+        public const string Class = ClassName;
         private Win32_Group groupComponent;
         private Win32_Account partComponent;
 

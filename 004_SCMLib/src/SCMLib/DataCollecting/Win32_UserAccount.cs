@@ -15,6 +15,7 @@ namespace SCMLib.DataCollecting
     public partial class Win32_UserAccount : Win32_Account
     {
         public const string ClassName = "Win32_UserAccount";
+        public const string Class = ClassName;
 
         public Win32_UserAccount(ServerData server, IADsUser user)
             : base(server, user)
@@ -33,7 +34,7 @@ namespace SCMLib.DataCollecting
                 SetLockout(user.IsAccountLocked);
                 SetPasswordChangeable((accountControl & UserFlags.PasswdCantChange) != UserFlags.PasswdCantChange);
                 SetPasswordExpires((accountControl & UserFlags.PasswdExpiresNever) != UserFlags.PasswdExpiresNever);
-                SetPasswordRequired((accountControl & UserFlags.PasswordExpired) == UserFlags.PasswordExpired);
+                SetPasswordRequired((accountControl & UserFlags.PasswdNotReqd) != UserFlags.PasswdNotReqd);
             }
             finally
             {
@@ -72,7 +73,7 @@ namespace SCMLib.DataCollecting
                     SetLockout((flags & UserFlags.Lockout) == UserFlags.Lockout);
                     SetPasswordChangeable((flags & UserFlags.PasswdCantChange) != UserFlags.PasswdCantChange);
                     SetPasswordExpires((flags & UserFlags.PasswdExpiresNever) != UserFlags.PasswdExpiresNever);
-                    SetPasswordRequired((flags & UserFlags.PasswordExpired) == UserFlags.PasswordExpired);
+                    SetPasswordRequired((flags & UserFlags.PasswdNotReqd) != UserFlags.PasswdNotReqd);
                 }
                 finally
                 {

@@ -1386,6 +1386,54 @@ namespace SCMLib.Properties {
             }
         }
         
+        public static string WMISnapshotSaveOperationStarted {
+            get {
+                return ResourceManager.GetString("WMISnapshotSaveOperationStarted", resourceCulture);
+            }
+        }
+        
+        public static string WMISnapshotSaveOperationFailed {
+            get {
+                return ResourceManager.GetString("WMISnapshotSaveOperationFailed", resourceCulture);
+            }
+        }
+        
+        public static string WMISnapshotSaveOperationFinished {
+            get {
+                return ResourceManager.GetString("WMISnapshotSaveOperationFinished", resourceCulture);
+            }
+        }
+        
+        public static string DNSFailure {
+            get {
+                return ResourceManager.GetString("DNSFailure", resourceCulture);
+            }
+        }
+        
+        public static string CleaningUpOutputFile {
+            get {
+                return ResourceManager.GetString("CleaningUpOutputFile", resourceCulture);
+            }
+        }
+        
+        public static string RemovingDetectedZip {
+            get {
+                return ResourceManager.GetString("RemovingDetectedZip", resourceCulture);
+            }
+        }
+        
+        public static string LocalUsersProvdierError {
+            get {
+                return ResourceManager.GetString("LocalUsersProvdierError", resourceCulture);
+            }
+        }
+        
+        public static string EnumerateGroupMembersProviderError {
+            get {
+                return ResourceManager.GetString("EnumerateGroupMembersProviderError", resourceCulture);
+            }
+        }
+        
         public static string WrongEventLogSettings {
             get {
                 return ResourceManager.GetString("WrongEventLogSettings", resourceCulture);

@@ -8,6 +8,12 @@ namespace SCMLib.ServerAnalysis
     /// </summary>
     public static class AdvApiWrapper
     {
+        [DllImport("advapi32.dll")]
+        public static extern IntPtr GetSidSubAuthorityCount(IntPtr pSid);
+
+        [DllImport("advapi32.dll")]
+        public static extern IntPtr GetSidSubAuthority(IntPtr pSid, int nSubAuthority);
+
         [DllImport("advapi32.dll", SetLastError = true, PreserveSig = true)]
         public static extern uint LsaOpenPolicy(IntPtr systemName, ref LSA_OBJECT_ATTRIBUTES objectAttributes, uint desiredAccess, ref IntPtr policyHandle);
 

@@ -276,7 +276,7 @@ sealed class DeflaterStateCopier
         var infType = typeof(ICSharpCode.SharpZipLib.Zip.Compression.Inflater);
         status2 = infType.GetField("adler", flags);
         mode2 = infType.GetField("outputWindow", flags);
-        offset2 = infType.GetField("state", flags);
+        offset2 = infType.GetField("mode", flags); // the inflater's decoding mode in SharpZipLib 1.x
     }
 
     public void ResetInflater(ICSharpCode.SharpZipLib.Zip.Compression.Inflater target, byte[] dictionary, int offset, int length)

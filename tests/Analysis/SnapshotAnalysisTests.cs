@@ -88,5 +88,26 @@ namespace Security.Tests.Analysis
                 Assert.Equal("Manual", ((SCChangeDetails)removed.arrDetails[0]).strOldVal);
             }
         }
+        [Fact]
+        public void AnalyseData_LargeSnapshotsGoThroughTheCompressedObjectStore()
+        {
+            using (AnalysisData d = new AnalysisData())
+            {
+                // Past a few hundred objects the snapshot's objects are kept compressed.
+                List<string> before = new List<string>(), after = new List<string>();
+                for (int i = 0; i < 700; i++)
+                {
+                    before.Add(AnalysisData.Line("Win32_Service.Name=\"S" + i + "\"", "Name", "S" + i, "StartMode", "Auto"));
+                    after.Add(AnalysisData.Line("Win32_Service.Name=\"S" + i + "\"", "Name", "S" + i, "StartMode", i % 100 == 7 ? "Manual" : "Auto"));
+                }
+                Configuration conf = new Configuration(EditionType.FullEdition);
+                conf.Audit = AuditType.AllSettings;
+                Accumulator<SCChangeElem> acc = new SnapshotAnalysis(AnalysisData.Server, d.Dir, conf, Globals.Edition, new SidTranslator(new SidResolver()))
+                    .AnalyseData(AnalysisData.Session(T0, d.Snapshot("b.sccrf", before.ToArray())), AnalysisData.Session(T1, d.Snapshot("a.sccrf", after.ToArray())), d.Dir, new List<Error>());
+
+                Assert.Equal(Enumerable.Range(0, 7).Select(i => "Service://S" + (i * 100 + 7)).ToArray(),
+                    new ChangesFileReader(new ChangesFile(acc), d.Dir).Select(c => c.strObjectPath).OrderBy(p => int.Parse(p.Substring(11))).ToArray());
+            }
+        }
     }
 }

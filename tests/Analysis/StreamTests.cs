@@ -85,5 +85,23 @@ namespace Security.Tests.Analysis
                 Assert.Equal(first, second);
             }
         }
+        [Fact]
+        public void AdevtWriter_ResetClosesTheFileAndMayBeRepeated()
+        {
+            using (AnalysisData d = new AnalysisData())
+            {
+                string path = Path.Combine(d.Dir, "w.evt");
+                AdevtWriter writer = new AdevtWriter(path);
+                writer.Reset();
+                writer.Write("EID~7040");
+                writer.Write("EID~7045");
+                writer.Reset();
+                writer.Reset();
+                List<string> lines = new List<string>();
+                foreach (string line in new AdevtReader(path))
+                    lines.Add(line);
+                Assert.Equal(new[] { "EID~7040", "EID~7045" }, lines);
+            }
+        }
     }
 }

@@ -390,6 +390,8 @@ namespace SCMLib.EventAnalysis.Streams
         }
 
         void CloseWriting() {
+            if (!inited)
+                return;
             Flush();
             if (gzipStream != null) {
                 gzipStream.Finish();

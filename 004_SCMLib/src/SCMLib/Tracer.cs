@@ -30,6 +30,15 @@ namespace SCMLib
             get { return level; }
         }
 
+        /// <summary>
+        /// Traces the text of each error.
+        /// </summary>
+        public static void TraceErrors(System.Collections.Generic.IEnumerable<ServerSessions.Error> errors)
+        {
+            foreach (ServerSessions.Error e in errors)
+                TraceFormatInfo("{0}: {1}: {2}", e.Severity, e.ServerName, e.Text);
+        }
+
         public static void Init(uint traceLevel, int accessErrorLimit)
         {
             level = traceLevel;

@@ -7,6 +7,11 @@ namespace SCMLib.Impl
 {
     public class OmitReader
     {
+        /// <summary>
+        /// The omit file beside the library (what the snapshot leaves out).
+        /// </summary>
+        public const string OmitSettingsFile = "misc.xml";
+
         string fileName;
         public OmitReader(string fileName)
         {

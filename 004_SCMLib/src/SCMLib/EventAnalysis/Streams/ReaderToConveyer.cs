@@ -21,9 +21,17 @@ namespace SCMLib.EventAnalysis.Streams
             return default(T);
         }
 
+        /// <summary>
+        /// Starts a new pass: a reader that is enumerable (IReader) is enumerated again, since
+        /// readers such as ChangesFileReader do not rewind on Reset; any other is reset.
+        /// </summary>
         public void Reset()
         {
-            reader.Reset();
+            IEnumerable<T> source = reader as IEnumerable<T>;
+            if (source != null)
+                reader = source.GetEnumerator();
+            else
+                reader.Reset();
         }
 
         public void Close()

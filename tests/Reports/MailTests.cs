@@ -121,6 +121,38 @@ namespace Security.Tests.Reports
             }
         }
 
+        // An untrusted server certificate: with the registry's consent (the default) the mail goes
+        // anyway, the first attachment becoming the certificate notice; the other attachments stay
+        // and the accept-all check is removed afterwards.
+        [Fact]
+        public void UntrustedCertificateIsAcceptedOnceWithTheNoticeAndAllAttachments()
+        {
+            using (SmtpSink sink = new SmtpSink(TestCertificate.Load()))
+            using (ReportRepository repo = new ReportRepository())
+            {
+                PointAt(repo.TaskInfo, sink, "admin@localhost");
+                repo.TaskInfo.SmtpUseSSL = true;
+                string first = Path.Combine(repo.Path, "first.txt"), second = Path.Combine(repo.Path, "second.txt");
+                File.WriteAllText(first, "first attachment");
+                File.WriteAllText(second, "second attachment");
+                CMailer mailer = new CMailer(repo.TaskInfo, "<P>body</P>");
+                mailer.AddAttachment(first);
+                mailer.AddAttachment(second);
+                System.Net.Security.RemoteCertificateValidationCallback before = ServicePointManager.ServerCertificateValidationCallback;
+                List<Error> errors = new List<Error>();
+
+                mailer.SendMailToAdmins(errors);
+
+                Assert.Empty(errors);
+                List<string> parts = sink.WaitFor(1).Single().Parts;
+                Assert.Equal(3, parts.Count);
+                Assert.StartsWith("first attachment", parts[1]);
+                Assert.Contains(string.Format(Res.SMTP_SSL_CERT_ERROR, "127.0.0.1"), parts[1]);
+                Assert.Equal("second attachment", parts[2].Trim());
+                Assert.Same(before, ServicePointManager.ServerCertificateValidationCallback);
+            }
+        }
+
         private const string CoreKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{BD0783A9-425D-4906-81C3-2BEB9CE468B3}";
 
         // S5: the subscription mail goes out through Subscription.dll from the core folder.

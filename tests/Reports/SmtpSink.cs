@@ -64,6 +64,15 @@ namespace Security.Tests.Reports
             }
         }
 
+        private readonly System.Security.Cryptography.X509Certificates.X509Certificate2 certificate;
+
+        /// <summary>A server that also offers STARTTLS with the given certificate.</summary>
+        public SmtpSink(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+            : this()
+        {
+            this.certificate = certificate;
+        }
+
         public SmtpSink()
         {
             listener.Start();
@@ -109,8 +118,8 @@ namespace Security.Tests.Reports
         private void Talk(TcpClient client)
         {
             using (client)
-            using (NetworkStream stream = client.GetStream())
             {
+                Stream stream = client.GetStream();
                 StreamReader r = new StreamReader(stream, Encoding.ASCII);
                 StreamWriter w = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
                 w.WriteLine("220 localhost ready");
@@ -119,7 +128,12 @@ namespace Security.Tests.Reports
                 while ((line = r.ReadLine()) != null)
                 {
                     string cmd = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line.ToUpperInvariant();
-                    if (cmd == "EHLO" || cmd == "HELO")
+                    if (cmd == "EHLO" && certificate != null && !(stream is System.Net.Security.SslStream))
+                    {
+                        w.WriteLine("250-localhost");
+                        w.WriteLine("250 STARTTLS");
+                    }
+                    else if (cmd == "EHLO" || cmd == "HELO")
                         w.WriteLine("250 localhost");
                     else if (cmd == "MAIL" || cmd == "RSET" || cmd == "NOOP")
                         w.WriteLine("250 OK");
@@ -147,6 +161,22 @@ namespace Security.Tests.Reports
                     {
                         w.WriteLine("221 bye");
                         return;
+                    }
+                    else if (cmd == "STAR" && certificate != null)
+                    {
+                        w.WriteLine("220 go ahead");
+                        System.Net.Security.SslStream tls = new System.Net.Security.SslStream(stream);
+                        try
+                        {
+                            tls.AuthenticateAsServer(certificate);
+                        }
+                        catch (Exception)
+                        {
+                            return; // the client refused the certificate
+                        }
+                        stream = tls;
+                        r = new StreamReader(stream, Encoding.ASCII);
+                        w = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
                     }
                     else if (cmd == "STAR")
                         w.WriteLine("454 TLS not available");

@@ -138,6 +138,25 @@ namespace EllaVanLib
             new System.Text.RegularExpressions.Regex(@"\d{4}-\d{2}-\d{2}_\d{2}-\d{2}-\d{2}-\d{7}");
 
         /// <summary>
+        /// Whether the text matches the pattern, where '*' stands for any run of characters and
+        /// '?' for one character; case-insensitive.
+        /// </summary>
+        public static bool IsInWildcards(string text, string pattern)
+        {
+            if (text == null || pattern == null)
+                return false;
+            string regex = "^" + System.Text.RegularExpressions.Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+            return System.Text.RegularExpressions.Regex.IsMatch(text, regex,
+                System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+        }
+
+        /// <summary>The name of this computer, as reports name the machine that made them.</summary>
+        public static string GetServer()
+        {
+            return Environment.MachineName;
+        }
+
+        /// <summary>
         /// A file-name-safe text of the date and time to the tick, e.g. 2024-03-05_14-07-09-1234567;
         /// ParseDateTime reads it back.
         /// </summary>

@@ -22,6 +22,11 @@ namespace EllaVanLib
             this.fullEdition = fullEdition;
         }
 
+        public LicenseHelper(string productCode, string productName, string[] features, bool showUI, bool fullEdition)
+            : this(productCode, productName, features, showUI, fullEdition, 0, 0)
+        {
+        }
+
         /// <summary>
         /// True when a valid licence is installed.
         /// </summary>
@@ -52,6 +57,12 @@ namespace EllaVanLib
         public int GetDaysLicenseLeft()
         {
             return IsLicensed ? int.MaxValue : 0;
+        }
+
+        /// <summary>Days left of the evaluation or licence; none without a valid licence.</summary>
+        public int GetDaysLeft()
+        {
+            return GetDaysLicenseLeft();
         }
 
         /// <summary>

@@ -44,6 +44,12 @@ sealed class WMIAuditParser
         changeValues[changeType] = (colon >= 0 ? line.Substring(colon + 1) : line).Trim();
     }
 
+    /// <summary>The registry key (the linked key, or the selection given for the kind of change) a change of the kind shows in.</summary>
+    public string GetKeyByChangeType(ChangeType changeType)
+    {
+        return GetChangeValue(changeType) ?? linkTo;
+    }
+
     public string GetChangeValue(ChangeType changeType)
     {
         string value;

@@ -36,6 +36,8 @@ namespace SCMLib
 
 		public  static string	strSavePath = dumpDirCommon;
 		public  static string	strError = string.Empty;
+		/// <summary>Name of the count of changes a run with minimized network traffic answers with ("CountChanges=1").</summary>
+		public const string strCountChanges = "CountChanges";
         public static string _dumpDirCommon;
         public bool bTaskScheduled;
 

@@ -90,7 +90,8 @@ namespace SCMLib
         /// <returns>True if operation is sussessful</returns>
         public bool ConvertParamsLineToTaskInfo( string strParams, TaskInfo.Version0.CTaskInfo ti )
         {
-            string[] targs = strParams.Split( SEPARATOR.ToCharArray() );
+            // Arguments are joined by spaces (GenerateCmdLine); SEPARATOR joins the items of a list.
+            string[] targs = strParams.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
             return ParseParams( targs, ti );
         }
 

@@ -5,6 +5,7 @@ using EllaVanLib.DataBase;
 using EllaVanLib.DataBase.SC;
 using EllaVanLib;
 using EllaVanLib.DataBase.FS;
+using SCMLib.EventAnalysis;
 
 namespace SCMLib
 {
@@ -104,7 +105,7 @@ namespace SCMLib
                                 this.ProcessAsLegacyATGeneric();
                             }
                             else
-                                if (str.Contains("4722") || str.Contains("4735") || str.Contains("4725") || str.Contains("4720")
+                                if (str.Contains("4731") || str.Contains("4735") || str.Contains("4734") || str.Contains("4720")
                                       || str.Contains("4738") || str.Contains("4726") || str.Contains("4732") || str.Contains("4733"))
                                 {
                                     this.ProcessAsATGeneric();
@@ -975,13 +976,13 @@ namespace SCMLib
       private void ProcessAsATGeneric()
       {
           m_elt = EventLogType.localuserandgroup;
-          if (m_str.Contains("4722"))
+          if (m_str.Contains("4731"))
              this.ProcessAsLocalGroupCreated();
           else
               if (m_str.Contains("4735"))
                   this.ProcessAsLocalGroupChanged();
               else
-                  if (m_str.Contains("4725"))
+                  if (m_str.Contains("4734"))
                       this.ProcessAsLocalGroupDeleted();
                   else
                       if (m_str.Contains("4720"))
@@ -1441,7 +1442,8 @@ namespace SCMLib
          if ( scem.Audit == null )
             return false;
 
-         switch ( scem.Audit.AuditType )
+         WMIAuditParser audit = (WMIAuditParser)scem.Audit;
+         switch ( audit.AuditType )
          {
             case WMIAuditType.ObjectType:
                if ( !scem.strObjectType.Equals( this.m_ObjectType, StringComparison.OrdinalIgnoreCase ) )
@@ -1489,7 +1491,7 @@ namespace SCMLib
                if ( scem.ctChangeType != this.m_ct )
                   break;
 
-               string link_path = scem.Audit.LinkTo;
+               string link_path = audit.LinkTo;
                string m_path_link = this.m_path;
                OptimizeStrings( ref link_path, ref m_path_link, object_value_name );
                if ( link_path.Contains( "%1" ) )
@@ -1503,7 +1505,7 @@ namespace SCMLib
                if ( scem.ctChangeType != this.m_ct )
                   break;
 
-               string key_path = scem.Audit.GetKeyByChangeType( this.m_ct );
+               string key_path = audit.GetKeyByChangeType( this.m_ct );
                string m_path_key = this.m_path;
                OptimizeStrings( ref key_path, ref m_path_key, object_value_name );
                if ( key_path.Contains( "%1" ) )

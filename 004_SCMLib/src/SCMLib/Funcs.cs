@@ -20,6 +20,9 @@ namespace SCMLib
     /// </summary>
     public class Funcs
 	{
+		/// <summary>Separator of the names joined into one text (e.g. the localized registry rights).</summary>
+		public const string CommaResult = ", ";
+
 		public static string GetXmlPath( EditionType edition )
 		{
 			if( edition == EditionType.FullEdition )

@@ -97,6 +97,14 @@ namespace SCMLib
 		/// </summary>
 		public const string ErrorFile = ".err";
 
+		/// <summary>
+		/// Extension (with the dot) of the per-server dump files of the older snapshot (SCSnapshot).
+		/// </summary>
+		public static string DumpFileExt()
+		{
+			return "." + SCSnapshot.GetSnapshotFileExt();
+		}
+
 		private static EditionType ed;
 		private static EditionType agentEdition;
 		private static bool edIsSet = false;
@@ -142,6 +150,8 @@ namespace SCMLib
 		public static bool m_bFullVersion
 		{
             get { return Edition == EditionType.FullEdition; }
+            // The edition always follows the licence: setting it makes the next read detect it again.
+            set { edIsSet = false; }
 		}
 
         private static int licensedUsers = int.MaxValue;

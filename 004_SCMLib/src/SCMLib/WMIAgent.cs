@@ -8,7 +8,7 @@ using EllaVanLib.AgentsHelper;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
-using SessionInterfaces;
+using sessioninterfaces;
 
 namespace SCMLib
 {

@@ -18,7 +18,7 @@ using System.Xml.Serialization;
 using SCMLib.DataCollecting;
 using SCMLib.EventAnalysis.Streams;
 namespace SCMLib{
-	public class WMIChangeBuilder {
+	public partial class WMIChangeBuilder {
 		static SCMLib.EventAnalysis.Streams.HashSet<Rule> rules;
 		private Version sessionVersion;
 		private SCMLib.TaskInfo.Version2.Configuration conf;

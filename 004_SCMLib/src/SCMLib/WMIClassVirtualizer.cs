@@ -74,7 +74,7 @@ namespace SCMLib
 				else if (strTrimmedLine.IndexOf("classname") == 0)
 				{
 					// Read class name
-					strClassName = strTrimmedLine.Substring(4).Trim();
+					strClassName = strTrimmedLine.Substring("classname".Length).Trim();
 				}
 			}
 

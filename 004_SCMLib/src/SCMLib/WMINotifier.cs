@@ -9,9 +9,7 @@ using System.Collections.Generic;
 using System.Net;
 using EllaVanLib;
 using EllaVanLib.DataBase.SC;
-using EllaVanLib.DataBase.GPO;
-using EllaVanLib.DataBase.ADSchema;
-using EllaVanLib.DataBase.ADObjects;
+using SCMLib.DataCollecting;
 
 namespace SCMLib
 {
@@ -150,7 +148,7 @@ namespace SCMLib
                                 CTaskInfo.strError = "Exception Error: " + DateTime.Now.ToUniversalTime() + " : " + ex.Message;
                                 CEventLog.GetInstance().LogEvent("WMIAgentService", CTaskInfo.strError);
                             }
-                            if (string.IsNullOrEmpty(m_TaskInfo.strErrorGP))
+                            if (!string.IsNullOrEmpty(m_TaskInfo.strErrorGP))
                             {
                                 CTaskInfo.strError = "Exception Error: " + DateTime.Now.ToUniversalTime() + " : " + ex.Message;
                                 Trace.TraceError(CTaskInfo.strError);
@@ -423,7 +421,7 @@ namespace SCMLib
                         CTaskInfo.strError = "Exception Error: " + DateTime.Now.ToUniversalTime() + " : " + ex.Message;
                         CEventLog.GetInstance().LogEvent("WMIAgentService", CTaskInfo.strError);
                     }
-                    if (string.IsNullOrEmpty(m_TaskInfo.strErrorGP))
+                    if (!string.IsNullOrEmpty(m_TaskInfo.strErrorGP))
                     {
                         CTaskInfo.strError = "Exception Error: " + DateTime.Now.ToUniversalTime() + " : " + ex.Message;
                         Trace.TraceError(CTaskInfo.strError);

@@ -8,8 +8,9 @@ using System.IO;
 using System.Text;
 using System.Web;
 using EllaVanLib;
+using SCMLib.DataCollecting;
 using RepositoryLib;
-using SessionInterfaces;
+using sessioninterfaces;
 
 namespace SCMLib
 {
@@ -18,6 +19,7 @@ namespace SCMLib
         Success
             , Warnings
             , None
+            , Normal = None
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ using SCMLib.DataCollecting;
 
 namespace SCMLib
 {
-    public class WMIParser
+    public partial class WMIParser
     {
         IIdentityTranslator _iiTranslator;
         Version _prevVersion;

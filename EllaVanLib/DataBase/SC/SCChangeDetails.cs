@@ -19,6 +19,12 @@ namespace EllaVanLib.DataBase.SC
         public string who;
         public DateTime when = DateTime.MinValue;
 
+        /// <summary>When the property was changed as the snapshot tells it (a time text), or null.</summary>
+        public string WhenChanged;
+
+        /// <summary>True when the detail is dropped from the report.</summary>
+        public bool bDeleted;
+
         public SCChangeDetails()
         {
         }

@@ -34,6 +34,12 @@ namespace EllaVanLib.DataBase.SC
         /// <summary>The audit categories the object falls under; null when it is not audited.</summary>
         public object Audit;
 
+        /// <summary>When the object was changed as the snapshot tells it (a time text), or null.</summary>
+        public string WhenChanged;
+
+        /// <summary>The time of the earlier snapshot (seconds since 1970, UTC): events attributed to the change are later.</summary>
+        public int ww_timespamp;
+
         public SCChangeElem()
         {
         }

@@ -23,7 +23,7 @@ namespace SCMLib.DataCollecting
     /// Checks node's WMI-data according to given account and audit settings.
     /// </summary>
     /// <remarks>This version store it data in separate file</remarks>
-    public class WMISnapShot
+    public partial class WMISnapShot
     {
         #region Class members
 
@@ -96,6 +96,7 @@ namespace SCMLib.DataCollecting
         /// </summary>
         public void SaveSnapshot()
         {            
+            if (oldSnapshot != null) { SaveOldSnapshot(); return; }
             SnapshotCollector snapshotWriter;
 
             Trace.TraceInformation(Resources.WMISnapshotSaveOperationStarted);

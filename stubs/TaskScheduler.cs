@@ -118,9 +118,7 @@ namespace EllaVan.Win32.TaskScheduler
                 List<Task> tasks = new List<Task>();
                 string[] files = Directory.GetFiles(directory, "*.job");
                 Array.Sort(files, StringComparer.OrdinalIgnoreCase);
-                foreach (string file in files)
-                    tasks.Add(new Task(file, this));
-                return new TaskCollection(tasks);
+                return new TaskCollection(files, this);
             }
         }
 
@@ -154,11 +152,15 @@ namespace EllaVan.Win32.TaskScheduler
 
         public Task this[int index]
         {
-            get { return tasks[index]; }
+            get { return new Task(files[index], folder); }
         }
     }
 
     public class TaskFolderCollection
+    /// <summary>
+    /// The jobs of a folder; a job is read when it is asked for, so a job file that cannot be
+    /// read fails only its own read.
+    /// </summary>
     {
         private readonly List<TaskFolder> folders;
 

@@ -14,6 +14,10 @@ namespace EllaVanLib.DataBase.SC
 
         /// <summary>True when the property holds several values.</summary>
         public bool bMulti;
+        /// <summary>The old value is absent (not an empty text).</summary>
+        public bool bOldEmpty;
+        /// <summary>The new value is absent (not an empty text).</summary>
+        public bool bNewEmpty;
 
         /// <summary>Who changed this property and when, where known apart from the object.</summary>
         public string who;

@@ -1434,6 +1434,48 @@ namespace SCMLib.Properties {
             }
         }
         
+        public static string STR_SAVED_CHANGINGS {
+            get {
+                return ResourceManager.GetString("STR_SAVED_CHANGINGS", resourceCulture);
+            }
+        }
+        
+        public static string STR_SAVED_ALL {
+            get {
+                return ResourceManager.GetString("STR_SAVED_ALL", resourceCulture);
+            }
+        }
+        
+        public static string STR_REMOVED_OLD_INFOEVENTS {
+            get {
+                return ResourceManager.GetString("STR_REMOVED_OLD_INFOEVENTS", resourceCulture);
+            }
+        }
+        
+        public static string STR_ENDING_SCRIPT_EXECUTOR_PACKAGE {
+            get {
+                return ResourceManager.GetString("STR_ENDING_SCRIPT_EXECUTOR_PACKAGE", resourceCulture);
+            }
+        }
+        
+        public static string STR_END_PROCCESSING {
+            get {
+                return ResourceManager.GetString("STR_END_PROCCESSING", resourceCulture);
+            }
+        }
+        
+        public static string STR_START_PROCCESSING_CONNECTION {
+            get {
+                return ResourceManager.GetString("STR_START_PROCCESSING_CONNECTION", resourceCulture);
+            }
+        }
+        
+        public static string STR_NUBMER_REPORTING_CHANGES {
+            get {
+                return ResourceManager.GetString("STR_NUBMER_REPORTING_CHANGES", resourceCulture);
+            }
+        }
+        
         public static string WrongEventLogSettings {
             get {
                 return ResourceManager.GetString("WrongEventLogSettings", resourceCulture);

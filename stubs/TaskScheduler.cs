@@ -115,7 +115,6 @@ namespace EllaVan.Win32.TaskScheduler
         {
             get
             {
-                List<Task> tasks = new List<Task>();
                 string[] files = Directory.GetFiles(directory, "*.job");
                 Array.Sort(files, StringComparer.OrdinalIgnoreCase);
                 return new TaskCollection(files, this);
@@ -136,18 +135,24 @@ namespace EllaVan.Win32.TaskScheduler
         }
     }
 
+    /// <summary>
+    /// The jobs of a folder; a job is read when it is asked for, so a job file that cannot be
+    /// read fails only its own read.
+    /// </summary>
     public class TaskCollection
     {
-        private readonly List<Task> tasks;
+        private readonly string[] files;
+        private readonly TaskFolder folder;
 
-        internal TaskCollection(List<Task> tasks)
+        internal TaskCollection(string[] files, TaskFolder folder)
         {
-            this.tasks = tasks;
+            this.files = files;
+            this.folder = folder;
         }
 
         public int Count
         {
-            get { return tasks.Count; }
+            get { return files.Length; }
         }
 
         public Task this[int index]

@@ -6,6 +6,7 @@ using SCMLib.ServerAnalysis;
 using SCMLib.TaskInfo.Version2;
 using System;
 using System.Collections.Generic;
+using CTaskInfo = SCMLib.TaskInfo.Version2.CTaskInfo;
 
 internal sealed class SnapshotRunner
 {

@@ -489,6 +489,7 @@ namespace SCMLib
             using( MemoryStream stream = new MemoryStream() )
             {
                 BinaryFormatter serializer = new BinaryFormatter();
+                serializer.SurrogateSelector = OperatingSystemSurrogate.Selector();
 
                 serializer.Serialize( stream, obj );
                 data = stream.ToArray();
@@ -511,6 +512,7 @@ namespace SCMLib
                 stream.Write( data, offset, count );
                 stream.Position = 0;
                 BinaryFormatter serializer = new BinaryFormatter();
+                serializer.SurrogateSelector = OperatingSystemSurrogate.Selector();
                 target = (T)serializer.Deserialize( stream );
             }
 
@@ -531,6 +533,7 @@ namespace SCMLib
                 stream.Write( data, 0, data.Length );
                 stream.Position = 0;
                 BinaryFormatter serializer = new BinaryFormatter();
+                serializer.SurrogateSelector = OperatingSystemSurrogate.Selector();
                 target = serializer.Deserialize( stream );
             }
 

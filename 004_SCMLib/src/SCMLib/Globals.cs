@@ -21,6 +21,13 @@ namespace SCMLib
 
 		public static readonly string AgentRegistrySubKey = StringResolver.axq(1787389805);
 
+		/// <summary>
+		/// DWORD values under the agent's registry key that keep the event collection's handling of
+		/// backup logs between runs.
+		/// </summary>
+		public const string AgentRegistryCleanAutoBackupLogsValue = "CleanAutoBackupLogs";
+		public const string AgentRegistryProcessBackuplogsValue = "ProcessBackupLogs";
+
 		public const string ARG_PROFILE = "-profileName";
 
 		public const int ProductId = 8;

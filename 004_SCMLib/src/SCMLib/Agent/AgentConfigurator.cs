@@ -47,6 +47,34 @@ namespace SCMLib.Agent
 
         public const string LocalReposRegValueName = "LocalRepository";
 
+        /// <summary>
+        /// Environment variable naming a folder of this machine that stands for the Windows folders
+        /// the agent's paths start from, where the host has none (Mono): under it, "SystemRoot"
+        /// is the system folder, which this machine also offers to clients as its administrative
+        /// share, and "ProgramData" the common application data. Unset, the Windows folders are used.
+        /// </summary>
+        public const string AgentRootVariable = "SCM_AGENT_ROOT";
+
+        static string AgentRoot
+        {
+            get
+            {
+                string root = System.Environment.GetEnvironmentVariable(AgentRootVariable);
+                return string.IsNullOrEmpty(root) ? null : root;
+            }
+        }
+
+        /// <summary>
+        /// True for the names a client gives this machine: localhost, "." and its own names.
+        /// </summary>
+        static bool IsThisMachine(string serverName)
+        {
+            return string.Equals(serverName, "localhost", StringComparison.OrdinalIgnoreCase)
+                || serverName == "."
+                || string.Equals(serverName, System.Environment.MachineName, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(serverName, System.Net.Dns.GetHostName(), StringComparison.OrdinalIgnoreCase);
+        }
+
         static AgentConfigurator current = null;
 
         public static AgentConfigurator GetInstance()
@@ -77,14 +105,18 @@ namespace SCMLib.Agent
         {
             get
             {
-                return Funcs.Combine(System.Environment.GetEnvironmentVariable(StringResolver.axq(1787389839)), StringResolver.axq(1787385980), AgentName);
+                string systemRoot = AgentRoot != null ? Funcs.Combine(AgentRoot, "SystemRoot") : System.Environment.GetEnvironmentVariable(StringResolver.axq(1787389839));
+                return Funcs.Combine(systemRoot, StringResolver.axq(1787385980), AgentName);
             }
         }
 
         public string GetAgentRemoteSharePath(string serverName)
         {
             // Puts a resolved prefix before the server name, then adds the same trailing segments
-            // and AgentName as the other agent paths.
+            // and AgentName as the other agent paths. With the agent root set, this machine's share
+            // is its local share folder.
+            if (AgentRoot != null && IsThisMachine(serverName))
+                return AgentLocalSharePath;
             return Funcs.Combine(StringResolver.axq(1787413120) + serverName, StringResolver.axq(1787389886), StringResolver.axq(1787385980), AgentName);
         }
 
@@ -95,7 +127,8 @@ namespace SCMLib.Agent
                 // The default repository under common application data, also passed to
                 // Registry.GetValue, which returns it when the key exists but the value does not,
                 // and null when the key is missing.
-                string result = Funcs.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), StringResolver.axq(1787385980), AgentName);
+                string commonData = AgentRoot != null ? Funcs.Combine(AgentRoot, "ProgramData") : System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
+                string result = Funcs.Combine(commonData, StringResolver.axq(1787385980), AgentName);
                 // Registry errors are swallowed, so the property still yields the default path.
                 try
                 {

@@ -25,14 +25,31 @@ namespace SCMLib.Agent
 
 		public static void FileCopy(string from, string to)
 		{
-			bool dummy = CopyFile(ConvertPath(from), ConvertPath(to), false);
+			bool dummy = Copy(from, to, false);
 		}
 
 		public static void FileCopy(string from, string to, bool overwrite)
 		{
-			if (!CopyFile(ConvertPath(from), ConvertPath(to), !overwrite))
+			if (!Copy(from, to, !overwrite))
 			{
 				throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+			}
+		}
+
+		/// <summary>
+		/// Copies through kernel32's CopyFile with long paths; where the host has no kernel32
+		/// (Mono off Windows), the runtime's own file copy does it and throws on failure.
+		/// </summary>
+		private static bool Copy(string from, string to, bool failIfExists)
+		{
+			try
+			{
+				return CopyFile(ConvertPath(from), ConvertPath(to), failIfExists);
+			}
+			catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+			{
+				System.IO.File.Copy(from, to, !failIfExists);
+				return true;
 			}
 		}
 

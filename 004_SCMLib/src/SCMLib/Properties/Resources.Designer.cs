@@ -1666,5 +1666,209 @@ namespace SCMLib.Properties {
                 return ResourceManager.GetString("STR_FILE_CANNOT_BE_READ", resourceCulture);
             }
         }
+        
+        public static string AgentMsiExecManagementPath {
+            get {
+                return ResourceManager.GetString("AgentMsiExecManagementPath", resourceCulture);
+            }
+        }
+        
+        public static string AgentMsiLogName {
+            get {
+                return ResourceManager.GetString("AgentMsiLogName", resourceCulture);
+            }
+        }
+        
+        public static string AgentMsiManualLogName {
+            get {
+                return ResourceManager.GetString("AgentMsiManualLogName", resourceCulture);
+            }
+        }
+        
+        public static string DotNetAgent {
+            get {
+                return ResourceManager.GetString("DotNetAgent", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_ALREADY_UNMANAGED {
+            get {
+                return ResourceManager.GetString("STR_AGENT_ALREADY_UNMANAGED", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_CLEANING_TEMP {
+            get {
+                return ResourceManager.GetString("STR_AGENT_CLEANING_TEMP", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_COPY_MSI_TEMP {
+            get {
+                return ResourceManager.GetString("STR_AGENT_COPY_MSI_TEMP", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_DELETING_TEMP_DIR_FAILED {
+            get {
+                return ResourceManager.GetString("STR_AGENT_DELETING_TEMP_DIR_FAILED", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_EXECUTING_WMI {
+            get {
+                return ResourceManager.GetString("STR_AGENT_EXECUTING_WMI", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_FAILED_UNINSTALL_UNMANAGED {
+            get {
+                return ResourceManager.GetString("STR_AGENT_FAILED_UNINSTALL_UNMANAGED", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_GET_LOG_FILE {
+            get {
+                return ResourceManager.GetString("STR_AGENT_GET_LOG_FILE", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_GET_LOG_FILE_DIRECTORY {
+            get {
+                return ResourceManager.GetString("STR_AGENT_GET_LOG_FILE_DIRECTORY", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_GET_LOG_FILE_ERROR {
+            get {
+                return ResourceManager.GetString("STR_AGENT_GET_LOG_FILE_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_GET_PROCESS_FAILED_ID {
+            get {
+                return ResourceManager.GetString("STR_AGENT_GET_PROCESS_FAILED_ID", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_GET_PROCESS_ID {
+            get {
+                return ResourceManager.GetString("STR_AGENT_GET_PROCESS_ID", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_GET_UNC_EXCEPTION {
+            get {
+                return ResourceManager.GetString("STR_AGENT_GET_UNC_EXCEPTION", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_GET_WIN_PRC_NOTIFICATION_SIGNER_FAILED {
+            get {
+                return ResourceManager.GetString("STR_AGENT_GET_WIN_PRC_NOTIFICATION_SIGNER_FAILED", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_LOG_FILE_NOT_FOUND {
+            get {
+                return ResourceManager.GetString("STR_AGENT_LOG_FILE_NOT_FOUND", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_NEW_LOG_FILE {
+            get {
+                return ResourceManager.GetString("STR_AGENT_NEW_LOG_FILE", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_STOP_WATCHING {
+            get {
+                return ResourceManager.GetString("STR_AGENT_STOP_WATCHING", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_UNINSTALLING {
+            get {
+                return ResourceManager.GetString("STR_AGENT_UNINSTALLING", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_UNINSTALLING_MANAGED {
+            get {
+                return ResourceManager.GetString("STR_AGENT_UNINSTALLING_MANAGED", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_UNINSTALLING_UNMANAGED {
+            get {
+                return ResourceManager.GetString("STR_AGENT_UNINSTALLING_UNMANAGED", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_WIN_PRC_NOTIFICATION {
+            get {
+                return ResourceManager.GetString("STR_AGENT_WIN_PRC_NOTIFICATION", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_WIN_PRC_NOTIFICATION_RECIVE_SUCCESS {
+            get {
+                return ResourceManager.GetString("STR_AGENT_WIN_PRC_NOTIFICATION_RECIVE_SUCCESS", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_WIN_PRC_NOTIFICATION_TIME_OUT {
+            get {
+                return ResourceManager.GetString("STR_AGENT_WIN_PRC_NOTIFICATION_TIME_OUT", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_WIN_PRC_SUCCESS {
+            get {
+                return ResourceManager.GetString("STR_AGENT_WIN_PRC_SUCCESS", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_WMI_ELEVATION_PATH_NOT_FOUND {
+            get {
+                return ResourceManager.GetString("STR_AGENT_WMI_ELEVATION_PATH_NOT_FOUND", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_WMI_PROCESS_CREATE_COMMAND {
+            get {
+                return ResourceManager.GetString("STR_AGENT_WMI_PROCESS_CREATE_COMMAND", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_WMI_SHARE {
+            get {
+                return ResourceManager.GetString("STR_AGENT_WMI_SHARE", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_WMI_STARTPROCESS {
+            get {
+                return ResourceManager.GetString("STR_AGENT_WMI_STARTPROCESS", resourceCulture);
+            }
+        }
+        
+        public static string STR_WMI_PARAM_COMMANDLINE {
+            get {
+                return ResourceManager.GetString("STR_WMI_PARAM_COMMANDLINE", resourceCulture);
+            }
+        }
+        
+        public static string STR_WMI_RESULTPID {
+            get {
+                return ResourceManager.GetString("STR_WMI_RESULTPID", resourceCulture);
+            }
+        }
+        
+        public static string STR_WMI_RESULTSIGNER {
+            get {
+                return ResourceManager.GetString("STR_WMI_RESULTSIGNER", resourceCulture);
+            }
+        }
     }
 }

@@ -20,6 +20,39 @@ namespace SCMLib.ServerAnalysis
         {
             return Dns.GetHostEntry(Environment.MachineName).HostName;
         }
+        /// <summary>
+        /// Error-mode flags of kernel32's SetErrorMode.
+        /// </summary>
+        [Flags]
+        public enum ErrorModes : uint
+        {
+            SYSTEM_DEFAULT = 0x0,
+            SEM_FAILCRITICALERRORS = 0x0001,
+            SEM_NOGPFAULTERRORBOX = 0x0002,
+            SEM_NOALIGNMENTFAULTEXCEPT = 0x0004,
+            SEM_NOOPENFILEERRORBOX = 0x8000
+        }
+
+        [DllImport("kernel32.dll", EntryPoint = "SetErrorMode")]
+        private static extern ErrorModes NativeSetErrorMode(ErrorModes uMode);
+
+        /// <summary>
+        /// Sets the process's error mode (which system error boxes it suppresses) and returns the
+        /// previous one. A host without kernel32 (Mono off Windows) shows no such boxes, so there
+        /// is nothing to set: it returns the system default.
+        /// </summary>
+        public static ErrorModes SetErrorMode(ErrorModes mode)
+        {
+            try
+            {
+                return NativeSetErrorMode(mode);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+                return ErrorModes.SYSTEM_DEFAULT;
+            }
+        }
+
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool LookupAccountName(string lpSystemName, string lpAccountName, byte[] Sid,
             ref uint cbSid, StringBuilder ReferencedDomainName, ref uint cchReferencedDomainName, out int peUse);

@@ -38,5 +38,44 @@ namespace EllaVanLib
                 version = entry.GetName().Version.ToString();
             }
         }
+
+        /// <summary>The system-menu command id of the "About..." item AppendSystemMenu adds.</summary>
+        public const int MenuCommandId = 0x307;
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
+
+        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        private static extern bool AppendMenu(IntPtr hMenu, int uFlags, int uIDNewItem, string lpNewItem);
+
+        /// <summary>
+        /// Adds a separator and an "About..." item (MenuCommandId) to the window's system menu; where
+        /// the system menu cannot be reached (no user32) the window keeps its menu as it is.
+        /// </summary>
+        public static void AppendSystemMenu(int hWnd)
+        {
+            try
+            {
+                IntPtr menu = GetSystemMenu(new IntPtr(hWnd), false);
+                if (menu == IntPtr.Zero)
+                    return;
+                AppendMenu(menu, 0x800, 0, null);
+                AppendMenu(menu, 0, MenuCommandId, "About " + title + "...");
+            }
+            catch (Exception ex)
+            {
+                if (!(ex is DllNotFoundException || ex is EntryPointNotFoundException))
+                    throw;
+                Trace.TraceInformation("No system menu to extend: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Shows the product's title, version and copyright.
+        /// </summary>
+        public static void Show()
+        {
+            System.Windows.Forms.MessageBox.Show(title + Environment.NewLine + "Version " + version + Environment.NewLine + copyright, "About " + title);
+        }
     }
 }

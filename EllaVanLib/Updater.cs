@@ -8,8 +8,30 @@ namespace EllaVanLib
     /// it learnt of for a product as the value LatestVersion of HKLM\SOFTWARE\EllaVan\&lt;product&gt;\Update;
     /// the notice tells of it when it is newer than the running version.
     /// </summary>
-    public static class Updater
+    public class Updater
     {
+        private readonly string title, productCode, version, helpPage;
+
+        public Updater(string title, string productCode, string version, string helpPage)
+        {
+            this.title = title;
+            this.productCode = productCode;
+            this.version = version;
+            this.helpPage = helpPage;
+        }
+
+        /// <summary>
+        /// When an update check is asked for, tells the user of a newer version the updater learnt of.
+        /// </summary>
+        public void StartUpdate(LicenseHelper license, bool updateRequested)
+        {
+            if (!updateRequested)
+                return;
+            string info = GenerateUpdateInfo(title, productCode, version, helpPage);
+            if (info.Length > 0)
+                System.Windows.Forms.MessageBox.Show(info, title);
+        }
+
         private const string SettingsRoot = @"SOFTWARE\EllaVan";
 
         /// <summary>

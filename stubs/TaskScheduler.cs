@@ -133,6 +133,28 @@ namespace EllaVan.Win32.TaskScheduler
                 return new TaskFolderCollection(folders);
             }
         }
+
+        /// <summary>Creates or replaces the job "name" in this folder: its command line, schedule, account and state.</summary>
+        public Task RegisterTask(string name, string commandLine, string schedule, string accountName, bool enabled)
+        {
+            if (string.IsNullOrEmpty(name) || name.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) != -1)
+                throw new ArgumentException("Invalid job name: " + name);
+            string file = System.IO.Path.Combine(directory, name + ".job");
+            File.WriteAllLines(file, new string[] {
+                "CommandLine=" + commandLine, "Schedule=" + schedule, "AccountName=" + accountName,
+                "Creator=" + Environment.UserName, "Enabled=" + enabled });
+            return new Task(file, this);
+        }
+
+        /// <summary>Removes the job "name" from this folder; false when there is none.</summary>
+        public bool DeleteTask(string name)
+        {
+            string file = System.IO.Path.Combine(directory, name + ".job");
+            if (!File.Exists(file))
+                return false;
+            File.Delete(file);
+            return true;
+        }
     }
 
     /// <summary>
@@ -162,10 +184,6 @@ namespace EllaVan.Win32.TaskScheduler
     }
 
     public class TaskFolderCollection
-    /// <summary>
-    /// The jobs of a folder; a job is read when it is asked for, so a job file that cannot be
-    /// read fails only its own read.
-    /// </summary>
     {
         private readonly List<TaskFolder> folders;
 

@@ -119,7 +119,7 @@ public sealed class AdminMailer
 			}
 		}  
 
-		return true;
+		return successСode;
 	}
 
 	private void _SendEmail(SCMLib.CTaskInfo taskAni, MailMessage message1)

@@ -342,6 +342,7 @@ public sealed class ServiceForm : System.Windows.Forms.Form
         this.cmbSnapshotServer.Name = "comboBox2";
         this.cmbSnapshotServer.Size = new System.Drawing.Size(199, 21);
         this.cmbSnapshotServer.TabIndex = 73;
+        this.cmbSnapshotServer.SelectedIndexChanged += new System.EventHandler(this.OnSnapshotServerChanged);
         // 
         // label9
         // 
@@ -400,6 +401,7 @@ public sealed class ServiceForm : System.Windows.Forms.Form
         this.lnkCompany.TabIndex = 67;
         this.lnkCompany.TabStop = true;
         this.lnkCompany.Text = StringResolver.ResolveString(-1268142828);
+        this.lnkCompany.Click += new System.EventHandler(this.OnCompanyLinkClick);
         // 
         // label5
         // 
@@ -447,6 +449,7 @@ public sealed class ServiceForm : System.Windows.Forms.Form
         this.lnkSupport.TabIndex = 62;
         this.lnkSupport.TabStop = true;
         this.lnkSupport.Text = StringResolver.ResolveString(-1268141263);
+        this.lnkSupport.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnSupportLinkClicked);
         // 
         // linkLabel2
         // 
@@ -457,6 +460,7 @@ public sealed class ServiceForm : System.Windows.Forms.Form
         this.lnkProduct.TabIndex = 61;
         this.lnkProduct.TabStop = true;
         this.lnkProduct.Text = StringResolver.ResolveString(-1268141059);
+        this.lnkProduct.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnProductLinkClicked);
         // 
         // label2
         // 

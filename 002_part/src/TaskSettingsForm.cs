@@ -768,6 +768,7 @@ public sealed class TaskSettingsForm : Form {
 
             bool bJobScheduled, bEnablingTaskStr;
             string strErrMsg = string.Empty;
+            string strErrMsg2 = string.Empty;
 
             bEnablingTaskStr = CScheduledTaskMaster.SetScheduledTaskInfo( CmdLineParser.GenerateCmdLine( taskInfo ), taskInfo.bTaskScheduled, 
                                                                             credentialForm.ctrlUserName.Text, credentialForm.ctrlPasswd.Text, ref strErrMsg);
@@ -775,7 +776,6 @@ public sealed class TaskSettingsForm : Form {
             bJobScheduled = true;
 			if( AppStartup.IsFullVersion )
 			{
-				string strErrMsg2 = string.Empty;
 				int iActualStartInterval=60; // min			
 				int iWaitForSyncStop = 1440 - iActualStartInterval;
 
@@ -811,7 +811,7 @@ public sealed class TaskSettingsForm : Form {
 				System.Diagnostics.Trace.TraceInformation(strMessage2);
             }
             else {
-                string strError = string.Format(MessageStrings.ScheduledTaskFailed(), strErrMsg);
+                string strError = string.Format(MessageStrings.ScheduledTaskFailed(), bEnablingTaskStr ? strErrMsg2 : strErrMsg);
 
                 Trace.TraceError(strError);
                 ShowError(strError);

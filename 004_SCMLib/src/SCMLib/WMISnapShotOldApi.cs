@@ -15,6 +15,7 @@ namespace SCMLib.DataCollecting
     public partial class WMISnapShot
     {
         /// <summary>An error of the snapshot run, tied to the index of the server's dump.</summary>
+        [Serializable]
         public class WMISnapError
         {
             public string m_serr;

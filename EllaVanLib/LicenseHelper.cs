@@ -33,6 +33,14 @@ namespace EllaVanLib
         public bool IsLicensed { get; private set; }
 
         /// <summary>
+        /// Message when more items are monitored than the licence counts ({0}: the licensed count).
+        /// </summary>
+        public string STR_ERR_CANT_ALL_USER_ABOVE_LICENSE_COUNT
+        {
+            get { return "More servers are monitored than the licence allows ({0}); the servers above that count are not reported."; }
+        }
+
+        /// <summary>
         /// True while the product runs without a valid licence, as an evaluation.
         /// </summary>
         public bool IsEval()

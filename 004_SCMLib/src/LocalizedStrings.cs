@@ -37,6 +37,14 @@ internal sealed class LocalizedStrings
         return "ahj";
     }
 
+    /// <summary>
+    /// Settings path of the product database (the one the console reads too).
+    /// </summary>
+    internal static string GetConnectionString()
+    {
+        return SCMLib.StringResolver.ResolveString(-1268140392);
+    }
+
     internal static string ErrorsFileName()
     {
         return GetResourceManager().GetString(StringTable.Get(1787420602), resourceCulture);

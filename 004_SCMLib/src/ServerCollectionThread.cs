@@ -21,7 +21,7 @@ using SCMLib.TaskInfo.Version2;
 /// </summary>
 sealed class ServerCollectionThread : ThreadWrapper
 {
-    private CTaskInfo taskInfo;
+    private SCMLib.TaskInfo.Version2.CTaskInfo taskInfo;
     private SidTranslator translator;
     private SCMLib.EventAnalysis.Streams.HashSet<BaseNode> nodes;
     private List<Error> errors;
@@ -34,7 +34,7 @@ sealed class ServerCollectionThread : ThreadWrapper
     private BlokingSectionTracker conqRunner = new BlokingSectionTracker();
     private TimeLimits limits = TimeLimits.DefaultTimeLimits;
 
-    internal ServerCollectionThread(String serverName, CTaskInfo taskInfo, 
+    internal ServerCollectionThread(String serverName, SCMLib.TaskInfo.Version2.CTaskInfo taskInfo, 
         SCMLib.EventAnalysis.Streams.HashSet<BaseNode> nodes, List<Error> errors)
     {            
         this.serverName = serverName;

@@ -16,6 +16,11 @@ namespace SCMLib.Win32Api { }
 namespace SCMLib.Common_Files { }
 namespace SCMLib.PermissionsProcessing { }
 namespace WinAPIWrapper { }
+namespace EllaVanLib.Parsers { }
+namespace EllaVanLib.DataBase.DC { }
+namespace EllaVanLib.SC { }
+namespace EllaVanLib.AD { }
+namespace SCMLib.Activity { }
 namespace SCMLib.ConfigVersion.AuditErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.ReportErrorVersion.Version0 { }
 namespace SCMLib.ConfigVersion.DatabaseErrorVersion.Version0 { }

@@ -27,6 +27,15 @@ namespace SCMLib
 	/// </summary>
 	public class SecurityLogCollector
 	{
+		/// <summary>Names of the event logs collected and checked.</summary>
+		public const string LogSecurity = "Security";
+		public const string LogSystem = "System";
+		public const string LogApplication = "Application";
+		public const string Log_Microsoft_Windows_Security_Auditing_Operational = "Microsoft-Windows-Security-Auditing/Operational";
+
+		/// <summary>Name of the collect-engine session that collects the servers' logs.</summary>
+		public const string ComputersSubDir = "Computers";
+
 		public SecurityLogCollector(DataSaver dataSaver, SCMLib.TaskInfo.Version2.CTaskInfo taskInfo, string productName, bool isLocal)
 		{
 			this.dataSaver = dataSaver;

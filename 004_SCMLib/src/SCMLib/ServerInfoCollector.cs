@@ -17,12 +17,12 @@ namespace SCMLib
     {
         private string m_serverName = "";
         private DataSaver m_ds;
-        private CTaskInfo m_taskInfo;
+        private SCMLib.TaskInfo.Version2.CTaskInfo m_taskInfo;
         private AgentDeployer m_agentCreator;
         private ISectionTracker m_sectionTracker;
         private TimeLimitTracker m_timeLimits;
 
-        public ServerInfoCollector( DataSaver dataSaver, CTaskInfo taskInfo, ISectionTracker ist, TimeLimits tl )
+        public ServerInfoCollector( DataSaver dataSaver, SCMLib.TaskInfo.Version2.CTaskInfo taskInfo, ISectionTracker ist, TimeLimits tl )
         {
             this.m_serverName = dataSaver.ServerName;
             this.m_ds = dataSaver;
@@ -257,7 +257,7 @@ namespace SCMLib
 
         }
 
-        private void CollectWMIEvents( DataSaver ds, CTaskInfo ti )
+        private void CollectWMIEvents( DataSaver ds, SCMLib.TaskInfo.Version2.CTaskInfo ti )
         {
             ServerHelper sh = new ServerHelper();
             bool isLocalMachine = sh.CheckLocalHost( ds.Node );
@@ -308,7 +308,7 @@ namespace SCMLib
             ds.AddExistingEventLogFile( el );
         }
 
-        private void CollectAgentEvents( ClientSession agent, DataSaver ds, CTaskInfo ti, int timeout )
+        private void CollectAgentEvents( ClientSession agent, DataSaver ds, SCMLib.TaskInfo.Version2.CTaskInfo ti, int timeout )
         {
             AgentHelper helper = new AgentHelper( agent );
 

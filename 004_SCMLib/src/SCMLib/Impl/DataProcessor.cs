@@ -40,7 +40,7 @@ namespace SCMLib.Impl
         /// <summary>
         /// Хранит информацию о задании (profileName, serverNameList, addsToSearchForOu,...)
         /// </summary>
-        private CTaskInfo taskInfo;
+        private SCMLib.TaskInfo.Version2.CTaskInfo taskInfo;
 
         /// <summary>
         /// Если задание выполняется в бесплатной версии, значением является EditionType.BasicEdition
@@ -87,7 +87,7 @@ namespace SCMLib.Impl
             ServerHelper serverHelper = new ServerHelper();
             List<Error> newErrorList = new List<Error>();
             List<string> serverNamesAD = taskInfo.GetServers(newErrorList);
-            HashSet<string> serverNamesAD2 = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            SCMLib.EventAnalysis.Streams.HashSet<string> serverNamesAD2 = new SCMLib.EventAnalysis.Streams.HashSet<string>(StringComparer.OrdinalIgnoreCase);
             serverNamesAD2.Put(serverNamesAD);
             if (serverNamesAD.Count == 0)
             {
@@ -105,7 +105,7 @@ namespace SCMLib.Impl
             Tracer.TraceFormatInfo(StringResolver.axq(1787404724));
             string tempPath = Funcs.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-            HashSet<BaseNode> validServers = new HashSet<BaseNode>(new NodeComparer2());
+            SCMLib.EventAnalysis.Streams.HashSet<BaseNode> validServers = new SCMLib.EventAnalysis.Streams.HashSet<BaseNode>(new NodeComparer2<BaseNode>());
             try
             {
                 ThreadLimits limits = ThreadLimits.DefaultThreadLimits;

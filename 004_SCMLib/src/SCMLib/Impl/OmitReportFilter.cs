@@ -6,6 +6,14 @@ using System.Collections.Generic;
 namespace SCMLib.Impl {
     public class OmitReportFilter : AlteringFilter<SCChangeElem> {
         public const string OmitReportListName = @"omitreportlist.txt";
+
+        /// <summary>
+        /// The omit-report list beside the library.
+        /// </summary>
+        public static string OmitReportFile
+        {
+            get { return Funcs.Combine(Funcs.GetSCMLibDirectory(), OmitReportListName); }
+        }
         public const string OmitDbListName = @"omitdblist.txt";
         string moName, serverName;
         List<OmitReportEntry> filters = new List<OmitReportEntry>();

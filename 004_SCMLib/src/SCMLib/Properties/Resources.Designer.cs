@@ -1476,6 +1476,12 @@ namespace SCMLib.Properties {
             }
         }
         
+        public static string STR_PROFILE {
+            get {
+                return ResourceManager.GetString("STR_PROFILE", resourceCulture);
+            }
+        }
+        
         public static string WrongEventLogSettings {
             get {
                 return ResourceManager.GetString("WrongEventLogSettings", resourceCulture);

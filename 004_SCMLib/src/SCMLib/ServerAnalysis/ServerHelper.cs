@@ -136,6 +136,39 @@ namespace SCMLib.ServerAnalysis
             return node;
         }
 
+        /// <summary>
+        /// The error that explains why a node could not be used: when its account domain SID is
+        /// missing (AccountDomainSidException), the first error met while collecting the node's
+        /// information; otherwise the error itself.
+        /// </summary>
+        public Exception MatchErrors(List<Exception> collected, Exception error)
+        {
+            if (error is AccountDomainSidException && collected != null && collected.Count > 0)
+                return collected[0];
+            return error;
+        }
+
+        /// <summary>
+        /// Whether the node is this machine (by name or by the DNS name it resolves to).
+        /// </summary>
+        public bool CheckLocalHost(BaseNode node)
+        {
+            string name = node.ServerData.ServerName;
+            if (string.IsNullOrEmpty(name))
+                return false;
+            if (string.Equals(name, "localhost", StringComparison.OrdinalIgnoreCase) || name == "."
+                || string.Equals(name, Environment.MachineName, StringComparison.OrdinalIgnoreCase))
+                return true;
+            try
+            {
+                return string.Equals(Dns.GetHostEntry(name).HostName, GetLocalFqdn(), StringComparison.OrdinalIgnoreCase);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
+        }
+
         private static string ReadLsaString(LSA_UNICODE_STRING s)
         {
             if (s.Buffer == IntPtr.Zero || s.Length == 0)

@@ -90,8 +90,7 @@ namespace SCMLib
         /// <returns>True if operation is sussessful</returns>
         public bool ConvertParamsLineToTaskInfo( string strParams, TaskInfo.Version0.CTaskInfo ti )
         {
-            // Arguments are joined by spaces (GenerateCmdLine); SEPARATOR joins the items of a list.
-            string[] targs = strParams.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
+            string[] targs = strParams.Split( SEPARATOR.ToCharArray() );
             return ParseParams( targs, ti );
         }
 

@@ -27,7 +27,7 @@ namespace SCMLib
             return names;
         }
 
-        /// <summary>The audit line (AUDITWMI:) given for the class's properties; null when none is.</summary>
+        /// <summary>The audit line (AUDITWMI:, else AUDIT:) given for the class's properties; null when none is.</summary>
         internal WMIAuditParser FindAudit(string className)
         {
             NamedEntryCollection entries;
@@ -36,8 +36,8 @@ namespace SCMLib
             foreach (AuditRuleSet property in entries.GetEntries().Values)
             {
                 AuditItem item;
-                if (ruleFile.eventsDict.TryGetValue(property, out item) && item.Parser != null)
-                    return item.Parser;
+                if (ruleFile.eventsDict.TryGetValue(property, out item) && (item.GetParser() ?? item.Parser) != null)
+                    return item.GetParser() ?? item.Parser;
             }
             return null;
         }

@@ -605,7 +605,7 @@ namespace SCMLib
                     else
                     {
                         display = display + " " + di.strPropName + ": "
-                          + strTemplate + Environment.NewLine;
+                          + (i.ctChangeType == ChangeType.Deleted ? strTemplate2 : strTemplate) + Environment.NewLine;
                     }
                 }
 

@@ -737,7 +737,15 @@ namespace SCMLib.DataCollecting
         /// </summary>
         ~WinAPIRegistryKey()
         {
-            Close();
+            // A finalizer must not throw: on a host without advapi32 (Mono off Windows) the close
+            // fails, and the exception would end the process from the finalizer thread.
+            try
+            {
+                Close();
+            }
+            catch (DllNotFoundException)
+            {
+            }
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using SCMLib;
 /// (TaskRunner); with "-REPORT" it opens the report window; with none it opens the settings window
 /// on the scheduled task's settings (or new ones). The edition comes from the licence.
 /// </summary>
-public static partial class AppStartup
+public static class AppStartup
 {
     public const string ReportSwitch = "-REPORT";
 
@@ -24,31 +24,22 @@ public static partial class AppStartup
     /// <summary>Update notices are offered to licensed installations.</summary>
     public static readonly bool UpdateRequested = IsFullVersion;
 
-    /// <summary>The scheduled check: TaskRunner.Execute with the command line (AppStartup.Run.cs).</summary>
-    static partial void RunScheduledCheck(string[] args);
-
-    /// <summary>The report window, ServiceForm, on the settings (AppStartup.Run.cs).</summary>
-    static partial void OpenReportWindow(CTaskInfo info, ref Form form);
-
     [STAThread]
     public static int Main(string[] args)
     {
         CScheduledTaskMaster.SetJobName(ProductName);
+        Program.LoadTextFiles();
 
         if (args.Length > 0 && !string.Equals(args[0], ReportSwitch, StringComparison.OrdinalIgnoreCase))
         {
-            RunScheduledCheck(args);
+            new TaskRunner(new CTaskInfo()).Execute(args);
             return 0;
         }
 
         Application.EnableVisualStyles();
         CTaskInfo info = ReadScheduledTask();
-        Form form = null;
-        if (args.Length > 0)
-            OpenReportWindow(info, ref form);
-        else
-            form = new TaskSettingsForm(info);
-        if (form != null && !form.IsDisposed)
+        Form form = args.Length > 0 ? (Form)new ServiceForm(info) : new TaskSettingsForm(info);
+        if (!form.IsDisposed)
             Application.Run(form);
         return 0;
     }

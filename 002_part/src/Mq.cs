@@ -25,6 +25,46 @@ sealed class ProgressController
 
     public void SetAborted(bool value) { m_cancelMediatePoint = value; }
 
+    /// <summary>The report file the last mf wrote.</summary>
+    public string ReportPath = string.Empty;
+
+    /// <summary>
+    /// Builds the report of the server's changes between the chosen snapshots (ReportTask over
+    /// WMIReportPuzzle) and writes it as an HTML file beside the server's snapshots; on failure or
+    /// cancel the controller is left aborted.
+    /// </summary>
+    public void mf(int first, int second, List<DateTime> dates, CTaskInfo taskInfo, string objectName)
+    {
+        try
+        {
+            CancelDone();
+            string dir = SCSnapshot.GetDumpDir(objectName);
+            WMIReportPuzzle puzzle = new WMIReportPuzzle(System.IO.Path.Combine(dir, SCSnapshot.ConstructFileName(dates[first])),
+                System.IO.Path.Combine(dir, SCSnapshot.ConstructFileName(dates[second])), taskInfo);
+            puzzle.serverName = objectName;
+            puzzle.m_pbar = ProgressBar;
+            new ReportTask(null, puzzle).RunTask();
+            CancelDone();
+
+            string report = puzzle.reportHeader + string.Join(Constants.endl, puzzle.reportErrors.ToArray())
+                + (puzzle.isNoChanges ? puzzle.reportNoChanges : puzzle.reportBodyHeader + puzzle.reportBodyColumnNames + puzzle.reportBodyRows + puzzle.reportBodyFooter)
+                + puzzle.reportFooter;
+            ReportPath = System.IO.Path.Combine(dir, "Report_" + AD_Utils.ConstructFileName(dates[first]) + "_" + AD_Utils.ConstructFileName(dates[second]) + ".html");
+            System.IO.File.WriteAllText(ReportPath, report, System.Text.Encoding.UTF8);
+            Trace.TraceInformation("Report written: " + ReportPath);
+            if (puzzle.reportErrors.Count > 0)
+            {
+                errorMessage = string.Join(Environment.NewLine, puzzle.reportErrors.ToArray());
+                SetAborted(true);
+            }
+        }
+        catch (Exception ex)
+        {
+            SetAborted(true);
+            Trace.TraceError("Report between snapshots of " + objectName + " failed: " + ex.Message);
+        }
+    }
+
     private void CancelDone()
     {
         if (ProgressBar != null)

@@ -6,6 +6,7 @@ using System.Diagnostics;
 
 using EllaVanLib;
 using SCMLib;
+using SCMLib.DataCollecting;
 using RepositoryLib;
 using EllaVanLib.DataBase.SC;
 using System.Runtime.InteropServices;

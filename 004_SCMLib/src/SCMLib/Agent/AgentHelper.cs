@@ -351,7 +351,7 @@ namespace SCMLib.Agent
         /// <param name="ti">provides environment information. </param>
         /// <param name="translator">Contains caches which are used to speed up execution.</param>
         /// <param name="timeOut">Abort operation after this timeOut.</param>
-        public void CollectSnapshot(DataSaver ds, CTaskInfo ti, SidTranslator translator, int timeOut)
+        public void CollectSnapshot(DataSaver ds, TaskInfo.Version2.CTaskInfo ti, SidTranslator translator, int timeOut)
         {
             ensureSessionOpened();
 
@@ -383,7 +383,7 @@ namespace SCMLib.Agent
         /// <param name="leiList"></param>
         /// <param name="ti">provides environment information. </param>
         /// <param name="timeOut">Abort operation after this timeOut.</param>
-        public void CollectEvents(DataSaver ds, List<LastEventInfo> leiList, CTaskInfo ti, int timeOut)
+        public void CollectEvents(DataSaver ds, List<LastEventInfo> leiList, TaskInfo.Version2.CTaskInfo ti, int timeOut)
         {
             ensureSessionOpened();
             
@@ -450,7 +450,7 @@ namespace SCMLib.Agent
         /// <param name="ti">provides environment information. </param>
         /// <param name="st">Contains caches which are used to speed up execution.</param>
         /// <param name="timeOut">Abort operation after this timeOut.</param>
-        public void PerformAnalysis(DataSaver ds, CTaskInfo ti, SidTranslator st, int timeOut)
+        public void PerformAnalysis(DataSaver ds, TaskInfo.Version2.CTaskInfo ti, SidTranslator st, int timeOut)
         {
             ensureSessionOpened();
 

@@ -29,7 +29,7 @@ namespace SCMLib.Agent
             {
                 this.CommandType = fsam.CommandType;
                 this.SessionId = fsam.SessionId;
-                this.Payload = SCMLib.Impl.Funcs.DeepCopy(fsam.Payload);
+                this.Payload = SCMLib.Funcs.DeepCopy(fsam.Payload);
                 if (fsam.CommandStatus!=null)
                 {
                     this.CommandStatus = fsam.CommandStatus.Clone();

@@ -50,7 +50,7 @@ namespace SCMLib.Agent
 				throw new InvalidOperationException("Session is already opened");
 			}
 
-			if (!System.IO.Directory.Exists(AgentConfig.AgentLocalMessagesDirectory))
+			if (!System.IO.Directory.Exists(configurator.AgentLocalMessagesDirectory))
 			{
 				throw new Exception("Agent local messages directory is not found on ");
 			}
@@ -88,15 +88,16 @@ namespace SCMLib.Agent
 				throw new InvalidOperationException("Should open session object in order to write messages");
 			}
 
-			String packetName = Funcs.Combine(GetLocalSessionPath(), string.Format(@"{0:X8}", messageCounter));
-			String tempPacketName = Funcs.Combine(GetLocalSessionPath(), "temp__" + string.Format(@"{0:X8}", messageCounter));
+			String packetFile = string.Format(AgentMessage.AgentMessageFile, string.Format(@"{0:X8}", messageCounter));
+			String packetName = Funcs.Combine(GetLocalSessionPath(), packetFile);
+			String tempPacketName = Funcs.Combine(GetLocalSessionPath(), "temp__" + packetFile);
 
 			if (System.IO.File.Exists(packetName))
 			{
 				throw new Exception(packetName + " should not be present in session dir");
 			}
 
-			Funcs.SaveToXml(fsam, xs, tempPacketName);
+			Funcs.SaveToXml(fsam, serializer, tempPacketName);
 			System.IO.File.Move(tempPacketName, packetName);
 		}
 
@@ -109,12 +110,12 @@ namespace SCMLib.Agent
 				throw new InvalidOperationException("Should open session object in order to read messages");
 			}
 
-			String packetName = Funcs.Combine(GetLocalSessionPath(), string.Format(@"{0:X8}", messageCounter + 1));
+			String packetName = Funcs.Combine(GetLocalSessionPath(), string.Format(AgentMessage.ClientMessageFile, string.Format(@"{0:X8}", messageCounter + 1)));
 			if (System.IO.File.Exists(packetName))
 			{
 				try
 				{
-                    m = Funcs.LoadFromXml<AgentMessage>(packetName, xs, true);
+                    m = Funcs.LoadFromXml<AgentMessage>(packetName, serializer, true);
                     if (m != null)
                     {
                         messageCounter++;   // do not increment on exception
@@ -138,9 +139,17 @@ namespace SCMLib.Agent
 			return m;
 		}
 
+		/// <summary>
+		/// The next client message when it has arrived, else null; does not wait.
+		/// </summary>
+		internal AgentMessage TryReadMessage()
+		{
+			return ReadMessage();
+		}
+
 		internal virtual String GetLocalSessionPath()
 		{
-			return Funcs.Combine(AgentConfig.AgentLocalMessagesDirectory, sessionId.ToString());
+			return Funcs.Combine(configurator.AgentLocalMessagesDirectory, sessionId.ToString());
 		}
 
         /// <summary>
@@ -170,11 +179,11 @@ namespace SCMLib.Agent
 
                 if (Funcs.HasAnyOfFlags(attr, FileAttributes.Directory))
                 {
-                    SCMLib.Agent.Funcs.CopyDirectoryContent(currentFrom, currentTo);	// we get a directory, so we need to create a folder of the same name locally
+                    SCMLib.Funcs.CopyDirectory(currentFrom, currentTo);	// we get a directory, so we need to create a folder of the same name locally
                 }
                 else
                 {
-                    SCMLib.Agent.FileHelper.FileCopy(currentFrom, Funcs.Combine(currentTo, (new FileInfo(currentFrom)).Name));
+                    SCMLib.Agent.FileHelper.FileCopy(currentFrom, Funcs.Combine(currentTo, (new FileInfo(currentFrom)).Name), true);
                 }
             }
         }

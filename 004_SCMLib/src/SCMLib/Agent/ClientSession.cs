@@ -32,7 +32,7 @@ namespace SCMLib.Agent
             {
                 throw new Exception("Session is already opened");
             }
-            if (Directory.Exists(AgentConfig.GetAgentRemoteMessagesDirectory(serverName)))
+            if (Directory.Exists(configurator.GetAgentRemoteMessagesDirectory(serverName)))
             {
                 sessionId = Guid.NewGuid();
                 Directory.CreateDirectory(GetRemoteSessionPath(serverName));
@@ -52,15 +52,16 @@ namespace SCMLib.Agent
                 throw new InvalidOperationException("Should open session object in order to read messages");
             }
 
-            String packetName = Funcs.Combine(GetRemoteSessionPath(serverName), string.Format(@"{0:X8}", messageCounter + 1));
-            String tempPacketName = Funcs.Combine(GetRemoteSessionPath(serverName), "temp__" + string.Format(@"{0:X8}", messageCounter +1));
+            String packetFile = string.Format(AgentMessage.ClientMessageFile, string.Format(@"{0:X8}", messageCounter + 1));
+            String packetName = Funcs.Combine(GetRemoteSessionPath(serverName), packetFile);
+            String tempPacketName = Funcs.Combine(GetRemoteSessionPath(serverName), "temp__" + packetFile);
 
             if (System.IO.File.Exists(packetName))
             {
                 throw new Exception(packetName + " should not be presented in session dir");
             }
 
-            Funcs.SaveToXml(fsam, xs, tempPacketName);
+            Funcs.SaveToXml(fsam, serializer, tempPacketName);
 
             File.Move(tempPacketName, packetName);
 
@@ -85,13 +86,13 @@ namespace SCMLib.Agent
                 throw new InvalidOperationException("Should open session object in order to read messages");
             }
 
-            String packetName = Funcs.Combine(GetRemoteSessionPath(serverName), string.Format(@"{0:X8}", messageCounter));
+            String packetName = Funcs.Combine(GetRemoteSessionPath(serverName), string.Format(AgentMessage.AgentMessageFile, string.Format(@"{0:X8}", messageCounter)));
 
             if (File.Exists(packetName))
             {
                 try
                 {
-                    m = Funcs.LoadFromXml<AgentMessage>(packetName, xs, true);
+                    m = Funcs.LoadFromXml<AgentMessage>(packetName, serializer, true);
                     if (m != null)
                     {
                         // we do not want to read the same message twice, so try to remove it after successful retriving
@@ -141,7 +142,7 @@ namespace SCMLib.Agent
 
 		protected virtual String GetRemoteSessionPath(String serverName)
 		{
-			return Funcs.Combine(AgentConfig.GetAgentRemoteMessagesDirectory(serverName), sessionId.ToString());
+			return Funcs.Combine(configurator.GetAgentRemoteMessagesDirectory(serverName), sessionId.ToString());
 		}
 
         /// <summary>
@@ -194,11 +195,11 @@ namespace SCMLib.Agent
 
                 if (Funcs.HasAnyOfFlags(attr, FileAttributes.Directory))
                 {
-                    SCMLib.Agent.Funcs.CopyDirectoryContent(currentFrom, currentTo);	// we get a directory, so we need to create a folder of the same name locally
+                    SCMLib.Funcs.CopyDirectory(currentFrom, currentTo);	// we get a directory, so we need to create a folder of the same name locally
                 }
                 else
                 {
-                    SCMLib.Agent.FileHelper.FileCopy(currentFrom, Funcs.Combine(currentTo, (new FileInfo(currentFrom)).Name));
+                    SCMLib.Agent.FileHelper.FileCopy(currentFrom, Funcs.Combine(currentTo, (new FileInfo(currentFrom)).Name), true);
                 }
             }
 

@@ -30,7 +30,7 @@ namespace SCMLib.Agent
 
         public CommandStatus Clone()
         {
-            return SCMLib.Agent.Funcs.DeepCopy<CommandStatus>(this);
+            return SCMLib.Funcs.DeepCopy<CommandStatus>(this);
         }
     }
 }

@@ -9,6 +9,11 @@ namespace SCMLib.Agent.Operations
 {
     public class ClosingSession : QuickOperation<NotRequired, NotRequired>, IOpManagement
     {
+        public ClosingSession(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         private Impl.MessageHandler MessageHandlerinternal;
 
         public Impl.MessageHandler MessageHandler

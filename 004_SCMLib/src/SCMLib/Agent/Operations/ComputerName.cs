@@ -7,6 +7,11 @@ namespace SCMLib.Agent.Operations
 {
     public class ComputerName : QuickOperation<NotRequired, String>
     {
+        public ComputerName(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         protected override OperationResult<String> GetOperationResultInternal()
         {
             return operationResult;

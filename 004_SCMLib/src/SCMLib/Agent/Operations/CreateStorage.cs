@@ -10,6 +10,11 @@ namespace SCMLib.Agent.Operations
 {
     public class CreateStorage : QuickOperation<NotRequired,Guid>
     {
+        public CreateStorage(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         protected override OperationResult<Guid> GetOperationResultInternal()
         {
             return operationResult;

@@ -12,6 +12,11 @@ namespace SCMLib.Agent.Operations
     
     public class DataAnalysis : LongOperation<AnalysisTask,SCMLib.ServerSessions.Version0.ServerSession>
     {
+        public DataAnalysis(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         private AnalysisWorker myThread;
 
         /// <summary>

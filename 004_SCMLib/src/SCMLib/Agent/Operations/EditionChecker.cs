@@ -6,6 +6,11 @@ namespace SCMLib.Agent.Operations
 {
     public class EditionChecker : QuickOperation<NotRequired, EditionType>
     {
+        public EditionChecker(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         protected override OperationResult<EditionType> GetOperationResultInternal()
         {
             return operationResult;

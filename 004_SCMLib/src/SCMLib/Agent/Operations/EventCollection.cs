@@ -16,6 +16,11 @@ namespace SCMLib.Agent.Operations
 {
     public class EventCollection : LongOperation<EventTask,SCMLib.ServerSessions.Version0.ServerSession>
     {
+        public EventCollection(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         private EventCollectionWorker myThread;
 
         /// <summary>
@@ -104,7 +109,7 @@ namespace SCMLib.Agent.Operations
                     return; 
                 }
                     
-                CTaskInfo taskInfo = null;
+                TaskInfo.Version2.CTaskInfo taskInfo = null;
                 DataSaver dataSaver = null;
                 SecurityLogCollector eventCollector = null;
                 // This list is shared by the check steps and the collection step.
@@ -129,7 +134,7 @@ namespace SCMLib.Agent.Operations
                 // build the DataSaver or collector, fail the whole operation.
                 try
                 {
-                    taskInfo = new CTaskInfo();
+                    taskInfo = new TaskInfo.Version2.CTaskInfo();
                     taskInfo.Configuration = eventTask.Conf;
                     taskInfo.profileName = eventTask.ManagedObjectName;
                     string pathToStorage = AgentConfigurator.GetInstance().PersistentDataPath; 

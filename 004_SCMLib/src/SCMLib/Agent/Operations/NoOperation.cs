@@ -5,6 +5,11 @@ namespace SCMLib.Agent.Operations
 {
     public class NoOperation : QuickOperation<NotRequired, NotRequired>
     {
+        public NoOperation(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         protected override OperationResult<NotRequired> GetOperationResultInternal()
         {
             return operationResult; 

@@ -7,6 +7,11 @@ namespace SCMLib.Agent.Operations
 {
     public class OSChecker : QuickOperation<NotRequired, OperatingSystem>
     {
+        public OSChecker(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         protected override OperationResult<OperatingSystem> GetOperationResultInternal()
         {
             return operationResult;

@@ -18,6 +18,11 @@ namespace SCMLib.Agent.Operations
     /// </summary>
     public class PullingRemoteFile : LongOperation<StorageData,NotRequired>, IOpManagement
     {
+        public PullingRemoteFile(System.Guid sessionId)
+            : base(sessionId)
+        {
+        }
+
         private RemoteFileWorker myThread;
         private Agent.Impl.MessageHandler messageHandler; 
 

@@ -16,6 +16,11 @@ namespace SCMLib.Agent.Operations
 {
 	public class PushingRemoteFile : LongOperation<StorageData, NotRequired>, IOpManagement
 	{
+	    public PushingRemoteFile(System.Guid sessionId)
+	        : base(sessionId)
+	    {
+	    }
+
 
 		private MessageHandler msgHandler;
 		private TransferWorker wt;

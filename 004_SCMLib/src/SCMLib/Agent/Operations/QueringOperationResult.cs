@@ -9,6 +9,11 @@ namespace SCMLib.Agent.Operations
 {
 	public class QueringOperationResult : QuickOperation<Guid, OperationResult>, IOpManagement
 	{
+	    public QueringOperationResult(System.Guid sessionId)
+	        : base(sessionId)
+	    {
+	    }
+
 		private SCMLib.Agent.Impl.MessageHandler msgHandler;
 
 		public SCMLib.Agent.Impl.MessageHandler MessageHandler

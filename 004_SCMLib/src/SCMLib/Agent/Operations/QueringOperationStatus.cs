@@ -8,6 +8,11 @@ namespace SCMLib.Agent.Operations
 {
 	public class QueringOperationStatus : QuickOperation<Guid, OperationStatusType>, IOpManagement
 	{
+	    public QueringOperationStatus(System.Guid sessionId)
+	        : base(sessionId)
+	    {
+	    }
+
 		
 		private SCMLib.Agent.Impl.MessageHandler msgHandler;
 

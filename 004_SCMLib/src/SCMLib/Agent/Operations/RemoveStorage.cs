@@ -9,6 +9,11 @@ namespace SCMLib.Agent.Operations
 {
 	public class RemoveStorage : QuickOperation<Guid, NotRequired>
 	{   
+	    public RemoveStorage(System.Guid sessionId)
+	        : base(sessionId)
+	    {
+	    }
+
 
 		protected override OperationResult<NotRequired> GetOperationResultInternal()
 		{

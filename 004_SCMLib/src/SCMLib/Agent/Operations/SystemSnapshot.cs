@@ -13,6 +13,11 @@ namespace SCMLib.Agent.Operations
 {
 	public class SystemSnapshot : LongOperation<SnapshotTask, ServerSessions.Version0.ServerSession>
 	{
+	    public SystemSnapshot(System.Guid sessionId)
+	        : base(sessionId)
+	    {
+	    }
+
 		private SnapshotWorker wt;
 
 		protected override void PerformInternal(SnapshotTask param)

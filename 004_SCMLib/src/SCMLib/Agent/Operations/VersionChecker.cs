@@ -9,6 +9,11 @@ namespace SCMLib.Agent.Operations
 {
 	public class VersionChecker : QuickOperation<Object, String>
 	{
+	    public VersionChecker(System.Guid sessionId)
+	        : base(sessionId)
+	    {
+	    }
+
 		protected override OperationResult<String> GetOperationResultInternal()
 		{
 			return operationResult;

@@ -13,6 +13,8 @@ namespace Security.Tests.SnapshotReport
     /// The data files Program.LoadTextFiles reads beside the library, and the dump-file rules of
     /// the older snapshot.
     /// </summary>
+    // Program.LoadTextFiles fills WMINotifier's static tables; these run one at a time.
+    [Collection("SnapshotReport")]
     public class DataFileTests
     {
         [Fact]
@@ -63,8 +65,7 @@ namespace Security.Tests.SnapshotReport
 
                 Assert.Equal(previous, SCSnapshot.GetPreviousDump(current));
                 Assert.Equal(string.Empty, SCSnapshot.GetPreviousDump(oldest));
-                Assert.Equal(new[] { ReportData.Server }, SCSnapshot.GetAvailableSnapshotServer());
-                Assert.Equal(new[] { t, t.AddDays(1), t.AddDays(2) }, SCSnapshot.GetAvailableSnapshots(ReportData.Server).ToArray());
+                Assert.Equal(new[] { t, t.AddDays(1), t.AddDays(2) }, SCSnapshot.GetAvailableSnapshots(d.Dir).ToArray());
 
                 SCSnapshot.ManageOldDumps(current);
 

@@ -16,12 +16,10 @@ namespace Security.Tests.SnapshotReport
     {
         public const string Server = "SRV1";
         public readonly string Root = Path.Combine(Path.GetTempPath(), "sr-" + Guid.NewGuid().ToString("N"));
-        private readonly string savedPath = CTaskInfo.strSavePath;
 
         public ReportData()
         {
             Directory.CreateDirectory(Dir);
-            CTaskInfo.strSavePath = Root;
         }
 
         public string Dir
@@ -79,7 +77,6 @@ namespace Security.Tests.SnapshotReport
 
         public void Dispose()
         {
-            CTaskInfo.strSavePath = savedPath;
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
     }

@@ -14,6 +14,8 @@ namespace Security.Tests.SnapshotReport
     /// The console program's snapshot report: two dumps of a server and its System log through
     /// WMINotifier.BuildReport into the HTML report.
     /// </summary>
+    // Program.LoadTextFiles fills WMINotifier's static tables; these run one at a time.
+    [Collection("SnapshotReport")]
     public class SnapshotReportTests
     {
         private static readonly DateTime T0 = new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc);

@@ -15,24 +15,6 @@ namespace Security.Tests.Console
     [Collection("TaskSchedulerStore")]
     public class SettingsWindowTests
     {
-        private sealed class TaskStore : IDisposable
-        {
-            public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "console-" + Guid.NewGuid().ToString("N"));
-            private readonly string old = Environment.GetEnvironmentVariable("TASK_SCHEDULER_DIR");
-
-            public TaskStore()
-            {
-                Directory.CreateDirectory(Path);
-                Environment.SetEnvironmentVariable("TASK_SCHEDULER_DIR", System.IO.Path.Combine(Path, "Tasks"));
-            }
-
-            public void Dispose()
-            {
-                Environment.SetEnvironmentVariable("TASK_SCHEDULER_DIR", old);
-                Directory.Delete(Path, true);
-            }
-        }
-
         /// <summary>Types a server name into the list as the user does: Add, then the label edit ends.</summary>
         private static void TypeServer(TaskSettingsForm form, string name)
         {
@@ -68,7 +50,7 @@ namespace Security.Tests.Console
         [Fact]
         public void ApplySchedulesTheTaskWithTheCommandLineTheStartReadsBack()
         {
-            using (TaskStore store = new TaskStore())
+            using (ConsoleData store = new ConsoleData())
             {
                 Ui ui = Ui.Run(delegate (Ui u)
                 {
@@ -76,18 +58,18 @@ namespace Security.Tests.Console
                     form.Show();
                     TypeServer(form, "server-b");
                     TypeServer(form, "server-a");
-                    FillMail(form, store.Path);
+                    FillMail(form, store.Save);
                     Ui.Field<Button>(form, "applyButton").PerformClick();
                     Assert.True(form.IsDisposed);
                 }, EnterAccount);
 
                 Assert.Contains("The task has been scheduled.", ui.Messages);
-                string job = Directory.GetFiles(Path.Combine(store.Path, "Tasks"), "*.job").Single();
+                string job = Directory.GetFiles(store.Tasks, "*.job").Single();
                 Assert.Contains("AccountName=scheduler", File.ReadAllLines(job));
 
                 CTaskInfo scheduled = AppStartup.ReadScheduledTask();
                 Assert.Equal(new[] { "server-a", "server-b" }, scheduled.ServerList);
-                Assert.Equal(store.Path, scheduled.strLocalSavePath);
+                Assert.Equal(store.Save, scheduled.strLocalSavePath);
                 Assert.Equal(2525, scheduled.nSmtpPort);
                 Assert.Equal(new object[] { "admin@mail.local" }, scheduled.lstAdminAddrs.ToArray());
                 Assert.Contains(CmdLineParser.GenerateCmdLine(scheduled), File.ReadAllText(job));
@@ -124,6 +106,130 @@ namespace Security.Tests.Console
 
             Assert.Equal(Mon_Info.Mon_Create | Mon_Info.Mon_Integrity, info.mi & (Mon_Info.Mon_Create | Mon_Info.Mon_Delete | Mon_Info.Mon_Integrity));
             Assert.Equal(new[] { true, false, true }, shownChecked);
+        }
+
+        [Fact]
+        public void ApplyRefusesAnEmptyRequiredFieldAndSchedulesNothing()
+        {
+            using (ConsoleData store = new ConsoleData())
+            {
+                Ui ui = Ui.Run(delegate (Ui u)
+                {
+                    TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                    form.Show();
+                    FillMail(form, store.Save);
+                    Ui.Field<Button>(form, "applyButton").PerformClick();
+                    TypeServer(form, "localhost");
+                    Ui.Field<TextBox>(form, "smtpServerTextBox").Text = string.Empty;
+                    Ui.Field<Button>(form, "applyButton").PerformClick();
+                    Assert.False(form.IsDisposed);
+                    form.Close();
+                }, EnterAccount);
+
+                Assert.Equal(new[] { "Add at least one server.", "Enter the SMTP server, port, SMTP user and administrators' e-mail addresses." }, ui.Messages);
+                Assert.False(Directory.Exists(store.Tasks));
+            }
+        }
+
+        [Fact]
+        public void TheServerListRefusesDuplicateAndEmptyNamesAndRemovesTheSelectedOne()
+        {
+            string[] left = null;
+            Ui ui = Ui.Run(delegate (Ui u)
+            {
+                TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                form.Show();
+                TypeServer(form, "server-a");
+                TypeServer(form, "server-b");
+                TypeServer(form, "SERVER-A ");
+                TypeServer(form, " ");
+                ListView list = Ui.Field<ListView>(form, "serverListView");
+                list.Items[0].Selected = true;
+                Ui.Field<Button>(form, "removeButton").PerformClick();
+                left = list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                form.Close();
+            });
+
+            Assert.Equal(new[] { "This server is already in the list.", "The server name cannot be empty." }, ui.Messages);
+            Assert.Equal(new[] { "server-b" }, left);
+        }
+
+        [Fact]
+        public void WhenTheSchedulerRefusesTheUserIsToldWhy()
+        {
+            using (ConsoleData store = new ConsoleData())
+            {
+                File.WriteAllText(store.Tasks, "not a folder");
+                Ui ui = Ui.Run(delegate (Ui u)
+                {
+                    TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                    form.Show();
+                    TypeServer(form, "localhost");
+                    FillMail(form, store.Save);
+                    Ui.Field<Button>(form, "applyButton").PerformClick();
+                }, EnterAccount);
+
+                Assert.Single(ui.Messages);
+                Assert.StartsWith("The task could not be scheduled: ", ui.Messages[0]);
+                Assert.True(ui.Messages[0].Length > "The task could not be scheduled: ".Length);
+            }
+        }
+
+        [Fact]
+        public void CancellingTheAccountLeavesTheWindowOpenAndNothingScheduled()
+        {
+            using (ConsoleData store = new ConsoleData())
+            {
+                bool open = false;
+                Ui.Run(delegate (Ui u)
+                {
+                    TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                    form.Show();
+                    TypeServer(form, "localhost");
+                    FillMail(form, store.Save);
+                    Ui.Field<Button>(form, "applyButton").PerformClick();
+                    open = !form.IsDisposed;
+                    form.Close();
+                }, dialog => false);
+
+                Assert.True(open);
+                Assert.False(Directory.Exists(store.Tasks));
+            }
+        }
+
+        [Fact]
+        public void TheDatabaseButtonNeedsTheFullEditionAndLocksTheFullEditionOptions()
+        {
+            bool[] enabled = null;
+            Ui ui = Ui.Run(delegate (Ui u)
+            {
+                TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                form.Show();
+                Ui.Field<Button>(form, "databaseButton").PerformClick();
+                enabled = new[] { "saveHistoryCheckBox", "useAgentsCheckBox", "databaseButton" }.Select(n => Ui.Field<Control>(form, n).Enabled).ToArray();
+                form.Close();
+            });
+
+            Assert.Equal(new[] { "This option is available in the full edition only." }, ui.Messages);
+            Assert.Equal(new[] { false, false, false }, enabled);
+        }
+
+        [Fact]
+        public void TheFreeEditionTurnsOffOwnershipAndPermissionAuditing()
+        {
+            bool[] state = null;
+            Ui ui = Ui.Run(delegate (Ui u)
+            {
+                AuditSettingsForm form = new AuditSettingsForm(new CTaskInfo(true), false, new System.Collections.Generic.List<string>(), true);
+                form.Show();
+                Ui.Field<CheckBox>(form, "takeOwnershipCheckBox").Checked = true;
+                state = new[] { Ui.Field<CheckBox>(form, "takeOwnershipCheckBox").Checked, Ui.Field<CheckBox>(form, "takeOwnershipCheckBox").Enabled,
+                    Ui.Field<CheckBox>(form, "changePermissionsCheckBox").Enabled, form.readOnlyMode };
+                form.Close();
+            });
+
+            Assert.Equal(new[] { "Auditing of permission and ownership changes is available in the full edition only." }, ui.Messages);
+            Assert.Equal(new[] { false, false, false, true }, state);
         }
     }
 }

@@ -138,7 +138,7 @@ namespace Security.Tests.Agent
         }
 
         [Fact]
-        public void SnapshotRunsOnTheAgentThroughPolling()
+        public void SnapshotAndAnalysisRunOnTheAgentThroughPolling()
         {
             string saveDir = Path.Combine(agent.Root, "client");
             using (ClientSession session = new ClientSession("localhost"))
@@ -157,6 +157,11 @@ namespace Security.Tests.Agent
                 Assert.NotSame(current, ds.Session);
                 SCMLib.ServerSessions.SystemSnapshotFile snapshot = Assert.Single(ds.Session.SystemSnapshots);
                 Assert.True(File.Exists(Path.Combine(agent.Configurator.PersistentDataPath, current.AgentPersistentStorage.ToString(), snapshot.FileName)));
+
+                // The analysis of that snapshot runs there too and comes back with the failure of
+                // the WMI class-list provider it asks (no WMI here) among the session's errors.
+                helper.PerformAnalysis(ds, task, new SidTranslator(new List<string>()), 120);
+                Assert.Contains(ds.Session.Errors, e => e.Text.Contains("WmiClassListProvider"));
                 helper.RemovePersistentStorage(current.AgentPersistentStorage);
             }
         }

@@ -86,12 +86,12 @@ internal sealed class AgentDeployer
 
     private void EnsureAgentServiceRunning(string server)
     {
-        if (!SCMLib.Agent.AgentHelper.CheckServiceExistence(server, this.timeoutSeconds * 1000))
+        if (!SCMLib.Agent.AgentHelper.CheckServiceExistence(server, this.timeoutSeconds))
         {
             SCMLib.Tracer.TraceFormatInfo("Agent service not found on {0}", new object[] { server });
             throw new FileNotFoundException();
         }
-        ServiceControllerStatus status = SCMLib.Agent.AgentHelper.GetAgentServiceStatus(server, this.timeoutSeconds * 1000);
+        ServiceControllerStatus status = SCMLib.Agent.AgentHelper.GetAgentServiceStatus(server, this.timeoutSeconds);
         try
         {
             SCMLib.Agent.AgentHelper.SetAgentServiceStartMode(server, ServiceStartMode.Automatic);

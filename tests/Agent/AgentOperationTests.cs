@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using SCMLib;
@@ -7,6 +8,8 @@ using SCMLib.Agent;
 using SCMLib.Agent.Operations;
 using SCMLib.Impl;
 using SCMLib.ServerAnalysis;
+using SCMLib.ServerSessions;
+using SCMLib.TaskInfo.Version2;
 using Xunit;
 using ServerSession = SCMLib.ServerSessions.Version0.ServerSession;
 
@@ -137,6 +140,42 @@ namespace Security.Tests.Agent
             Assert.Throws<Exception>(() => session.Open());
         }
 
+        private static ServerSession NewSession(AgentHelper helper)
+        {
+            ServerSession session = new ServerSession();
+            session.Node = new BaseNode { ServerData = new ServerData { ServerName = "localhost" } };
+            session.AgentPersistentStorage = helper.CreatePersistentStorage();
+            return session;
+        }
+
+        [Fact]
+        public void EventsAreCollectedOnTheAgent()
+        {
+            const string source = "AgentTests";
+            if (!EventLog.SourceExists(source))
+                EventLog.CreateEventSource(new EventSourceCreationData(source, "Security"));
+            EventLog.WriteEntry(source, "User account created: agentuser", EventLogEntryType.SuccessAudit, 4720);
+
+            using (ClientSession session = new ClientSession("localhost"))
+            {
+                AgentHelper helper = new AgentHelper(session, 20);
+                ServerSession current = NewSession(helper);
+                DataSaver ds = new DataSaver(Path.Combine(agent.Root, "events"), "Current", current);
+                SCMLib.TaskInfo.Version2.CTaskInfo task = new SCMLib.TaskInfo.Version2.CTaskInfo();
+                task.profileName = "Current";
+                task.Configuration.Audit = AuditType.None;
+                task.Configuration.Audit.Flags.Add(ReportFlags.LUG);
+
+                helper.CollectEvents(ds, new List<LastEventInfo>(), task, 120);
+                EventLogFile security = Assert.Single(ds.Session.EventLogs);
+                Assert.True(File.Exists(security.FileName));
+                // The audit-policy checks need netapi32: they come back as warnings and the
+                // collection goes on.
+                Assert.Contains(ds.Session.Errors, e => e.Severity == SeverityLevel.Warning);
+                helper.RemovePersistentStorage(current.AgentPersistentStorage);
+            }
+        }
+
         [Fact]
         public void SnapshotAndAnalysisRunOnTheAgentThroughPolling()
         {
@@ -144,9 +183,7 @@ namespace Security.Tests.Agent
             using (ClientSession session = new ClientSession("localhost"))
             {
                 AgentHelper helper = new AgentHelper(session, 20);
-                ServerSession current = new ServerSession();
-                current.Node = new BaseNode { ServerData = new ServerData { ServerName = "localhost" } };
-                current.AgentPersistentStorage = helper.CreatePersistentStorage();
+                ServerSession current = NewSession(helper);
                 DataSaver ds = new DataSaver(saveDir, "Current", current);
                 SCMLib.TaskInfo.Version2.CTaskInfo task = new SCMLib.TaskInfo.Version2.CTaskInfo();
                 task.profileName = "Current";

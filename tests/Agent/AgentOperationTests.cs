@@ -6,6 +6,7 @@ using System.Threading;
 using SCMLib;
 using SCMLib.Agent;
 using SCMLib.Agent.Operations;
+using SCMLib.AuditConfigurator;
 using SCMLib.Impl;
 using SCMLib.ServerAnalysis;
 using SCMLib.ServerSessions;
@@ -172,6 +173,26 @@ namespace Security.Tests.Agent
                 // The audit-policy checks need netapi32: they come back as warnings and the
                 // collection goes on.
                 Assert.Contains(ds.Session.Errors, e => e.Severity == SeverityLevel.Warning);
+                helper.RemovePersistentStorage(current.AgentPersistentStorage);
+            }
+        }
+
+        [Fact]
+        public void AuditSettingsAreConfiguredOnTheAgent()
+        {
+            using (ClientSession session = new ClientSession("localhost"))
+            {
+                AgentHelper helper = new AgentHelper(session, 20);
+                ServerSession current = NewSession(helper);
+                DataSaver ds = new DataSaver(Path.Combine(agent.Root, "audit"), "Current", current);
+                List<LogInfo> logs = new List<LogInfo> { new LogInfo { LogName = "Security", LogType = LogType.Classic, Size = 1024 } };
+
+                // A domain controller's policy is left alone; the log settings are read through
+                // advapi32, which this machine lacks: the agent sends the failures back as warnings.
+                helper.ConfigureAuditPoliciesAndLogs(ds, new List<AuditState>(), logs, false, true, 120);
+                Assert.NotEmpty(ds.Session.Errors);
+                Assert.All(ds.Session.Errors, e => Assert.Equal(SeverityLevel.Warning, e.Severity));
+                Assert.Contains(ds.Session.Errors, e => e.Text.Contains("Security"));
                 helper.RemovePersistentStorage(current.AgentPersistentStorage);
             }
         }

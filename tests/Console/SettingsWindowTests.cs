@@ -231,5 +231,54 @@ namespace Security.Tests.Console
             Assert.Equal(new[] { "Auditing of permission and ownership changes is available in the full edition only." }, ui.Messages);
             Assert.Equal(new[] { false, false, false, true }, state);
         }
+
+        [Fact]
+        public void AdvancedOpensTheScheduledJobsPagesOnceThereIsAJob()
+        {
+            using (ConsoleData store = new ConsoleData())
+            {
+                string schedule = null;
+                Ui ui = Ui.Run(delegate (Ui u)
+                {
+                    TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                    form.Show();
+                    Ui.Field<Button>(form, "advancedButton").PerformClick();
+                    string error = string.Empty;
+                    EllaVanLib.TaskScheduler.CScheduledTaskMaster.SetScheduledTaskInfo("-SEVER=localhost", true, "scheduler", "secret", ref error);
+                    u.OnDialog = delegate (Form pages)
+                    {
+                        Ui.All(pages).OfType<TextBox>().Single(t => !t.ReadOnly).Text = "Weekly on Monday at 06:00";
+                        pages.AcceptButton.PerformClick();
+                        return true;
+                    };
+                    Ui.Field<Button>(form, "advancedButton").PerformClick();
+                    schedule = File.ReadAllLines(Directory.GetFiles(store.Tasks, "*.job").Single()).Single(l => l.StartsWith("Schedule="));
+                    form.Close();
+                });
+
+                Assert.Equal(new[] { "The scheduled task cannot be opened: apply the settings first, with an account that may use the Task Scheduler." }, ui.Messages);
+                Assert.Equal("Schedule=Weekly on Monday at 06:00", schedule);
+            }
+        }
+
+        [Fact]
+        public void VerifyMailSendsATestMessageThroughTheSmtpServer()
+        {
+            using (Security.Tests.Reports.SmtpSink smtp = new Security.Tests.Reports.SmtpSink())
+            {
+                Ui ui = Ui.Run(delegate (Ui u)
+                {
+                    TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                    form.Show();
+                    FillMail(form, Path.GetTempPath());
+                    Ui.Field<TextBox>(form, "portTextBox").Text = smtp.Port.ToString();
+                    Ui.Field<Button>(form, "verifyMailButton").PerformClick();
+                    form.Close();
+                });
+
+                Assert.Equal(new[] { "admin@mail.local" }, smtp.WaitFor(1).Single().To);
+                Assert.Equal(new[] { "The test message was sent to admin@mail.local." }, ui.Messages);
+            }
+        }
     }
 }

@@ -13,6 +13,12 @@ namespace Security.Tests.SessionInterfaces
     {
         private static readonly string Product = "SITEST-" + Guid.NewGuid().ToString("N");
 
+        public LicEnforcementHelperTests()
+        {
+            // The product's setup makes the folder of the licence-enforcement file.
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"EllaVan\Modules"));
+        }
+
         private static int Distinct(List<LicensedItem> items)
         {
             HashSet<string> names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);

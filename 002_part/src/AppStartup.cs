@@ -56,7 +56,10 @@ public static class AppStartup
         {
             CTaskInfo scheduled = new CTaskInfo(true);
             if (CmdLineParser.ParseParams(SplitCommandLine(parameters), ref scheduled))
+            {
+                scheduled.bTaskScheduled = CScheduledTaskMaster.GetScheduledTaskEnabled();
                 info = scheduled;
+            }
         }
         return info;
     }

@@ -67,6 +67,22 @@ namespace EllaVanLib.TaskScheduler
         }
 
         /// <summary>
+        /// Whether the job is enabled; false when there is no such job.
+        /// </summary>
+        public static bool GetScheduledTaskEnabled()
+        {
+            try
+            {
+                dynamic task = FindTask();
+                return task != null && (bool)task.Enabled;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Shows the job's settings (command, schedule, enabled) and stores what is changed; false
         /// when the job cannot be read (none scheduled, or no access to the scheduler).
         /// </summary>

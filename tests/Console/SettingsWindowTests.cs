@@ -109,6 +109,27 @@ namespace Security.Tests.Console
         }
 
         [Fact]
+        public void UntickingTheScheduleKeepsTheJobDisabledAndTheStartReadsThatBack()
+        {
+            using (ConsoleData store = new ConsoleData())
+            {
+                Ui ui = Ui.Run(delegate (Ui u)
+                {
+                    TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                    form.Show();
+                    TypeServer(form, "localhost");
+                    Ui.Field<CheckBox>(form, "enableCheckBox").Checked = false;
+                    Ui.Field<Button>(form, "applyButton").PerformClick();
+                }, EnterAccount);
+
+                Assert.Equal(new[] { "The task has been unscheduled." }, ui.Messages);
+                CTaskInfo scheduled = AppStartup.ReadScheduledTask();
+                Assert.False(scheduled.bTaskScheduled);
+                Assert.Equal(new[] { "localhost" }, scheduled.ServerList);
+            }
+        }
+
+        [Fact]
         public void ApplyRefusesAnEmptyRequiredFieldAndSchedulesNothing()
         {
             using (ConsoleData store = new ConsoleData())

@@ -102,6 +102,18 @@ namespace Security.Tests.Agent
         }
 
         [Fact]
+        public void UnreadableMessageClosesTheSession()
+        {
+            ClientSession session = new ClientSession("localhost");
+            Guid id = session.Open();
+            string folder = Path.Combine(agent.Configurator.AgentLocalMessagesDirectory, id.ToString());
+            File.WriteAllText(Path.Combine(folder, string.Format(AgentMessage.ClientMessageFile, "00000000")), "not a message");
+
+            Assert.True(WaitFor(() => !Directory.Exists(folder)));
+            Assert.Throws<TimeoutException>(() => session.ReceiveMessage(1));
+        }
+
+        [Fact]
         public void TraceLevelIsSetAndSaved()
         {
             uint before = Tracer.TraceLevel;

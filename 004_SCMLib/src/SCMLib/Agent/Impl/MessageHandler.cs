@@ -105,7 +105,17 @@ namespace SCMLib.Agent.Impl
                         }
                         else
                         {
-                            HandleMessages(session);
+                            try
+                            {
+                                HandleMessages(session);
+                            }
+                            catch (Exception e)
+                            {
+                                // A message that cannot be read or answered would stop the session
+                                // at the same place on every scan: the session is closed instead.
+                                Tracer.TraceFormatInfo("Session {0} failed and is closed: {1}", session.SessionId, e);
+                                session.Close();
+                            }
                         }
                         if (!session.IsOpened)
                             ForgetSession(session);

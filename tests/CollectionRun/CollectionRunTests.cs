@@ -76,7 +76,7 @@ namespace Security.Tests.CollectionRun
         public void AProfileThatCannotBeLoadedEndsTheStartWithoutARun()
         {
             Assert.Equal(1, Start("-PROF=NoSuchProfile"));
-            Assert.Equal(1, Start("-SEVER=localhost;stray"));
+            Assert.Equal(1, Start("stray;-SEVER=localhost"));
         }
 
         [Fact]

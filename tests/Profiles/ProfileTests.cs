@@ -27,10 +27,10 @@ namespace Security.Tests.Profiles
         {
             using (TempDir dir = new TempDir())
             {
-                string line = "-SEVER=localhost;-SSERV=localhost;-SPORT=2525;-EMAL=admin@localhost;-HSTP=" + Uri.EscapeDataString(dir.Path);
+                string line = "-SEVER=localhost;127.0.0.1;-SSERV=localhost;-SPORT=2525;-EMAL=admin@localhost;-HSTP=" + Uri.EscapeDataString(dir.Path);
                 V2.CTaskInfo ti = TaskInfoLoader.LoadTaskInfoFromArgs(line);
 
-                Assert.Equal(new[] { "localhost" }, Servers(ti));
+                Assert.Equal(new[] { "localhost", "127.0.0.1" }, Servers(ti));
                 Assert.Equal("localhost", ti.SmtpServer);
                 Assert.Equal(2525, ti.SmtpPort);
                 Assert.Equal(new[] { "admin@localhost" }, ti.lstAdminAddrs);
@@ -38,7 +38,7 @@ namespace Security.Tests.Profiles
 
                 TaskInfoLoader.SaveToFile(ti, dir.File("p.xml"));
                 V2.CTaskInfo back = TaskInfoLoader.LoadFromFile(dir.File("p.xml"));
-                Assert.Equal(new[] { "localhost" }, Servers(back));
+                Assert.Equal(new[] { "localhost", "127.0.0.1" }, Servers(back));
                 Assert.Equal(2525, back.SmtpPort);
                 Assert.Equal(dir.Path, back.strLocalSavePath);
             }
@@ -126,7 +126,7 @@ namespace Security.Tests.Profiles
         public void CommandLinesThatAreNotProfiles()
         {
             Assert.Null(TaskInfoLoader.LoadTaskInfoFromArgs("-SEVER=localhost;-BOGUS=1"));
-            Assert.Null(TaskInfoLoader.LoadTaskInfoFromArgs("-SEVER=localhost;stray"));
+            Assert.Null(TaskInfoLoader.LoadTaskInfoFromArgs("stray;-SEVER=localhost"));
             Assert.Null(TaskInfoLoader.LoadTaskInfoFromArgs("-PROF"));
         }
 

@@ -90,7 +90,8 @@ namespace SCMLib
         /// <returns>True if operation is sussessful</returns>
         public bool ConvertParamsLineToTaskInfo( string strParams, TaskInfo.Version0.CTaskInfo ti )
         {
-            string[] targs = strParams.Split( SEPARATOR.ToCharArray() );
+            // Only a separator that starts the next "-NAME=" splits, so server and address lists keep theirs.
+            string[] targs = System.Text.RegularExpressions.Regex.Split( strParams, SEPARATOR + "(?=-)" );
             return ParseParams( targs, ti );
         }
 

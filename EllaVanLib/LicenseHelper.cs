@@ -82,6 +82,23 @@ namespace EllaVanLib
             return forMail ? "<P>" + System.Web.HttpUtility.HtmlEncode(text) + "</P>" : text;
         }
 
+        /// <summary>
+        /// The product code the installed licence is for; empty without a valid licence.
+        /// </summary>
+        public string GetActiveProduct()
+        {
+            return IsLicensed ? productCode : string.Empty;
+        }
+
+        /// <summary>
+        /// The postfix an enterprise licence adds to the product code; the licence keys checked
+        /// here carry none.
+        /// </summary>
+        public string EnterprisePostfix()
+        {
+            return string.Empty;
+        }
+
         public bool CheckLicense()
         {
             IsLicensed = AD_Utils.IsFullVersion(productCode);

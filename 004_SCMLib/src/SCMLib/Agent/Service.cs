@@ -21,6 +21,11 @@ namespace SCMLib.Agent
     /// </summary>
     public class SafeServiceHandle : Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid
     {
+        public SafeServiceHandle(IntPtr handle, bool ownsHandle) : base(ownsHandle)
+        {
+            base.SetHandle(handle);
+        }
+
         override protected Boolean ReleaseHandle()
         {
             return ScWrapper.CloseServiceHandle(base.handle);
@@ -165,7 +170,7 @@ namespace SCMLib.Agent
 
                 // Copied out before the finally frees the buffer, because the configuration's
                 // strings are stored inside that same buffer.
-                toRet = (ScWrapper.ServiceConfig)Marshal.PtrToStructure(buffer, typeof(ScWrapper.ServiceConfig));
+                toRet = ScWrapper.ServiceConfig.FromBuffer(buffer);
             }
             finally
             {

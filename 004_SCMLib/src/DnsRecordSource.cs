@@ -5,13 +5,17 @@ using System.Management;
 
 internal sealed class DnsRecordSource : DnsRecordSourceBase
 {
+    public DnsRecordSource(string wmiClassPath, WmiQueryBase query) : base(wmiClassPath, query)
+    {
+    }
+
     public static string[] GetRecordNames()
     {
         return new string[]
         {
-            SCMLib.Resources.ProtocolStrings.RBPropertyMachine,
-            SCMLib.Resources.ProtocolStrings.RBPropertyUsageRole,
-            SCMLib.Resources.ProtocolStrings.RBPropertyDnsSuffix
+            ProtocolStrings.RBPropertyMachine,
+            ProtocolStrings.RBPropertyUsageRole,
+            ProtocolStrings.RBPropertyDnsSuffix
         };
     }
 
@@ -25,8 +29,8 @@ internal sealed class DnsRecordSource : DnsRecordSourceBase
     {
         List<RecordBuilder> builders = new List<RecordBuilder>(base.CreateRecordBuilders());
         builders.Add(new RecordBuilder(GetParentPath(), 
-            SCMLib.Resources.ProtocolStrings.RBPropertyMachine, 
-            SCMLib.Resources.ProtocolStrings.RBPropertyDnsSuffix,
+            ProtocolStrings.RBPropertyMachine, 
+            ProtocolStrings.RBPropertyDnsSuffix,
             true));
         return builders.ToArray();
     }

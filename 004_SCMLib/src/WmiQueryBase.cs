@@ -4,6 +4,19 @@ using System.Management;
 
 internal abstract class WmiQueryBase : WmiObjectNode
 {
+    /// <summary>
+    /// A query over the WMI object at the path, in the connection of its parent query (none for a root).
+    /// </summary>
+    protected WmiQueryBase(string wmiClassPath, WmiQueryBase parent)
+        : base(parent)
+    {
+        ManagementPath path = new ManagementPath(wmiClassPath);
+        ManagementScope scope = parent != null
+            ? parent.GetManagementObject().Scope
+            : new ManagementScope(string.Format(@"\\{0}\{1}", path.Server, path.NamespacePath));
+        this.SetManagementObject(new SCMLib.DataCollecting.EditableManagementObject(scope, path, null));
+    }
+
     public abstract WmiObjectNode[] GetChildren();
     public abstract SCMLib.DataCollecting.RecordBuilder[] GetRecordBuilders();
 

@@ -95,5 +95,22 @@ namespace Security.Tests.CollectionRun
             Assert.True(omit.IsObjMatch(@"\\srv\root\cimv2:Win32_Share.Name='C$'"));
             Assert.False(omit.IsObjMatch("finance-servers"));
         }
+
+        // The DNS provider (full edition, DNS audit) records a class of its list that the omit store
+        // names as failed, without asking the server for it (asking would fail here: no WMI).
+        [Fact]
+        public void TheDnsProviderRecordsAnOmittedClassAsFailedWithoutAskingTheServer()
+        {
+            ServerData server = new ServerData();
+            server.ServerName = "localhost";
+            List<string> errors = new List<string>();
+            DnsDataProvider dns = new DnsDataProvider(server, (m, c, r, p) => { errors.Add(m); return false; }, new OmitStoreReader(new string[] { "MicrosoftDNS_*" }));
+
+            RecordBuilder first = dns.GetData().First();
+
+            Assert.True(first.IsFailed);
+            Assert.Contains("MicrosoftDNS_Zone", first.ToString());
+            Assert.Empty(errors);
+        }
     }
 }

@@ -239,6 +239,14 @@ namespace SCMLib.DataCollecting
                                             omit),
                 };
 
+                // the DNS server's zones and records, when the profile audits DNS (full edition)
+                if (Globals.m_bFullVersion && taskInfo.IsDNSNeed())
+                {
+                    List<ServerInfoProvider> withDns = new List<ServerInfoProvider>(infoProviders);
+                    withDns.Add(new DnsDataProvider(node.ServerData, this.ErrorCallback, omit));
+                    return withDns;
+                }
+
                 return infoProviders;
 
             }

@@ -3,7 +3,10 @@
  * through agents or RPC and packs files. This one reads the named log of this machine from the
  * event-log store that Mono keeps (MONO_EVENTLOG_TYPE=local:DIR), from the last stored position on,
  * writes the new events as a gzip'd event file named as AdevtFile.CreateFileName (one
- * key~value#key~value line per event) and answers with the result XML that TaskResultClass reads.
+ * key~value#key~value line per event: EID, TYPE, TMWRITTEN, RECNUM, COMPUTER, SOURCE, CATEGORY,
+ * SUBJOSESSID, STR0.., then the fields the older event reader ELEntry reads: EventType, ThreadID,
+ * UtcTime, Computer, EventLogRecordId, user and, for the event ids it handles, the insertion strings
+ * under the names its branch for the id reads) and answers with the result XML that TaskResultClass reads.
  * Servers other than this machine cannot be reached and get error 53.
  */
 using System;
@@ -186,7 +189,58 @@ namespace CollectEngineLib
             string[] strings = entry.ReplacementStrings ?? new string[0];
             for (int i = 0; i < strings.Length; i++)
                 Append(line, "STR" + i, strings[i]);
+            AppendNamedFields(line, entry, strings);
             return line.ToString();
+        }
+
+        // For each event id ELEntry handles, the field names its branch for the id reads and the
+        // insertion string each holds, in the order the branch needs them (a SID before the name it screens).
+        private static readonly Dictionary<int, string> NamedStrings = new Dictionary<int, string>
+        {
+            // user and group created, changed, deleted: target name and domain, subject name and domain
+            { 4720, "UserID=0 C1=1 C5=4 ObjectValueName=5" },
+            { 4726, "UserID=0 C1=1 C5=4 ObjectValueName=5" },
+            { 4731, "UserID=0 C1=1 C5=4 ObjectValueName=5" },
+            { 4734, "UserID=0 C1=1 C5=4 ObjectValueName=5" },
+            { 4735, "UserID=0 C1=1 C5=4 ObjectValueName=5" },
+            { 4738, "C1=1 C2=2 ObjectValueName=5 ObjectName=6" },
+            // member added to and removed from a local group: group, its domain, subject name and domain
+            { 4732, "C2=2 SubjectUserName=3 ObjectName=6 OperationType=7" },
+            { 4733, "C2=2 ObjectName=6 OperationType=7" },
+            // registry value changed: subject SID, name, domain, key, value, operation, old and new value
+            { 4657, "UserID=0 C1=1 C2=2 C5=4 ObjectValueName=5 OperationType=7 OldValueType=8 OldValue=9 NewValueType=10 NewValue=11" },
+            // audit policy changed: subject SID, name, domain
+            { 4719, "UserID=0 C1=1 C2=2" },
+            // service installed: the image path
+            { 7045, "C2=1" },
+            // product installed and removed: the product
+            { 11707, "UserID=0" },
+            { 11724, "UserID=0" },
+        };
+
+        private static void AppendNamedFields(StringBuilder line, EventLogEntry entry, string[] strings)
+        {
+            int id = (int)(entry.InstanceId & 0xFFFF);
+            DateTime utc = entry.TimeWritten.ToUniversalTime();
+            string time = Repository.TimeToDWORD(utc).ToString("x");
+            // The installer branches read EventType as the time, the others as Success or Failure.
+            Append(line, "EventType", id == 11707 || id == 11724 ? time
+                : entry.EntryType == EventLogEntryType.SuccessAudit ? "Success" : entry.EntryType == EventLogEntryType.FailureAudit ? "Failure" : entry.EntryType.ToString());
+            Append(line, "ThreadID", time);
+            Append(line, "UtcTime", utc.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
+            Append(line, "Computer", entry.MachineName);
+            Append(line, "EventLogRecordId", entry.Index.ToString());
+            Append(line, "user", entry.UserName);
+            string spec;
+            if (!NamedStrings.TryGetValue(id, out spec))
+                return;
+            foreach (string field in spec.Split(' '))
+            {
+                string[] pair = field.Split('=');
+                int index = int.Parse(pair[1]);
+                if (index < strings.Length)
+                    Append(line, pair[0], strings[index]);
+            }
         }
 
         private static void Append(StringBuilder line, string key, string value)

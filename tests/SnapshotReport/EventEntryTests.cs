@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using EllaVanLib.DataBase;
 using EllaVanLib.DataBase.FS;
 using EllaVanLib.DataBase.SC;
 using ICSharpCode.SharpZipLib.GZip;
+using RepositoryLib;
 using SCMLib;
 using Xunit;
 
@@ -99,6 +101,43 @@ namespace Security.Tests.SnapshotReport
             Assert.Equal(string.Empty, e.m_user);
             Assert.Null(e.m_domain);
             Assert.Equal("Audit Policy", e.object_name);
+        }
+
+        [Fact]
+        public void AccountEventsCollectedByTheEngine_AreReadByELEntryAndTheNewerReader()
+        {
+            using (ReportData d = new ReportData())
+            {
+                string file = d.CollectEvents("Security", "SnapshotReportTest",
+                    ReportData.Event(4720, EventLogEntryType.SuccessAudit, "bob", "SRV1", "S-1-5-21-1-2-3-1003", "S-1-5-21-1-2-3-1001", "admin", "DOM", "0x3e7"),
+                    ReportData.Event(4732, EventLogEntryType.SuccessAudit, "CN=bob", "S-1-5-21-1-2-3-1003", "Auditors", "SRV1", "S-1-5-21-1-2-3-1004", "S-1-5-21-1-2-3-1001", "admin", "DOM", "0x3e7"));
+                string[] lines;
+                using (StreamReader r = new StreamReader(new GZipInputStream(File.OpenRead(file)), Encoding.UTF8))
+                    lines = r.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal(2, lines.Length);
+
+                ELEntry created = new ELEntry(lines[0]);
+                Assert.Equal(4720, created.m_eventid);
+                Assert.Equal(ChangeType.Added, created.m_ct);
+                Assert.Equal("\\User\\bob", created.m_path);
+                Assert.Equal(EventType.etSuccess, created.m_et);
+                Assert.Equal("admin", created.m_user);
+                Assert.Equal("DOM", created.m_domain);
+                Assert.Equal("SRV1", created.m_computer);
+                Assert.InRange(created.m_dt, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+                Assert.Equal((int)Repository.TimeToDWORD(created.m_dt), created.m_timestamp);
+
+                ELEntry added = new ELEntry(lines[1]);
+                Assert.Equal(4732, added.m_eventid);
+                Assert.Equal("\\Group\\Auditors", added.m_path);
+                Assert.Equal("admin", added.m_user);
+                Assert.Equal("DOM", added.m_domain);
+
+                EventLogRecord record = EventLogRecord.Parse(lines[1]);
+                Assert.Equal(4732u, record.EventID);
+                Assert.Equal("Auditors", record.Strings[2]);
+                Assert.Equal(9, record.Strings.Length);
+            }
         }
 
         private static SCChangeElem UserAdded(string name, DateTime previousSnapshot)

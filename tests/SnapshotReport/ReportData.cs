@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
-using System.Text;
-using ICSharpCode.SharpZipLib.GZip;
+using CollectEngineLib;
+using EventCollectorLib;
 using RepositoryLib;
 using SCMLib;
 
@@ -10,7 +11,7 @@ namespace Security.Tests.SnapshotReport
 {
     /// <summary>
     /// A save path with one server's dump files (as SCSnapshot writes them) and event files (as
-    /// the event collector writes them).
+    /// the event collector writes them, through the collect engine).
     /// </summary>
     internal sealed class ReportData : IDisposable
     {
@@ -53,26 +54,56 @@ namespace Security.Tests.SnapshotReport
             return ((uint)(utc - new DateTime(1970, 1, 1)).TotalSeconds).ToString("x");
         }
 
-        /// <summary>One event line as the collector writes it.</summary>
-        public static string Event(int id, DateTime utc, string source, string user, params string[] strings)
+        /// <summary>
+        /// Writes the events into the log of this machine's event-log store (Mono's local store,
+        /// MONO_EVENTLOG_TYPE=local:DIR; a new one when none is set) under the source, and collects
+        /// the log's new events through the collect engine into an event file in the server's folder,
+        /// whose path it gives.
+        /// </summary>
+        public string CollectEvents(string log, string source, params EventSpec[] events)
         {
-            StringBuilder sb = new StringBuilder();
-            sb.Append("EID~").Append(id).Append("#TYPE~S#TMWRITTEN~").Append(Hex(utc)).Append("#RECNUM~1#COMPUTER~").Append(Server)
-              .Append("#SOURCE~").Append(source).Append("#CATEGORY~0#SUBJOSESSID~").Append(user);
-            for (int i = 0; i < strings.Length; i++)
-                sb.Append("#STR").Append(i).Append('~').Append(strings[i]);
-            return sb.ToString();
+            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
+            {
+                // The setting outlives this save path: the store is kept apart from it.
+                string store = Path.Combine(Path.GetTempPath(), "sr-eventlog-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(store);
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + store);
+            }
+            if (!EventLog.SourceExists(source))
+                EventLog.CreateEventSource(source, log);
+            uint last = 0;
+            using (EventLog eventLog = new EventLog(log))
+            {
+                foreach (EventLogEntry entry in eventLog.Entries)
+                    last = Math.Max(last, (uint)entry.Index);
+            }
+            foreach (EventSpec e in events)
+                EventLog.WriteEvent(source, new EventInstance(e.Id, 0, e.Type), e.Strings);
+
+            TaskConfigClass task = new TaskConfigClass();
+            task.SetEventLog(log);
+            task.SetSavePath(Dir);
+            task.SetLastPosition(last, 0);
+            ICollectSession session = new CollectEngine_2Class().CreateSession("localhost", false, true);
+            string id = session.AddTask(task.Commit());
+            session.Run(Server);
+            TaskResultClass result = new TaskResultClass();
+            result.Init(session.GetTaskResult(id));
+            if (result.ErrorCode != 0 || string.IsNullOrEmpty(result.EventFileName))
+                throw new InvalidOperationException("No events collected: " + result.ErrorText + result.Warning);
+            return result.EventFileName;
         }
 
-        /// <summary>A gzip'd event file of the log in the server's folder, named as the repository names it.</summary>
-        public void EventFile(string log, DateTime first, DateTime last, params string[] lines)
+        public sealed class EventSpec
         {
-            string name = AdevtFile.CreateFileName(Server, log, 1, first, (uint)lines.Length, last);
-            using (StreamWriter w = new StreamWriter(new GZipOutputStream(File.Create(Path.Combine(Dir, name))), new UTF8Encoding(false)))
-            {
-                foreach (string line in lines)
-                    w.WriteLine(line);
-            }
+            public long Id;
+            public EventLogEntryType Type;
+            public object[] Strings;
+        }
+
+        public static EventSpec Event(long id, EventLogEntryType type, params object[] strings)
+        {
+            return new EventSpec { Id = id, Type = type, Strings = strings };
         }
 
         public void Dispose()

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using EllaVanLib.DataBase;
 using EllaVanLib.DataBase.SC;
 using SCMLib;
@@ -11,49 +13,89 @@ using Xunit;
 namespace Security.Tests.SnapshotReport
 {
     /// <summary>
-    /// The console program's snapshot report: two dumps of a server and its System log through
-    /// WMINotifier.BuildReport into the HTML report.
+    /// The console program's snapshot report: two dumps of a server and its Security log (collected
+    /// through the collect engine) through WMINotifier.BuildReport into the HTML report.
     /// </summary>
     // Program.LoadTextFiles fills WMINotifier's static tables; these run one at a time.
     [Collection("SnapshotReport")]
     public class SnapshotReportTests
     {
         private static readonly DateTime T0 = new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc);
-        private static readonly DateTime TModified = new DateTime(2024, 3, 1, 9, 15, 0, DateTimeKind.Utc);
         private static readonly DateTime T1 = new DateTime(2024, 3, 1, 12, 0, 0, DateTimeKind.Utc);
+
+        private const string SpoolerKey = "\\REGISTRY\\MACHINE\\SYSTEM\\ControlSet001\\Services\\Spooler";
+
+        /// <summary>A registry value modified event (4657) of the subject, on the value of the key.</summary>
+        private static ReportData.EventSpec ValueModified(string sid, string user, string domain, string key, string value)
+        {
+            return ReportData.Event(4657, EventLogEntryType.SuccessAudit, sid, user, domain, "0x3e7", key, value, "0x1a0",
+                "%%14676", "%%7432", "2", "%%7432", "4");
+        }
 
         [Fact]
         public void BuildReport_ListsChangedAddedAndRemovedObjects()
         {
+            // The event is written now; the dumps are taken an hour before and after it.
+            DateTime now = DateTime.UtcNow;
+            DateTime before = now.AddHours(-1), after = now.AddHours(1);
+            WMIParser parser = WMINotifier.m_Parser;
             using (ReportData d = new ReportData())
             {
-                d.Dump(T0, ReportData.Service("Spooler", "Auto"), ReportData.Service("OldSvc", "Manual"), ReportData.Service("Fax", "Manual"));
-                string current = d.Dump(T1, ReportData.Service("Spooler", "Disabled"), ReportData.Service("NewSvc", "Auto"), ReportData.Service("Fax", "Manual"));
-                d.EventFile("System", TModified, TModified,
-                    ReportData.Event(7040, TModified, "Service Control Manager", "DOM\\alice", "Spooler", "auto start", "disabled"));
+                try
+                {
+                    d.Dump(before, ReportData.Service("Spooler", "Auto"), ReportData.Service("OldSvc", "Manual"), ReportData.Service("Fax", "Manual"));
+                    string current = d.Dump(after, ReportData.Service("Spooler", "Disabled"), ReportData.Service("NewSvc", "Auto"), ReportData.Service("Fax", "Manual"));
+                    // The Security log as the collect engine writes it: alice changed Spooler's start
+                    // value; a change by the machine account names nobody.
+                    d.CollectEvents("Security", "Service Registry",
+                        ValueModified("S-1-5-21-1-2-3-1001", "alice", "DOM", SpoolerKey, "Start"),
+                        ValueModified("S-1-5-21-1-2-3-1002", ReportData.Server + "$", "DOM", SpoolerKey, "Start"));
 
-                CTaskInfo ti = new CTaskInfo();
-                ti.ServerList.Add(ReportData.Server);
-                ti.strLocalSavePath = d.Root;
-                ti.bMinimizeNetworkTraffic = false;
-                Program.LoadTextFiles();
-                WMISnapShot snap = new WMISnapShot(ti);
-                snap.lstPathDumps.Add(current);
+                    CTaskInfo ti = new CTaskInfo();
+                    ti.ServerList.Add(ReportData.Server);
+                    ti.strLocalSavePath = d.Root;
+                    ti.bMinimizeNetworkTraffic = false;
+                    Program.LoadTextFiles();
+                    // The services' changes attributed from the registry events on their keys.
+                    string rules = File.ReadAllText(WMIChangeBuilder.GetFilePathByExecModule("WMIOmitParameters.ini"))
+                        .Replace("AUDITWMI: SERVICE", "AUDITWMI: REGISTRYKEY \\REGISTRY\\MACHINE\\SYSTEM\\*\\Services\\*");
+                    WMINotifier.m_Parser = new WMIParser(new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(rules))));
+                    WMISnapShot snap = new WMISnapShot(ti);
+                    snap.lstPathDumps.Add(current);
 
-                WMINotifier notifier = new WMINotifier();
-                string report = notifier.BuildReport(snap, ti);
+                    WMINotifier notifier = new WMINotifier();
+                    string report = notifier.BuildReport(snap, ti);
 
-                Assert.Contains("Service://NewSvc[cell next]lavender\"> Optional parameter was added with value: Start Mode: &quot;Auto&quot;", report);
-                Assert.Contains("Service://OldSvc[cell next]ivory\"> Optional parameter was removed with value: Start Mode: &quot;Manual&quot;", report);
-                Assert.Contains("Service://Spooler[cell next]lavender\">  Start Mode changed from &quot;Auto&quot; to &quot;Disabled&quot;", report);
-                Assert.DoesNotContain("Fax", report);
-                Assert.Contains("Report summary: 1 objects were created\r\n         1 objects were deleted\r\n         1 attributes were changed", report);
-                // Who and when are full-edition columns; this machine has no licence.
-                Assert.Contains("cblue[cell start]lavender\"> [not available][cell next]lavender\"> [not available]", report);
-                Assert.Equal(ReportData.Server, notifier.m_fsc.strServerName);
-                Assert.Equal(T1, notifier.m_fsc.dt_First_Snapshot);
-                Assert.Equal(3, notifier.m_fsc.changes.Count);
+                    Assert.Contains("Service://NewSvc[cell next]lavender\"> Optional parameter was added with value: Start Mode: &quot;Auto&quot;", report);
+                    Assert.Contains("Service://OldSvc[cell next]ivory\"> Optional parameter was removed with value: Start Mode: &quot;Manual&quot;", report);
+                    Assert.Contains("Service://Spooler[cell next]lavender\">  Start Mode changed from &quot;Auto&quot; to &quot;Disabled&quot;", report);
+                    Assert.DoesNotContain("Fax", report);
+                    Assert.Contains("Report summary: 1 objects were created\r\n         1 objects were deleted\r\n         1 attributes were changed", report);
+                    // Who and when are full-edition columns; this machine has no licence.
+                    Assert.Contains("cblue[cell start]lavender\"> [not available][cell next]lavender\"> [not available]", report);
+                    Assert.DoesNotContain("alice", report);
+                    Assert.Equal(ReportData.Server, notifier.m_fsc.strServerName);
+                    Assert.Equal(after, notifier.m_fsc.dt_First_Snapshot);
+                    Assert.Equal(3, notifier.m_fsc.changes.Count);
+
+                    // Who changed the objects, from the collected events.
+                    SCChangeElem spooler = Change(notifier, "Spooler");
+                    Assert.Equal("DOM\\alice", spooler.GetWhoChangedString());
+                    Assert.Equal(1, spooler.hWhoChanged.Count);
+                    Assert.InRange(spooler.when, now.AddSeconds(-5), now.AddSeconds(5));
+                    Assert.Equal(string.Empty, Change(notifier, "NewSvc").GetWhoChangedString());
+                    Assert.Equal(string.Empty, Change(notifier, "OldSvc").GetWhoChangedString());
+                }
+                finally
+                {
+                    WMINotifier.m_Parser = parser;
+                }
             }
+        }
+
+        private static SCChangeElem Change(WMINotifier notifier, string service)
+        {
+            return notifier.m_fsc.changes.Cast<SCChangeElem>().Single(c => c.strObjectPath.EndsWith("://" + service));
         }
 
         [Fact]

@@ -28,11 +28,6 @@ namespace SCMLib
             return m_strName;
         }
 
-        public Dictionary<string, string> GetDictSettings()
-        {
-            return m_dictSettings;
-        }
-
         /// <summary>Writes each setting as an indented "name value" line.</summary>
         public void PrintToStream(StreamWriter sw)
         {

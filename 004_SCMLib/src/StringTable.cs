@@ -1,6 +1,5 @@
 /// <summary>
-/// Hidden strings of the files outside the SCMLib namespace: the same stand-in text per id as
-/// SCMLib.StringTable.
+/// Hidden strings of SCMLib's files: the same stand-in text per id as SCMLib.StringResolver.
 /// </summary>
 static class StringTable
 {

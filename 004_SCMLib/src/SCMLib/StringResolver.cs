@@ -16,20 +16,4 @@ namespace SCMLib
             return "str" + id;
         }
     }
-
-    /// <summary>
-    /// Hidden strings of SCMLib; stand-in text per id, as StringResolver.
-    /// </summary>
-    public static class StringTable
-    {
-        public static string axq(int id)
-        {
-            return StringResolver.axq(id);
-        }
-
-        public static string Get(int id)
-        {
-            return StringResolver.axq(id);
-        }
-    }
 }

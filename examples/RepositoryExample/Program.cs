@@ -20,7 +20,7 @@ namespace RepositoryExample
         private static int Main(string[] args)
         {
             string dir = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "RepositoryExample");
-            if (Directory.Exists(dir))
+            if (args.Length == 0 && Directory.Exists(dir))
                 Directory.Delete(dir, true);
             Directory.CreateDirectory(Path.Combine(dir, "PC1"));
 

@@ -43,7 +43,8 @@ namespace SessionInterfacesExample
                 Console.WriteLine("  read back: {0} {1} = {2}", c.Server, c.Property, c.NewValue);
             Console.WriteLine("  archived copy read back: {0} changes", backPacked.Count);
 
-            // 2. Licence-enforcement counts for two profiles of one product.
+            // 2. Licence-enforcement counts for two profiles of one product, in the folder the product setup makes.
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"EllaVan\Modules"));
             const string product = "SIEXAMPLE";
             LicEnforcementHelper.UpdateActualItemsCount(product, "Profile A", new List<LicensedItem> { new LicensedItem("srv1", "Server"), new LicensedItem("srv2", "Server") });
             LicEnforcementHelper.UpdateActualItemsCount(product, "Profile B", new List<LicensedItem> { new LicensedItem("SRV2", "Server"), new LicensedItem("srv3", "Server") });

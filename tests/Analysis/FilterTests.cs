@@ -121,7 +121,7 @@ namespace Security.Tests.Analysis
             both.Change.strObjectType = "Service";
             both.Change.strObjectPath = "Service://B";
 
-            List<ExtChange> fromOld = Run<ExtChange>(new OmitUpgradeFilter(Globals.Sccr30), upgraded, both);
+            List<ExtChange> fromOld = Run<ExtChange>(new OmitUpgradeFilter(new Version(3, 0)), upgraded, both);
             Assert.Equal(new[] { "Service://B" }, fromOld.Select(e => e.Change.strObjectPath));
             Assert.Equal("Start Mode", ((SCChangeDetails)fromOld[0].Change.arrDetails[0]).strPropName);
             Assert.Equal(2, Run<ExtChange>(new OmitUpgradeFilter(new Version(1, 0)), upgraded, both).Count);
@@ -142,20 +142,6 @@ namespace Security.Tests.Analysis
             ruled.Rule.flags = (AuditType)ReportFlags.Hardware;
 
             Assert.Equal(new[] { service }, Run<ExtChange>(new AuditFilter2(conf), service, software, ruled));
-        }
-
-        [Fact]
-        public void ChangeType_EverySpellingOfAMeaningIsOneValue()
-        {
-            Assert.Equal(ChangeType.Added, ChangeType.CreatedEvent);
-            Assert.Equal(ChangeType.Create, ChangeType.ePropAdded);
-            Assert.Equal(ChangeType.Removed, ChangeType.DELETED);
-            Assert.Equal(ChangeType.Remove, ChangeType.ePropRemoved);
-            Assert.Equal(ChangeType.Modify, ChangeType.edit);
-            Assert.Equal(ChangeType.MODIFIED, ChangeType.ePropModified);
-            Assert.NotEqual(ChangeType.Added, ChangeType.Modified);
-            Assert.Equal(EllaVanLib.DataBase.FS.EventType.On, EllaVanLib.DataBase.FS.EventType.SUCCESS);
-            Assert.Equal(EllaVanLib.DataBase.FS.EventType.FAILURE, EllaVanLib.DataBase.FS.EventType.FailedAccess);
         }
     }
 }

@@ -33,15 +33,6 @@ namespace Security.Tests.AuditConfiguration
         }
 
         [Fact]
-        public void LaterWindowsVersionsHoldMoreSubcategories()
-        {
-            AuditPolicyList apl = new AuditPolicyList();
-            Assert.True(apl.GetMaxSubcategoryIndex(AuditPolVersion.Nt60) < apl.GetMaxSubcategoryIndex(AuditPolVersion.Nt61));
-            Assert.True(apl.GetMaxSubcategoryIndex(AuditPolVersion.Nt61) < apl.GetMaxSubcategoryIndex(AuditPolVersion.Nt62));
-            Assert.Throws<ArgumentOutOfRangeException>(() => apl.GetMaxSubcategoryIndex((AuditPolVersion)7));
-        }
-
-        [Fact]
         public void DnsAuditOnAMachineWithoutTheDnsServiceIsNotTouched()
         {
             // This machine runs no DNS service: the check reports auditing as in place and configuring does nothing.

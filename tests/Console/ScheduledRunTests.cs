@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -39,13 +40,22 @@ namespace Security.Tests.Console
                 string error = string.Empty;
                 Assert.True(CScheduledTaskMaster.SetScheduledTaskInfo(CmdLineParser.GenerateCmdLine(Settings(data, smtp.Port)), true, "scheduler", "secret", ref error));
 
-                AppStartup.Main(AppStartup.SplitCommandLine(CScheduledTaskMaster.GetScheduledTaskParameters()));
+                // The program, as the scheduler starts it, with a home folder of the test's own: the
+                // errors file goes into the personal folder, which Mono reads once per process.
+                string home = Path.Combine(data.Root, "home");
+                ProcessStartInfo start = new ProcessStartInfo("mono", "SCMConsole.exe " + CScheduledTaskMaster.GetScheduledTaskParameters());
+                start.UseShellExecute = false;
+                start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                start.EnvironmentVariables["HOME"] = home;
+                using (Process run = Process.Start(start))
+                    Assert.True(run.WaitForExit(120000));
 
                 SmtpSink.Mail mail = smtp.WaitFor(1).Single();
                 Assert.Equal(new[] { "admin@mail.local" }, mail.To);
                 // No WMI on this machine: the snapshot of localhost fails and its error goes with the report.
                 Assert.Contains(mail.Parts, p => p.StartsWith("localhost: "));
                 Assert.True(Directory.Exists(Path.Combine(data.Save, "localhost")));
+                Assert.StartsWith("localhost: ", File.ReadAllText(home + StringResolver.ResolveString(-1268140368)));
             }
         }
 

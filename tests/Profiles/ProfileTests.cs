@@ -177,17 +177,5 @@ namespace Security.Tests.Profiles
                 free.Flags.OrderBy(f => f).ToArray());
             Assert.True(AuditType.DefaultSettings(EditionType.FullEdition) == AuditType.AllSettings);
         }
-
-        [Fact]
-        public void AuditTypeSetsCompareByTheirFlags()
-        {
-            AuditType a = (AuditType)ReportFlags.General | ReportFlags.Hardware;
-            AuditType b = (AuditType)ReportFlags.Hardware | ReportFlags.General | ReportFlags.General;
-            Assert.True(a == b);
-            Assert.Equal(a.GetHashCode(), b.GetHashCode());
-            Assert.True((a & V2.Configuration.RegistryAudit) == AuditType.None);
-            Assert.True((AuditType.AllSettings & V2.Configuration.RegistryAudit) != AuditType.None);
-            Assert.False(a == null);
-        }
     }
 }

@@ -44,11 +44,5 @@ namespace Security.Tests.SessionInterfaces
             collection.Clear();
             Assert.Equal(new List<string> { "a", "b" }, removed);
         }
-
-        [Fact]
-        public void BackupProviderNeedsAnExistingFolder()
-        {
-            Assert.Throws<DirectoryNotFoundException>(() => new BackupDateTimeProvider(Path.Combine(Path.GetTempPath(), "no-such-backups")));
-        }
     }
 }

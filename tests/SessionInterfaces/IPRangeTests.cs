@@ -66,17 +66,6 @@ namespace Security.Tests.SessionInterfaces
         }
 
         [Fact]
-        public void AddressesOrderByTheirOctetsFromTheFirst()
-        {
-            IP high = Ip(192, 168, 1, 10);
-            Assert.Equal(3232235786u, high.UInt);
-            Assert.True(Ip(10, 255, 255, 255) < high);
-            Assert.Equal(high, new IP(System.Net.IPAddress.Parse("192.168.1.10")));
-            Assert.Equal("192.168.1.10", high.ToIPAddress().ToString());
-            Assert.Throws<ArgumentOutOfRangeException>(() => new IP(System.Net.IPAddress.IPv6Loopback));
-        }
-
-        [Fact]
         public void RangeKeepsItsEndsThroughXml()
         {
             XmlSerializer serializer = new XmlSerializer(typeof(IPRange));

@@ -80,8 +80,8 @@ namespace SCMLib
 
 		public const string AgentFile = "SCMAgentService.exe" ;
 
-		// The agent version 3.0 that the name tells; a hidden string stand-in cannot be parsed as a version.
-		public static readonly Version Sccr30 = new Version( 3, 0 ) ;
+		// Null where the hidden string's text is no version.
+		public static readonly Version Sccr30 = Version.TryParse( StringResolver.axq(1787406974), out Version sccr30 ) ? sccr30 : null ;
 
 		// Required strings
 		public const string ProductCode = "Windows Server Change Reporter";

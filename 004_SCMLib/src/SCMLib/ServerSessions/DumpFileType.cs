@@ -5,10 +5,10 @@ namespace SCMLib.ServerSessions
     /// </summary>
     public static class DumpFileType
     {
-        /// <summary>A zip archive whose first entry is the snapshot text (older sessions).</summary>
-        public const int dumpAll = SystemSnapshotFile.V0;
+        /// <summary>The snapshot text of one machine, gzip'd (older sessions, the old API's dumps).</summary>
+        public const int dumpPerMachine = SystemSnapshotFile.V0;
 
-        /// <summary>The snapshot text of one machine, gzip'd.</summary>
-        public const int dumpPerMachine = SystemSnapshotFile.V1;
+        /// <summary>A zip archive whose first entry is the snapshot text (the snapshot collector's).</summary>
+        public const int dumpAll = SystemSnapshotFile.V1;
     }
 }

@@ -60,6 +60,14 @@ namespace EllaVanLib.Audit
         [DllImport("advapi32.dll")]
         private static extern int LsaNtStatusToWinError(uint status);
 
+        // The category of each position of the LSA's option array (POLICY_AUDIT_EVENT_TYPE order).
+        private static readonly AuditEventType[] LsaOrder =
+        {
+            AuditEventType.AuditCategorySystem, AuditEventType.AuditCategoryLogon, AuditEventType.AuditCategoryObjectAccess,
+            AuditEventType.AuditCategoryPrivilegeUse, AuditEventType.AuditCategoryDetailedTracking, AuditEventType.AuditCategoryPolicyChange,
+            AuditEventType.AuditCategoryAccountManagement, AuditEventType.AuditCategoryDirectoryServiceAccess, AuditEventType.AuditCategoryAccountLogon
+        };
+
         private IntPtr handle;
 
         public AuditPolicy(string serverName, AccessMask access)
@@ -102,7 +110,7 @@ namespace EllaVanLib.Audit
                             option |= AuditEventOption.Success;
                         if (info.AuditingMode && (flags & POLICY_AUDIT_EVENT_FAILURE) != 0)
                             option |= AuditEventOption.Failure;
-                        result[(AuditEventType)i] = option;
+                        result[LsaOrder[i]] = option;
                     }
                     return result;
                 }

@@ -23,19 +23,20 @@ namespace EllaVanLib.Audit
         }
 
         /// <summary>
-        /// The legacy audit categories in the order the LSA keeps their options (POLICY_AUDIT_EVENT_TYPE).
+        /// The legacy audit categories in the order of SCMLib's AuditPolicyList, whose positions
+        /// callers cast to this type (AuditPolicy maps them to the LSA's order).
         /// </summary>
         public enum AuditEventType
         {
-            AuditCategorySystem = 0,
-            AuditCategoryLogon,
+            AuditCategoryDetailedTracking = 0,
             AuditCategoryObjectAccess,
             AuditCategoryPrivilegeUse,
-            AuditCategoryDetailedTracking,
-            AuditCategoryPolicyChange,
+            AuditCategorySystem,
+            AuditCategoryAccountLogon,
             AuditCategoryAccountManagement,
-            AuditCategoryDirectoryServiceAccess,
-            AuditCategoryAccountLogon
+            AuditCategoryLogon,
+            AuditCategoryPolicyChange,
+            AuditCategoryDirectoryServiceAccess
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SCMLib;
 using SCMLib.AuditConfigurator;
 using Xunit;
@@ -34,6 +35,12 @@ namespace Security.Tests.AuditConfiguration
             return new AuditState(apl.GetCategoryByCategoryName(category), option);
         }
 
+        // The category and option of each policy line (an option can have two names).
+        private static KeyValuePair<string, AuditEventOption>[] Policy(params string[] lines)
+        {
+            return lines.Select(l => l.Split('=')).Select(p => new KeyValuePair<string, AuditEventOption>(p[0], (AuditEventOption)Enum.Parse(typeof(AuditEventOption), p[1]))).ToArray();
+        }
+
         private List<string> Check(LocalPolicyConfigurator lpc, IList<AuditState> wanted, List<SCMLib.ServerSessions.Error> errors)
         {
             List<string> warnings = new List<string>();
@@ -44,7 +51,7 @@ namespace Security.Tests.AuditConfiguration
         [Fact]
         public void CheckReportsMissingCategoriesAndAutoConfigurationSetsThem()
         {
-            File.WriteAllLines(store, new[] { "AuditCategoryPolicyChange=Failure" });
+            File.WriteAllLines(store, new[] { "AuditCategorySystem=Success", "AuditCategoryAccountManagement=Success", "AuditCategoryPolicyChange=Failure" });
             LegacyAuditPolicyAutoConfigurator lpc = new LegacyAuditPolicyAutoConfigurator();
             List<AuditState> wanted = new List<AuditState> { Wanted("Process Tracking", AuditEventOption.SuccessAudit), Wanted("Logon Events", AuditEventOption.SuccessAudit) };
             List<LogInfo> logs = new List<LogInfo> { new LogInfo { LogName = "Security", LogType = LogType.Classic, Size = 0 } };
@@ -60,7 +67,9 @@ namespace Security.Tests.AuditConfiguration
             List<SCMLib.ServerSessions.Error> recheckErrors = new List<SCMLib.ServerSessions.Error>();
             Assert.Empty(Check(lpc, wanted, recheckErrors));
             Assert.Empty(recheckErrors);
-            Assert.Equal(3, File.ReadAllLines(store).Length);
+            // Each category is written under its own name; the others stay as they were.
+            Assert.Equal(Policy("AuditCategorySystem=Success", "AuditCategoryAccountManagement=Success", "AuditCategoryPolicyChange=Failure",
+                "AuditCategoryDetailedTracking=Success", "AuditCategoryLogon=Success"), Policy(File.ReadAllLines(store)));
             // The log settings sit in the Windows registry (advapi32), which this host lacks: each
             // check of size and retention, while configuring and in the final check, is reported
             // and the run still finishes.
@@ -74,11 +83,7 @@ namespace Security.Tests.AuditConfiguration
         {
             LegacyAuditPolicyAutoConfigurator lpc = new LegacyAuditPolicyAutoConfigurator();
             List<SCMLib.ServerSessions.Error> errors = new List<SCMLib.ServerSessions.Error>();
-            using (LocalPolicyEditor.Policy pol = new LocalPolicyEditor.Policy(null, LocalPolicyEditor.Policy.AccessMask.POLICY_SET_AUDIT_REQUIREMENTS))
-            {
-                pol.SetAuditEventTypeInformation((AuditEventType)apl.GetCategoryList().IndexOf(apl.GetCategoryByCategoryName("Object Access")), AuditEventOption.Success);
-                pol.SetAuditEventTypeInformation((AuditEventType)apl.GetCategoryList().IndexOf(apl.GetCategoryByCategoryName("Policy Change")), AuditEventOption.SuccessAndFailure);
-            }
+            File.WriteAllLines(store, new[] { "AuditCategoryObjectAccess=Success", "AuditCategoryPolicyChange=SuccessAndFailure" });
 
             Assert.Single(Check(lpc, new[] { Wanted("Object Access", AuditEventOption.SuccessAndFailure) }, errors));
             Assert.Empty(Check(lpc, new[] { Wanted("Policy Change", AuditEventOption.Success) }, errors));

@@ -2,7 +2,8 @@
  * Stand-in for the COM collect engine (CollectEngineLib): the real engine reads remote event logs
  * through agents or RPC and packs files. This one reads the named log of this machine from the
  * event-log store that Mono keeps (MONO_EVENTLOG_TYPE=local:DIR), from the last stored position on,
- * writes the new events as a gzip'd event file named as AdevtFile.CreateFileName (one
+ * writes the new events as a gzip'd event file in the task's save path, named as AdevtFile.CreateFileName
+ * (the result gives that name, as the callers store it beside their session; one
  * key~value#key~value line per event: EID, TYPE, TMWRITTEN, RECNUM, COMPUTER, SOURCE, CATEGORY,
  * SUBJOSESSID, STR0.., then the fields the older event reader ELEntry reads: EventType, ThreadID,
  * UtcTime, Computer, EventLogRecordId, user and, for the event ids it handles, the insertion strings
@@ -33,11 +34,11 @@ namespace CollectEngineLib
     {
         public void PackFile(string sourceFile, string zipFile)
         {
+            using (FileStream src = File.OpenRead(sourceFile))
             using (ZipOutputStream zip = new ZipOutputStream(File.Create(zipFile)))
             {
                 zip.PutNextEntry(new ZipEntry(Path.GetFileName(sourceFile)) { DateTime = File.GetLastWriteTime(sourceFile) });
-                using (FileStream src = File.OpenRead(sourceFile))
-                    src.CopyTo(zip);
+                src.CopyTo(zip);
                 zip.CloseEntry();
             }
         }
@@ -172,7 +173,7 @@ namespace CollectEngineLib
                 foreach (EventLogEntry entry in entries)
                     writer.WriteLine(FormatEvent(entry));
             }
-            return path;
+            return Path.GetFileName(path);
         }
 
         private static string FormatEvent(EventLogEntry entry)

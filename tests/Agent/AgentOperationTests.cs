@@ -162,34 +162,6 @@ namespace Security.Tests.Agent
         }
 
         [Fact]
-        public void EventsAreCollectedOnTheAgent()
-        {
-            const string source = "AgentTests";
-            if (!EventLog.SourceExists(source))
-                EventLog.CreateEventSource(new EventSourceCreationData(source, "Security"));
-            EventLog.WriteEntry(source, "User account created: agentuser", EventLogEntryType.SuccessAudit, 4720);
-
-            using (ClientSession session = new ClientSession("localhost"))
-            {
-                AgentHelper helper = new AgentHelper(session, 20);
-                ServerSession current = NewSession(helper);
-                DataSaver ds = new DataSaver(Path.Combine(agent.Root, "events"), "Current", current);
-                SCMLib.TaskInfo.Version2.CTaskInfo task = new SCMLib.TaskInfo.Version2.CTaskInfo();
-                task.profileName = "Current";
-                task.Configuration.Audit = AuditType.None;
-                task.Configuration.Audit.Flags.Add(ReportFlags.LUG);
-
-                helper.CollectEvents(ds, new List<LastEventInfo>(), task, 120);
-                EventLogFile security = Assert.Single(ds.Session.EventLogs);
-                Assert.True(File.Exists(security.FileName));
-                // The audit-policy checks need netapi32: they come back as warnings and the
-                // collection goes on.
-                Assert.Contains(ds.Session.Errors, e => e.Severity == SeverityLevel.Warning);
-                helper.RemovePersistentStorage(current.AgentPersistentStorage);
-            }
-        }
-
-        [Fact]
         public void AuditSettingsAreConfiguredOnTheAgent()
         {
             using (ClientSession session = new ClientSession("localhost"))

@@ -51,9 +51,9 @@ namespace Security.Tests.AuditConfiguration
             return logs;
         }
 
-        private static string[] ReadEvents(EventLogFile file)
+        private string[] ReadEvents(EventLogFile file)
         {
-            using (StreamReader r = new StreamReader(new GZipInputStream(File.OpenRead(file.FileName))))
+            using (StreamReader r = new StreamReader(new GZipInputStream(File.OpenRead(Path.Combine(dir, file.FileName)))))
                 return r.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         }
 

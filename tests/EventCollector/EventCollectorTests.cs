@@ -46,6 +46,7 @@ namespace Security.Tests.EventCollector
         {
             string dir = NewDir();
             Assert.Equal(20, RunMain("-share", Path.Combine(dir, "a.zip"), Path.Combine(dir, "missing.drs")));
+            Assert.False(File.Exists(Path.Combine(dir, "a.zip")));
             Assert.Equal(1, RunMain("-share", Path.Combine(dir, "a.zip")));
         }
 

@@ -91,7 +91,7 @@ namespace Security.Tests.SnapshotReport
             result.Init(session.GetTaskResult(id));
             if (result.ErrorCode != 0 || string.IsNullOrEmpty(result.EventFileName))
                 throw new InvalidOperationException("No events collected: " + result.ErrorText + result.Warning);
-            return result.EventFileName;
+            return Path.Combine(Dir, result.EventFileName);
         }
 
         public sealed class EventSpec

@@ -25,7 +25,7 @@ namespace Security.Tests.SnapshotReport
             Assert.True(WMINotifier.m_OmitWMIPaths.ContainsKey("Win32_LogicalDisk.FreeSpace"));
             Assert.True(WMINotifier.m_OmitWMIObjects.ContainsKey("Win32_Process.*"));
             Assert.Equal("Start Mode", WMINotifier.m_WMIPropNames["win32_service.startmode"]);
-            Assert.Equal(new[] { "win32_service", "win32_share" }, WMINotifier.m_Parser.GetClassNames().OrderBy(n => n).ToArray());
+            Assert.Equal(new[] { "win32_service", "win32_share", "win32_useraccount" }, WMINotifier.m_Parser.GetClassNames().OrderBy(n => n).ToArray());
             Assert.Equal(WMIAuditType.SHARE, WMINotifier.m_Parser.FindAudit("Win32_Share").AuditType);
             WMIError error = WMINotifier.m_ErrorParser.GetErrorObject("0x800706BA", "COMException", "Win32_Service");
             Assert.Equal("yes", error.GetStrBlock());

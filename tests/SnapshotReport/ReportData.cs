@@ -40,6 +40,13 @@ namespace Security.Tests.SnapshotReport
                 new[] { P("Name", name), P("StartMode", startMode) });
         }
 
+        /// <summary>A local user's dump line.</summary>
+        public static string User(string name, string disabled)
+        {
+            return SCSnapshot.FormatDumpLine(Server, "Win32_UserAccount.Domain=\"" + Server + "\",Name=\"" + name + "\"",
+                new[] { P("Name", name), P("Domain", Server), P("LocalAccount", "True"), P("Disabled", disabled) });
+        }
+
         /// <summary>Writes the dump of the time and gives its path.</summary>
         public string Dump(DateTime utc, params string[] lines)
         {

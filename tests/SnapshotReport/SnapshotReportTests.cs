@@ -93,6 +93,38 @@ namespace Security.Tests.SnapshotReport
             }
         }
 
+        [Fact]
+        public void BuildReport_AttributesLocalUserChangesFromTheAccountEvents()
+        {
+            DateTime now = DateTime.UtcNow;
+            using (ReportData d = new ReportData())
+            {
+                d.Dump(now.AddHours(-1), ReportData.User("alice", "False"));
+                string current = d.Dump(now.AddHours(1), ReportData.User("alice", "True"), ReportData.User("bob", "False"));
+                // admin created bob, admin2 changed alice (the target, then the subject's name and domain).
+                d.CollectEvents("Security", "User Accounts",
+                    ReportData.Event(4720, EventLogEntryType.SuccessAudit, "bob", ReportData.Server, "S-1-5-21-1-2-3-1003", "S-1-5-21-1-2-3-1001", "admin", "DOM", "0x3e7"),
+                    ReportData.Event(4738, EventLogEntryType.SuccessAudit, "-", "alice", ReportData.Server, "S-1-5-21-1-2-3-1002", "S-1-5-21-1-2-3-1001", "admin2", "DOM", "0x3e7"));
+                CTaskInfo ti = new CTaskInfo();
+                ti.ServerList.Add(ReportData.Server);
+                ti.strLocalSavePath = d.Root;
+                ti.bMinimizeNetworkTraffic = false;
+                Program.LoadTextFiles();
+                WMISnapShot snap = new WMISnapShot(ti);
+                snap.lstPathDumps.Add(current);
+
+                WMINotifier notifier = new WMINotifier();
+                notifier.BuildReport(snap, ti);
+
+                SCChangeElem bob = notifier.m_fsc.changes.Cast<SCChangeElem>().Single(c => c.strObjectPath == "\\User\\bob");
+                Assert.Equal(ChangeType.Added, bob.ctChangeType);
+                Assert.Equal("DOM\\admin", bob.GetWhoChangedString());
+                Assert.InRange(bob.when, now.AddSeconds(-5), now.AddSeconds(5));
+                SCChangeElem alice = notifier.m_fsc.changes.Cast<SCChangeElem>().Single(c => c.strObjectPath == "\\User\\alice");
+                Assert.Equal("DOM\\admin2", alice.GetWhoChangedString());
+            }
+        }
+
         private static SCChangeElem Change(WMINotifier notifier, string service)
         {
             return notifier.m_fsc.changes.Cast<SCChangeElem>().Single(c => c.strObjectPath.EndsWith("://" + service));

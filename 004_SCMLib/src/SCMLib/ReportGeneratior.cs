@@ -174,7 +174,7 @@ namespace SCMLib
                         ChangesFile file = new ChangesFile(sa.AnalyseData(oldSession, newSession, this.workingDirPath, new List<ServerSessions.Error>()));
                         newSession.Changes.Add(file);
 
-                        ServerSessionLoader.SaveToFile(newSession, this.workingDirPath);
+                        ServerSessionLoader.SaveToFile(newSession, Funcs.Combine(this.workingDirPath, newSession.FileName));
 
                     }
 

@@ -49,6 +49,9 @@ namespace SCMLib
                 WMIAuditParser audit = WMINotifier.m_Parser != null ? WMINotifier.m_Parser.FindAudit(className) : null;
                 if (audit == null && ext.Rule != null && ext.Rule.auditType != WMIAuditType.NONE)
                     audit = new WMIAuditParser(ext.Rule.auditType.ToString());
+                // ELEntry's account events name a local user \User\<name>.
+                if (elem.strObjectType == "User")
+                    elem.strObjectPath = @"\User\" + elem.strObjectPath.Substring(elem.strObjectPath.IndexOf("://") + 3);
                 elem.Audit = audit;
                 elem.ww_timespamp = previousSeconds;
                 changes.changes.Add(elem);

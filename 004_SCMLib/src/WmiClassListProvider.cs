@@ -79,7 +79,9 @@ internal class WmiClassListProvider : ServerInfoProvider
             {
                 foreach (ManagementBaseObject mo in found)
                 {
-                    RecordBuilder record = new RecordBuilder(Convert.ToString(mo["__PATH"]));
+                    // Keyed as the snapshot's reader keys an object: the server, then the class and its keys
+                    // (WMIDump trims the server; the rules name the class without its namespace).
+                    RecordBuilder record = new RecordBuilder(string.Format(@"\\{0}\{1}", serverData.ServerName, mo["__RELPATH"]));
                     foreach (PropertyData p in mo.Properties)
                         record.AddProperty(p.Name, p.Value);
                     record.IsFailed = IsObjMatchToOmit(record);

@@ -65,6 +65,8 @@ namespace Security.Tests.Analysis
             ds.AddSystemSnapshot((SystemSnapshotFile)collector.GetField("currentLogFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c));
             ds.CloseSession();
             ds.SaveSession(true);
+            // Its finalizer would save the session again whenever the GC runs it: over files being read, or into a removed folder.
+            GC.SuppressFinalize(ds);
             // The collector names its snapshot after the second it starts in.
             Thread.Sleep(1000);
             return ds;

@@ -14,7 +14,8 @@ using ServerSession = SCMLib.ServerSessions.Version0.ServerSession;
 namespace Security.Tests.AuditConfiguration
 {
     // Events go into this machine's Security log in Mono's local event-log store
-    // (MONO_EVENTLOG_TYPE=local:DIR, set by the test command).
+    // (MONO_EVENTLOG_TYPE=local:DIR, set by the test command), shared with the collection's other writers: one at a time.
+    [Collection("SnapshotReport")]
     public class SecurityLogCollectorTests : IDisposable
     {
         private const string Source = "AuditConfigurationTests";

@@ -24,7 +24,10 @@ namespace Security.Tests.CollectionRun
         {
             BaseNode node = new BaseNode();
             node.ServerData.ServerName = "localhost";
-            return new DataSaver(dir, node, "Snap", Globals.Edition);
+            DataSaver ds = new DataSaver(dir, node, "Snap", Globals.Edition);
+            // Its finalizer would save the session again whenever the GC runs it: over files being read, or into a removed folder.
+            GC.SuppressFinalize(ds);
+            return ds;
         }
 
         private static V2.CTaskInfo Profile(string repos)

@@ -9,6 +9,8 @@ using Xunit;
 
 namespace Security.Tests.EventCollector
 {
+    // It writes to and collects from this machine's event-log store, as the collection's other tests do: one at a time.
+    [Collection("SnapshotReport")]
     public class EventCollectorTests
     {
         private static readonly string ExeDir = Path.GetDirectoryName(typeof(LogCollector).Assembly.Location);

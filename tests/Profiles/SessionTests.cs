@@ -90,6 +90,8 @@ namespace Security.Tests.Profiles
                     saver.AddError(SeverityLevel.Warning, "day " + day);
                     saver.CloseSession();
                     saver.SaveSession(true);
+                    // Its finalizer would save the session again whenever the GC runs it: over files being read, or into a removed folder.
+                    GC.SuppressFinalize(saver);
                     errorFiles.Add(saver.ErrorFileFullName);
                     if (day == 1)
                         first = saver.Session;

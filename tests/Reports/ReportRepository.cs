@@ -57,6 +57,8 @@ namespace Security.Tests.Reports
             }
             saver.CloseSession();
             saver.SaveSession(true);
+            // Its finalizer would save the session again whenever the GC runs it: over files being read, or into a removed folder.
+            GC.SuppressFinalize(saver);
             return saver;
         }
 

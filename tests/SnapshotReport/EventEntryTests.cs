@@ -17,6 +17,8 @@ namespace Security.Tests.SnapshotReport
     /// ELEntry's reading of event lines (fields split on the controls delimiters) and
     /// SCEventAnalyzer's attribution of changes to who made them.
     /// </summary>
+    // It writes to and collects from this machine's event-log store, as the collection's other tests do: one at a time.
+    [Collection("SnapshotReport")]
     public class EventEntryTests
     {
         private static readonly DateTime When = new DateTime(2024, 3, 1, 9, 15, 0, DateTimeKind.Utc);

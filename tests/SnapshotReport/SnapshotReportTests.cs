@@ -16,7 +16,8 @@ namespace Security.Tests.SnapshotReport
     /// The console program's snapshot report: two dumps of a server and its Security log (collected
     /// through the collect engine) through WMINotifier.BuildReport into the HTML report.
     /// </summary>
-    // Program.LoadTextFiles fills WMINotifier's static tables; these run one at a time.
+    // Program.LoadTextFiles fills WMINotifier's static tables, and the tests of this collection write to
+    // and collect from this machine's event-log store; these run one at a time.
     [Collection("SnapshotReport")]
     public class SnapshotReportTests
     {

@@ -113,6 +113,7 @@ internal sealed class ProgressTask : EllaVanLib.ILongTask
 	public void RunTask()
 	{
 		controller.mf( first, second, dates, taskInfo, objectName);
+		succeeded = !controller.IsAborted();
 		if ( progressBar != null )
 		{
 			progressBar.Complete();

@@ -252,7 +252,11 @@ public sealed class ServiceForm : System.Windows.Forms.Form
                         MessageBox.Show(MessageStrings.ReportFailedMessage(), MessageStrings.ExceptionCaption(),
                             MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
-                catch (Exception) { }
+                catch (Exception err)
+                {
+                    MessageBox.Show(MessageStrings.ReportFailedMessage() + "\n" + err.Message, MessageStrings.ExceptionCaption(),
+                        MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                }
                 finally
                 {
                     System.Windows.Forms.Cursor.Current = old_cursor;

@@ -166,7 +166,10 @@ internal sealed class TaskRunner
 
             else
             {
+                WMISnapShot agentErrSnapshot = snapshot;
                 snapshot = CreateAndSaveSnapshot();
+                if (agentErrSnapshot != null && snapshot != null)
+                    snapshot.snapErrors.AddRange(agentErrSnapshot.snapErrors);
                 report = wmiEngine.BuildReport(snapshot, TaskInfo);
                 changes = wmiEngine.m_fsc;
 
@@ -338,8 +341,10 @@ internal sealed class TaskRunner
 
                 if (System.IO.File.Exists(infoFile))
                 {
-                    string tempFileNameInfo = System.IO.Path.GetTempFileName() + StringResolver.ResolveString(-1268139077);
-                    string tempFileNameArchive = System.IO.Path.GetTempFileName() + StringResolver.ResolveString(-1268139102);
+                    string tempBaseInfo = System.IO.Path.GetTempFileName();
+                    string tempBaseArchive = System.IO.Path.GetTempFileName();
+                    string tempFileNameInfo = tempBaseInfo + StringResolver.ResolveString(-1268139077);
+                    string tempFileNameArchive = tempBaseArchive + StringResolver.ResolveString(-1268139102);
 
                     System.IO.File.Copy(infoFile, tempFileNameInfo);
                     Trace.TraceInformation(StringResolver.ResolveString(-1268139091), serverIP);
@@ -409,6 +414,8 @@ internal sealed class TaskRunner
                     System.IO.File.Delete(infoFile);
                     System.IO.File.Delete(tempFileNameInfo);
                     System.IO.File.Delete(tempFileNameArchive);
+                    System.IO.File.Delete(tempBaseInfo);
+                    System.IO.File.Delete(tempBaseArchive);
 
                     Trace.TraceInformation(StringResolver.ResolveString(-1268140694), serverIP);
                 }
@@ -475,9 +482,8 @@ internal sealed class TaskRunner
     {
         bool bDoARProcessing = DB_Utils.GetAREnabled(StringResolver.ResolveString(-1268140392), AppStartup.ProductName);
         bool bCorrectVersion = false;//ok to request DS for this baseline
-        if (!bDoARProcessing)
         {
-            //When we are not doing AR processing, We should check if the DB has appropriate DB version for storing changes requested by session browser (NOT for 1.2.3.)
+            //We should check if the DB has appropriate DB version for storing changes requested by session browser (NOT for 1.2.3.)
 
             bCorrectVersion = DB_Utils.CheckDBVersionBeforeSaveProductChanges(StringResolver.ResolveString(-1268140392), AppStartup.ProductName, AppStartup.ProductId);
         }
@@ -563,7 +569,7 @@ internal sealed class TaskRunner
 
         AdminMailer ReportGenerator = new AdminMailer(TaskInfo, report);
 
-        if (snapshot.snapErrors.Count > 0)
+        if (snapshot != null && snapshot.snapErrors.Count > 0)
         {
             r_pst = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + StringResolver.ResolveString(-1268140368);
 

@@ -734,20 +734,22 @@ public sealed class TaskSettingsForm : Form {
         taskInfo.ServerList.Clear();
         for (int i = 0; i < serverListView.Items.Count; i++)
         {
-			if (string.IsNullOrEmpty(serverListView.Items[i].Text) == false && !(taskInfo.ServerList.Contains(serverListView.Items[i].Text))) taskInfo.ServerList.Add(serverListView.Items[i].Text.Trim());
+			if (string.IsNullOrEmpty(serverListView.Items[i].Text) == false && !(taskInfo.ServerList.Contains(serverListView.Items[i].Text.Trim()))) taskInfo.ServerList.Add(serverListView.Items[i].Text.Trim());
         }
 		taskInfo.ServerList.Sort();
 
 		taskInfo.strLocalSavePath = savePathTextBox.Text;
         taskInfo.lstAdminAddrs = ParseAddresses(adminAddressesTextBox.Text);
         taskInfo.strSmtpServer = smtpServerTextBox.Text;
-        taskInfo.nSmtpPort = Int32.Parse(portTextBox.Text);
+        int port;
+        if (Int32.TryParse(portTextBox.Text, out port)) taskInfo.nSmtpPort = port;
         taskInfo.strSmtpUser = smtpUserTextBox.Text;
         taskInfo.bUseAgents = useAgentsCheckBox.Checked;
 		if (AppStartup.IsFullVersion)
         {
             taskInfo.bSaveHistory = saveHistoryCheckBox.Checked;
-            taskInfo.iMonthsToSave = Convert.ToInt32(monthsTextBox.Text);
+            int months;
+            if (Int32.TryParse(monthsTextBox.Text, out months)) taskInfo.iMonthsToSave = months;
         }
 
 		AuditSettingsForm w = new AuditSettingsForm(taskInfo, isLocked, taskInfo.ServerList, true);
@@ -818,6 +820,7 @@ public sealed class TaskSettingsForm : Form {
             }
             Close();
         }
+        credentialForm.Dispose();
     }
 
     private bool ValidateInput() {
@@ -950,6 +953,7 @@ public sealed class TaskSettingsForm : Form {
         }
         catch (Exception ex) {
             Trace.TraceInformation(StringResolver.ResolveString(-1268148566) + ex.Message + ex.StackTrace);
+            ShowError(ex.Message);
         }
     }
 
@@ -999,7 +1003,7 @@ public sealed class TaskSettingsForm : Form {
 					#region checking for double items
 					foreach(ListViewItem i in serverListView.Items)
 					{
-						if( lbl == i.Text.ToLower().Trim() )
+						if( i.Index != e.Item && lbl == i.Text.ToLower().Trim() )
 						{
 							MessageBox.Show(MessageStrings.ItemExists(), MessageStrings.ErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Stop);
 							bValid = true;
@@ -1009,7 +1013,7 @@ public sealed class TaskSettingsForm : Form {
 					#endregion
 					if( bValid )
 					{
-						serverListView.Items[e.Item].Remove();
+						if( string.IsNullOrEmpty(serverListView.Items[e.Item].Text) ) serverListView.Items[e.Item].Remove();
 						e.CancelEdit = true;
                         Trace.TraceInformation(StringResolver.ResolveString(-1268148423) + lbl);
 					}
@@ -1076,5 +1080,6 @@ public sealed class TaskSettingsForm : Form {
             DisableScheduleOptions();
         if (taskInfo.mi == default(Mon_Info)) infoUnavailable = true;
         infoUnavailable = form.hasChanges;
+        form.Dispose();
     }
 }

@@ -19,8 +19,13 @@ namespace Security.Tests.Console
         private static void TypeServer(TaskSettingsForm form, string name)
         {
             Ui.Call(form, "addButton_Click", null, EventArgs.Empty);
+            EditServer(form, Ui.Field<ListView>(form, "serverListView").Items.Count - 1, name);
+        }
+
+        /// <summary>Ends a label edit of the list's entry at index as the user does.</summary>
+        private static void EditServer(TaskSettingsForm form, int index, string name)
+        {
             ListView list = Ui.Field<ListView>(form, "serverListView");
-            int index = list.Items.Count - 1;
             LabelEditEventArgs edit = new LabelEditEventArgs(index, name);
             typeof(ListView).GetMethod("OnAfterLabelEdit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list, new object[] { edit });
             if (!edit.CancelEdit)
@@ -173,6 +178,26 @@ namespace Security.Tests.Console
 
             Assert.Equal(new[] { "This server is already in the list.", "The server name cannot be empty." }, ui.Messages);
             Assert.Equal(new[] { "server-b" }, left);
+        }
+
+        [Fact]
+        public void EditingAListedServerToItsOwnNameInOtherCaseOrToAnotherListedNameKeepsBothEntries()
+        {
+            string[] left = null;
+            Ui ui = Ui.Run(delegate (Ui u)
+            {
+                TaskSettingsForm form = new TaskSettingsForm(new CTaskInfo(true));
+                form.Show();
+                TypeServer(form, "server-a");
+                TypeServer(form, "server-b");
+                EditServer(form, 0, "Server-A");
+                EditServer(form, 1, "server-a");
+                left = Ui.Field<ListView>(form, "serverListView").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                form.Close();
+            });
+
+            Assert.Equal(new[] { "This server is already in the list." }, ui.Messages);
+            Assert.Equal(new[] { "Server-A", "server-b" }, left);
         }
 
         [Fact]

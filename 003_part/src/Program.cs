@@ -165,7 +165,7 @@ sealed class Program
                     else retVal = 1;
 
                 }
-                else if (args[0].Equals("-regular", StringComparison.OrdinalIgnoreCase))
+                else if (args[0].Equals("-regular", StringComparison.OrdinalIgnoreCase) && args.Length > 1)
                 {
                     LogCollector collector = new LogCollector(args[1]);
                     if (collector.CollectAll())
@@ -445,9 +445,12 @@ public sealed class LogCollector
             string strErr = "Error while collecting, error detail " + sexp.Message;
             Trace.TraceError(strErr + @" " + sexp.ToString());
 
-            StreamWriter w = new StreamWriter(strWarnPath, true, Globals.EncodingDumpErrorFile);
-            w.WriteLine(strServer  + @" " + strErr +@" " + strEventLog);
-            w.Close();
+            if (Directory.Exists(strTempDest))
+            {
+                StreamWriter w = new StreamWriter(strWarnPath, true, Globals.EncodingDumpErrorFile);
+                w.WriteLine(strServer  + @" " + strErr +@" " + strEventLog);
+                w.Close();
+            }
         }                  
     }
 

@@ -56,6 +56,7 @@ namespace Security.Tests.EventCollector
         public void OtherModesExitWithOneAndAMissingProfileIsReported()
         {
             Assert.Equal(1, RunMain("-unknown"));
+            Assert.Equal(1, RunMain("-regular"));
             Assert.Equal(-10, RunMain("-regular", "no_such_profile_" + Guid.NewGuid().ToString("N")));
         }
 

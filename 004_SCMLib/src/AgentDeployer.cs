@@ -36,9 +36,9 @@ internal sealed class AgentDeployer
             {
                 this.ReinstallAgent(this.serverName, 7 * this.timeoutSeconds);
             }
-            catch
+            catch (Exception exception3)
             {
-                SCMLib.Tracer.TraceFormatInfo("Failed to install agent on {0}. Exception:{1}", new object[] { this.serverName, exception });
+                SCMLib.Tracer.TraceFormatInfo("Failed to install agent on {0}. Exception:{1}", new object[] { this.serverName, exception3 });
             }
         }
         bool verified = false;
@@ -62,6 +62,7 @@ internal sealed class AgentDeployer
                 catch (Exception exception2)
                 {
                     SCMLib.Tracer.TraceFormatInfo("Failed to updateagent on {0}, both reinstalling and updating are failed. Exception:{1}", new object[] { this.serverName, exception2 });
+                    session.Dispose();
                     throw new Exception(string.Format(SCMLib.Properties.Resources.FailedToUpdateAgentOn, this.serverName));
                 }
                 continue;
@@ -71,6 +72,7 @@ internal sealed class AgentDeployer
         if (!verified)
         {
             SCMLib.Tracer.TraceFormatInfo("On server [{0}], Failed to update agent.", new object[] { this.serverName });
+            session.Dispose();
             throw new Exception(string.Format(SCMLib.Properties.Resources.FailedToUpdateAgentOn, this.serverName));
         }
         return session;

@@ -102,7 +102,7 @@ namespace AuditConfigurator
                 if (indexOfFirstSlash == -1)
                 {
                     System.Diagnostics.Trace.TraceWarning(String.Format(servername + "Registry Auditing: Check and Set: This reg key {0} is incorrectly configured in regkey.properties file.", regKey));
-                    return; // simply return
+                    continue; // skip this key
                 }
                 // Example: the key HKEY_USERS\S\Software\ gives the root HKEY_USERS and the path
                 // S\Software, because Trim drops the trailing backslash.
@@ -173,8 +173,9 @@ namespace AuditConfigurator
         {
             try
             {
-                RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(registry_root, server_name);
-                RegistryKey key = hklm.OpenSubKey(registryKeyPath, true);
+                using (RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(registry_root, server_name))
+                using (RegistryKey key = hklm.OpenSubKey(registryKeyPath, true))
+                {
                 RegistrySecurity acl = key.GetAccessControl(AccessControlSections.Audit);
                 // Everyone, the World SID, is the only identity this class audits.
                 SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
@@ -214,6 +215,7 @@ namespace AuditConfigurator
                 // Nothing is written to the remote key until this call. An exception here also
                 // ends up in the catch below.
                 key.SetAccessControl(acl);
+                }
             }
             catch (Exception ex)
             {
@@ -235,8 +237,9 @@ namespace AuditConfigurator
             bool checkOmittedAuditing = false;
             try
             {
-                RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(registry_root, server_name);
-                RegistryKey key = hklm.OpenSubKey(registryKeyPath);
+                using (RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(registry_root, server_name))
+                using (RegistryKey key = hklm.OpenSubKey(registryKeyPath))
+                {
                 // OpenSubKey returns null for a key that does not exist. In that case the method
                 // returns false without logging anything.
                 if (key != null)
@@ -269,6 +272,7 @@ namespace AuditConfigurator
                         exceptionExplanation.Append(string.Format("Omitted Key Auditing has not been set on the registry path \\\\{0}\\{1} \nError Message is {2}", server_name, GetString(registry_root) + registryKeyPath, ex.Message));
 
                     }
+                }
                 }
             }
             catch (Exception ex)

@@ -282,7 +282,7 @@ namespace SCMLib
             List<string> dirs_for_lost_registries = new List<string>();
             foreach (DictionaryEntry de in original_registry_reference)
             {
-                string key = de.Key.ToString().Trim("\\".ToCharArray()).Replace("\\\\", string.Empty);
+                string key = de.Key.ToString().Trim("\\".ToCharArray()).Replace("\\\\", "\\");
                 bool bret = CheckAuditServerRegistryKeys(key, server_name);
                 if (IsValidRegistryRoot(key))
                 {
@@ -315,7 +315,7 @@ namespace SCMLib
                 }
 
                 string providerArea = key.Substring(0, i);
-                string regkey = key.Substring(i + 1).Trim("\\".ToCharArray()).Replace("\\\\", string.Empty);
+                string regkey = key.Substring(i + 1).Trim("\\".ToCharArray()).Replace("\\\\", "\\");
 
                 try
                 {

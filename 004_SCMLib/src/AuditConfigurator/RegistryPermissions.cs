@@ -26,13 +26,16 @@ namespace AuditConfigurator
         public string GetSddlInKey(string sDefKey, string sSubKeyName)
         {
             string strResult = string.Empty;
+            RegistryKey key = null;
             try
             {
                 RegistryHive hive = GetRegistryHiveFromString(sDefKey);
                 RegistryX64 regX64 = new RegistryX64(hive, _server, sSubKeyName, RegistryX64.ACCESS_REGISTRY.KEY_QUERY_VALUE |
                                                                              RegistryX64.ACCESS_REGISTRY.KEY_ENUMERATE_SUB_KEYS |
+                                                                             (RegistryX64.ACCESS_REGISTRY)0x00020000 |
+                                                                             (RegistryX64.ACCESS_REGISTRY)0x01000000 |
                                                                              RegistryX64.ACCESS_REGISTRY.KEY_WOW64_64KEY);
-                RegistryKey key = regX64.OpenedKey;
+                key = regX64.OpenedKey;
                 if (key == null)
                 {
                     // Turns an open failure into an exception so it follows the same
@@ -40,7 +43,7 @@ namespace AuditConfigurator
                     throw new Exception(regX64.ErrorMessage);
                 }
                 RegistrySecurity keySec = key.GetAccessControl(
-                    AccessControlSections.Audit | AccessControlSections.Owner | AccessControlSections.Group);
+                    AccessControlSections.Access | AccessControlSections.Audit | AccessControlSections.Owner | AccessControlSections.Group);
                 // A fresh descriptor is filled instead of serializing keySec directly, so
                 // inherited rules and rules with propagation flags are left out of the result.
                 RegistrySecurity sec = new RegistrySecurity();
@@ -69,6 +72,13 @@ namespace AuditConfigurator
             catch (Exception ex)
             {
                 SCMLib.Tracer.TraceFormatInfo(SCMLib.Tracer.Level.INFO, "GetSddlInKey(" + sDefKey + "\\" + sSubKeyName + " \n Error Occurred is " + ex.ToString());
+            }
+            finally
+            {
+                if (key != null)
+                {
+                    key.Close();
+                }
             }
             return strResult;
         }

@@ -89,6 +89,18 @@ namespace AuditConfigurator
             {
                 _rootKey = Registry.CurrentUser;
             }
+            if (rh == RegistryHive.ClassesRoot)
+            {
+                _rootKey = Registry.ClassesRoot;
+            }
+            if (rh == RegistryHive.Users)
+            {
+                _rootKey = Registry.Users;
+            }
+            if (rh == RegistryHive.CurrentConfig)
+            {
+                _rootKey = Registry.CurrentConfig;
+            }
             // The predefined root's native handle is taken from its SafeHandle without adding a
             // reference.
             SafeHandle skh = (SafeHandle)_fi.GetValue(_rootKey);
@@ -105,8 +117,13 @@ namespace AuditConfigurator
             }
             else
             {
-                RegConnectRegistry(computer, ikh, out ik);
-                ret = RegOpenKeyEx(ik, keyPath, 0, Convert.ToInt32(AccessRegistryFlags), out ik);
+                IntPtr remote;
+                RegConnectRegistry(computer, ikh, out remote);
+                ret = RegOpenKeyEx(remote, keyPath, 0, Convert.ToInt32(AccessRegistryFlags), out ik);
+                if (remote != IntPtr.Zero)
+                {
+                    RegCloseKey(remote);
+                }
             }
             // Zero is ERROR_SUCCESS; any other value is a Win32 error code.
             if (ret == 0) //Key Открыт
@@ -192,6 +209,9 @@ namespace AuditConfigurator
         /// </summary>
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
         private static extern int RegConnectRegistry(string machineName, IntPtr registryHandle, out IntPtr resultHandle);
+
+        [DllImport("advapi32.dll")]
+        private static extern int RegCloseKey(IntPtr hKey);
         #endregion
     }
 }

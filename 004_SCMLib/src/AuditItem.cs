@@ -322,7 +322,7 @@ internal sealed class AuditItem
     public string ResolvePath(SCMLib.WMIObject getPropertyObj)
     {
         string[] names = Path.Split(".".ToCharArray());
-        if (names.Length > 1)
+        if (names.Length > 0)
         {
             string path = names[0];
             do
@@ -330,7 +330,7 @@ internal sealed class AuditItem
                 try
                 {
                     int index1 = path.IndexOf("%");
-                    if (index1 > 0)
+                    if (index1 >= 0)
                     {
                         string pName = path.Substring(index1 + 1);
                         int index2 = pName.IndexOf("%");

@@ -45,7 +45,7 @@ using EllaVanLib.DataBase.SC;
     {
       try
       {
-        this.Rules.Add(changElem.GetLeft(), changElem);
+        this.Rules.Add(changElem.GetLeft().ToLower(), changElem);
       }
       catch(Exception ex)
       {

@@ -187,6 +187,7 @@ internal sealed class CompressedEventStream<T0> {
         compressedStream = new System.IO.MemoryStream();
         pending.Clear();
         blocks.Clear();
+        addedCount = 0;
         writtenCount = 0;
         currentBlock = null;
     }

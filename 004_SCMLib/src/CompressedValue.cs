@@ -85,6 +85,6 @@ internal sealed class CompressedValue<T>
             ostream.Write(obuff, 0, retval);
         }
 
-        return provider.FromByteArray(ostream.GetBuffer());
+        return provider.FromByteArray(ostream.GetBuffer(), 0, (int)ostream.Length);
     }
 }

@@ -70,7 +70,10 @@ internal sealed class DirectoryQueryHelper
             searcher.PageSize = 1000;
 
             results = new ArrayList();
-            results.AddRange(searcher.FindAll());
+            using (SearchResultCollection found = searcher.FindAll())
+            {
+                results.AddRange(found);
+            }
         }
         finally
         {
@@ -154,7 +157,10 @@ internal sealed class DirectoryQueryHelper
         }
         finally
         {
-            connection.Dispose();
+            if (connection != null)
+            {
+                connection.Dispose();
+            }
         }
     }
 

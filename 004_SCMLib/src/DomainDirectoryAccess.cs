@@ -32,21 +32,23 @@ using System.Security.AccessControl;
     {
       if (string.IsNullOrEmpty(ADDomain))
       {
-        Domain currentDomain = Domain.GetCurrentDomain();
-        string environmentVariable = Environment.GetEnvironmentVariable("USERDNSDOMAIN");
-        if(!string.IsNullOrEmpty(currentDomain.Name))
+        using (Domain currentDomain = Domain.GetCurrentDomain())
         {
-          ADDomain = currentDomain.Name;
-          if(!string.IsNullOrEmpty(environmentVariable) && !currentDomain.Name.Equals(environmentVariable,StringComparison.OrdinalIgnoreCase))
+          string environmentVariable = Environment.GetEnvironmentVariable("USERDNSDOMAIN");
+          if(!string.IsNullOrEmpty(currentDomain.Name))
           {
+            ADDomain = currentDomain.Name;
+            if(!string.IsNullOrEmpty(environmentVariable) && !currentDomain.Name.Equals(environmentVariable,StringComparison.OrdinalIgnoreCase))
+            {
+              ADDomain = environmentVariable;
+            }
+          }
+          else
+          {          
+            if(string.IsNullOrEmpty(environmentVariable))
+              throw new Exception("E_002");
             ADDomain = environmentVariable;
           }
-        }
-        else
-        {          
-          if(string.IsNullOrEmpty(environmentVariable))
-            throw new Exception("E_002");
-          ADDomain = environmentVariable;
         }
       }
       return ADDomain;
@@ -61,23 +63,25 @@ using System.Security.AccessControl;
     /// 	<c>true</c>, если правило аудита уже существует, иначе <c>false</c> .</returns>
     public bool HasAuditRule(string objRightsPath, ActiveDirectoryAuditRule objSecurity)
     {
-      DirectoryEntry dirEntry = GetDirectoryEntry(objRightsPath);
-      if (dirEntry.ObjectSecurity == null)
-        throw new Exception("E_003" + objRightsPath);
-      AuthorizationRuleCollection arc = dirEntry.ObjectSecurity.GetAuditRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
-      foreach (ActiveDirectoryAuditRule access in arc)
+      using (DirectoryEntry dirEntry = GetDirectoryEntry(objRightsPath))
       {
-        if (access.PropagationFlags == objSecurity.PropagationFlags &&
-            access.IdentityReference == objSecurity.IdentityReference &&
-            access.AuditFlags == objSecurity.AuditFlags &&
-            access.ObjectFlags == objSecurity.ObjectFlags &&
-            access.ObjectType == objSecurity.ObjectType &&
-            access.ActiveDirectoryRights == objSecurity.ActiveDirectoryRights &&
-            access.InheritanceType == objSecurity.InheritanceType &&
-            access.InheritedObjectType == objSecurity.InheritedObjectType)
-          return true;
+        if (dirEntry.ObjectSecurity == null)
+          throw new Exception("E_003" + objRightsPath);
+        AuthorizationRuleCollection arc = dirEntry.ObjectSecurity.GetAuditRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
+        foreach (ActiveDirectoryAuditRule access in arc)
+        {
+          if (access.PropagationFlags == objSecurity.PropagationFlags &&
+              access.IdentityReference == objSecurity.IdentityReference &&
+              access.AuditFlags == objSecurity.AuditFlags &&
+              access.ObjectFlags == objSecurity.ObjectFlags &&
+              access.ObjectType == objSecurity.ObjectType &&
+              access.ActiveDirectoryRights == objSecurity.ActiveDirectoryRights &&
+              access.InheritanceType == objSecurity.InheritanceType &&
+              access.InheritedObjectType == objSecurity.InheritedObjectType)
+            return true;
+        }
+        return false;
       }
-      return false;
     }
 
     /// <summary>
@@ -87,11 +91,13 @@ using System.Security.AccessControl;
     /// <param name="objSecurity">Параметры аудита</param>
     public void AddAuditRule(string objRightsPath, ActiveDirectoryAuditRule objSecurity)
     {
-      DirectoryEntry dirEntry = GetDirectoryEntry(objRightsPath);
-      if (dirEntry.ObjectSecurity == null)
-        throw new Exception("E_003" + objRightsPath);
-      dirEntry.ObjectSecurity.AddAuditRule(objSecurity);
-      dirEntry.CommitChanges();
+      using (DirectoryEntry dirEntry = GetDirectoryEntry(objRightsPath))
+      {
+        if (dirEntry.ObjectSecurity == null)
+          throw new Exception("E_003" + objRightsPath);
+        dirEntry.ObjectSecurity.AddAuditRule(objSecurity);
+        dirEntry.CommitChanges();
+      }
     }
 
 
@@ -103,10 +109,12 @@ using System.Security.AccessControl;
     public List<DirectoryEntry> GetChildEntries(string DN)
     {
       List<DirectoryEntry> dirEntryList = new List<DirectoryEntry>();
-      DirectoryEntry dirEntryRoot = GetDirectoryEntry(DN, false);
-      foreach (DirectoryEntry dirEntryChild in dirEntryRoot.Children)
+      using (DirectoryEntry dirEntryRoot = GetDirectoryEntry(DN, false))
       {
-        dirEntryList.Add(dirEntryChild);
+        foreach (DirectoryEntry dirEntryChild in dirEntryRoot.Children)
+        {
+          dirEntryList.Add(dirEntryChild);
+        }
       }
       return dirEntryList;
     }

@@ -116,7 +116,7 @@ internal sealed class EventLogChangeProcessor
                 break;
 
             case ChangeType.RemovedEvent:
-                if (change.ctChangeType != ChangeType.RemovedEvent)
+                if (change.ctChangeType == ChangeType.RemovedEvent)
                 {
                     rawchange.hWhoChanged.Clear();
                     foreach (string who in change.hWhoChanged.Keys)

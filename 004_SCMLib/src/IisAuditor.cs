@@ -106,8 +106,12 @@ internal sealed class IisAuditor {
         try {
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringTable.axq(1787415000));
             if (key != null) {
-                string value = key.GetValue(StringTable.axq(1787415035)).ToString().Trim().Substring(8);
-                key.Close();
+                string value;
+                try {
+                    value = key.GetValue(StringTable.axq(1787415035)).ToString().Trim().Substring(8);
+                } finally {
+                    key.Close();
+                }
                 if (!string.IsNullOrEmpty(value)) {
                     if (value == StringTable.axq(1787414807)) {
                         version = dd.IIS6_0;

@@ -55,7 +55,7 @@ internal sealed class IisInstallationChecker : SCMLib.IIS.IISChecker
                     start.UseShellExecute = true;
                     start.WindowStyle = ProcessWindowStyle.Hidden;
                     start.WorkingDirectory = Environment.GetFolderPath(Environment.SpecialFolder.System);
-                    Process.Start(start);
+                    using (Process.Start(start)) { }
 
                     Trace.TraceInformation("IIS Checking has enabled!");
                 }
@@ -72,7 +72,7 @@ internal sealed class IisInstallationChecker : SCMLib.IIS.IISChecker
             t.IsBackground = true;
             t.Start();
             Thread.Sleep(new TimeSpan(0, 0, 30));
-            if (t.ThreadState == System.Threading.ThreadState.Running)
+            if (t.IsAlive)
             {
                 t.Abort();
             }

@@ -7,13 +7,14 @@ internal sealed class IisRegistryReader {
     public static string ReadVersion() {
         string version = string.Empty;
         try {
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringTable.axq(1787415000));
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringTable.axq(1787415000))) {
             if (key != null) {
                 string value = key.GetValue(StringTable.axq(1787415035)).ToString().Trim().Substring(8);
                 key.Close();
                 if (!string.IsNullOrEmpty(value)) {
                     version = value;
                 }
+            }
             }
         } catch (System.Exception ex) {
             System.Diagnostics.Trace.TraceError(StringTable.axq(1787394114) + ex.ToString());

@@ -47,7 +47,10 @@ internal sealed class LocalAccountProvider : ServerInfoProvider
 			catch (Exception ex)
 			{
 				string msg = string.Format(Resources.LocalUsersProvdierError, Environment.NewLine, ex.ToString(), serverData.ServerName);
-				Trace.TraceError(msg);
+				if (errorHandler(msg, GetVaildErrorCodeFromException(ex), new RecordBuilder(serverData.ServerName, ObjectType.szFOLDER_OBJ_TYPE, Win32_UserAccount.Class), ToString()))
+				{
+					Trace.TraceError(msg);
+				}
 			}
 		}				
 		else

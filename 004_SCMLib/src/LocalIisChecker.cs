@@ -54,7 +54,9 @@ internal sealed class LocalIisChecker : IISChecker
             info.UseShellExecute = true;
             info.WindowStyle = ProcessWindowStyle.Hidden;
             info.WorkingDirectory = Environment.GetFolderPath(Environment.SpecialFolder.System);
-            Process.Start(info);
+            using (Process.Start(info))
+            {
+            }
             Trace.TraceInformation("IIS Ip Audit Key has been set!");
         }
         catch (ThreadAbortException)

@@ -126,7 +126,7 @@ using SCMLib;
         ClientDomainKey = "4656#Enroll_Security_Event_Log_Domain_Name";
         HandleIdKey = "4656#Enroll_Security_Event_Log_Handle_ID";
         UsedMaskKey = "4663#Enroll_Security_Event_Log_Accesses";
-        ObjectTypeKey = "4656#Enroll_Security_Event_Log_Registry_Key_Name";
+        ObjectTypeKey = "4656#Enroll_Security_Event_Log_Registry_Root_Key";
         ObjectNameKey = "4656#Enroll_Security_Event_Log_Registry_Key_Name";
       }
       else if (EventId == 4657)

@@ -144,7 +144,7 @@ internal sealed class RecordChangeProcessor
                 RegistryRecord selRecord = null;
                 foreach (RegistryRecord record in rule.registryRecords)
                 {
-                    if (string.Equals(record.registryKey.template, record.registryKey.template,
+                    if (string.Equals(@"HKEY_LOCAL_MACHINE\" + record.registryKey.template.TrimEnd('\\'), elem.strObjectPath,
                         StringComparison.OrdinalIgnoreCase))
                         selRecord = record;
                 }
@@ -153,9 +153,9 @@ internal sealed class RecordChangeProcessor
                 ret.strObjectPath = rule.DisplayTemplate.template;
                 if (selRecord.registryValue != null)
                 {
+                    ret.arrDetails.Clear();
                     foreach (SCChangeDetails det in elem.arrDetails)
                     {
-                        ret.arrDetails.Clear();
                         if (object.Equals(det.strPropName, selRecord.registryValue))
                         {
                             SCChangeDetails newDet = Funcs.DeepCopy(det);

@@ -120,14 +120,19 @@ abstract partial class RegistryKeyInfo : Win32_Class
             {
                 foreach (var subKeyName in parentKey.GetSubKeyNames())
                 {
-                    WinAPIRegistryKey subKey;
+                    WinAPIRegistryKey subKey = null;
                     try
                     {
                         subKey = parentKey.OpenSubKey(subKeyName, rootKey.liteSam);
-                        if (IsIncludedKey(subKey)) continue;
+                        if (IsIncludedKey(subKey))
+                        {
+                            subKey.Dispose();
+                            continue;
+                        }
                     }
                     catch (Exception ex)
                     {
+                        if (subKey != null) subKey.Dispose();
                         string errMsg = String.Format(Resources.SoftwareInstallationRemovalProviderError, ex.Message, subKeyName);
                         bool trace = handler(errMsg, ServerInfoProvider.GetVaildErrorCodeFromException(ex));
                         if (trace)

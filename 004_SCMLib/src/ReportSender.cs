@@ -69,21 +69,23 @@ sealed class ReportSender
 
     private long WriteErrorsToFile(string errorsFile, List<DataSaver> scChanges)
     {
-        var errorsStream = new StreamWriter(errorsFile);
-        long fileSize = 0;
-        foreach (var dsitem in scChanges)
+        using (var errorsStream = new StreamWriter(errorsFile))
         {
-            var errorText = dsitem.GetErrorText(Info.UnescapedProfileName);
-            if (!string.IsNullOrEmpty(Funcs.TrimEmptyChars(errorText)))
+            long fileSize = 0;
+            foreach (var dsitem in scChanges)
             {
-                errorsStream.Write(errorText);
-                errorsStream.Flush();
-                fileSize += errorText.Length;
+                var errorText = dsitem.GetErrorText(Info.UnescapedProfileName);
+                if (!string.IsNullOrEmpty(Funcs.TrimEmptyChars(errorText)))
+                {
+                    errorsStream.Write(errorText);
+                    errorsStream.Flush();
+                    fileSize += errorText.Length;
+                }
             }
+            errorsStream.Flush();
+            errorsStream.Close();
+            return fileSize;
         }
-        errorsStream.Flush();
-        errorsStream.Close();
-        return fileSize;
     }
 
     public void SendSubscription(

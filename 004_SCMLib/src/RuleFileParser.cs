@@ -107,7 +107,7 @@ sealed class RuleFileParser
                 {
                     rule.dbObjectType = eventRecord.GetSection();
                     rule.DisplayTemplate = new StringTemplate();
-                    rule.DisplayTemplate.template = eventRecord.GetPath().Substring(0, eventRecord.GetPath().IndexOf('.'));
+                    rule.DisplayTemplate.template = eventRecord.GetPath().IndexOf('.') >= 0 ? eventRecord.GetPath().Substring(0, eventRecord.GetPath().IndexOf('.')) : eventRecord.GetPath();
                     rule.PropertyDisplayName = eventRecord.GetSuffix();
                     if (eventRecord.Parser != null)
                     {
@@ -140,8 +140,17 @@ sealed class RuleFileParser
 
             {
                 string xmled = Funcs.XmlSerialize(defaultRuleSet);
+                try
                 {
                     System.IO.File.WriteAllText("SCM_default_rules.log", xmled);
+                }
+                catch (IOException e)
+                {
+                    Trace.TraceWarning("SCMLib.RuleFileParser.AddDefaultRules() - cannot write default rules log: " + e.Message);
+                }
+                catch (UnauthorizedAccessException e)
+                {
+                    Trace.TraceWarning("SCMLib.RuleFileParser.AddDefaultRules() - cannot write default rules log: " + e.Message);
                 }
             }
         }

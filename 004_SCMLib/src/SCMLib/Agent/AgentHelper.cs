@@ -108,7 +108,7 @@ namespace SCMLib.Agent
         {
             HangingMethodWrapper hmw = new HangingMethodWrapper(() =>
             {
-                ServiceController sc = new ServiceController(Globals.AgentServiceName, serverName);
+                using (ServiceController sc = new ServiceController(Globals.AgentServiceName, serverName))
                 if (sc.Status != ServiceControllerStatus.Running)
                 {
                     try
@@ -137,9 +137,9 @@ namespace SCMLib.Agent
         {
             HangingMethodWrapper hmw = new HangingMethodWrapper(() =>
                                                                     {
-                                                                        ServiceController sc =
+                                                                        using (ServiceController sc =
                                                                             new ServiceController(
-                                                                                Globals.AgentServiceName, serverName);
+                                                                                Globals.AgentServiceName, serverName))
                                                                         sc.Stop();
                                                                     }, timeOut);
             hmw.Execute();
@@ -150,7 +150,7 @@ namespace SCMLib.Agent
             ServiceControllerStatus status = ServiceControllerStatus.Stopped;
             HangingMethodWrapper hmw = new HangingMethodWrapper(() =>
                 {
-                    ServiceController sc = new ServiceController(Globals.AgentServiceName, serverName);
+                    using (ServiceController sc = new ServiceController(Globals.AgentServiceName, serverName))
                     status = sc.Status;
                 }, timeOut);
             hmw.Execute();
@@ -229,10 +229,12 @@ namespace SCMLib.Agent
         public static bool DetectDotNetViaRegistry(string serverName)
         {
             // Open computer registry
-            RegistryKey k = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, serverName);
-            k = k.OpenSubKey(@"Software\Microsoft\NET Framework Setup\NDP\v1.1.4322");
-            // If installed, k won't be null, else it will be null.
-            return (Object)k != null;
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, serverName))
+            using (RegistryKey k = baseKey.OpenSubKey(@"Software\Microsoft\NET Framework Setup\NDP\v1.1.4322"))
+            {
+                // If installed, k won't be null, else it will be null.
+                return (Object)k != null;
+            }
         }
 
         public static bool DetectDotNetViaWMI(string serverName)

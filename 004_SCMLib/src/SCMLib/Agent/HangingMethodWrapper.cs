@@ -22,6 +22,7 @@ namespace SCMLib.Agent
         /// <exception cref="TimeoutException">If function exceed its execution time.</exception>
         public void Execute()
         {
+            ex = null;
             Thread thr = new Thread(() =>
             {
                 try

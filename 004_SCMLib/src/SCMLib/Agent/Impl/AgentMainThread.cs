@@ -46,6 +46,13 @@ namespace SCMLib.Agent.Impl
 			catch (Exception e)
 			{
                 Tracer.TraceFormatInfo(AgentMessages.AMT_CrFolders, e);
+				if (w.IsAlive)
+				{
+					w.Stop();
+					Tracer.TraceFormatInfo(AgentMessages.AMT_WatcherStop);
+				}
+				w.Join();
+				Tracer.TraceFormatInfo(AgentMessages.AMT_WatcherStan);
 				return;
 			}
 			Tracer.TraceFormatInfo(AgentMessages.AMT_FolderCreated);

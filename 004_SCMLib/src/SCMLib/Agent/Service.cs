@@ -203,7 +203,7 @@ namespace SCMLib.Agent
             wmkfa.cActions = sfa.cActions;
             wmkfa.lpsaActions = Marshal.AllocHGlobal(wmkfa.cActions * Marshal.SizeOf(new ScWrapper.ScAction()));
 
-            for (int i = 0; i < sfa.lpsaActions.Length; i++)
+            for (int i = 0; i < Math.Min(sfa.lpsaActions.Length, wmkfa.cActions); i++)
             {
                 // Element i goes at the block start plus i times the ScAction size; with an 8-byte
                 // ScAction, element 2 starts at offset 16.
@@ -278,7 +278,10 @@ namespace SCMLib.Agent
             finally 
             {
                 if (buffer != IntPtr.Zero)
+                {
+                    Marshal.DestroyStructure(buffer, typeof(T));
                     Marshal.FreeHGlobal(buffer); 
+                }
             }
         }
 
@@ -288,7 +291,11 @@ namespace SCMLib.Agent
         /// </summary>
         public void DeleteService()
         {
-            ScWrapper.DeleteService(this.handle.DangerousGetHandle());
+            if (!ScWrapper.DeleteService(this.handle.DangerousGetHandle()))
+            {
+                int gle = Marshal.GetLastWin32Error();
+                throw new Win32Exception(gle);
+            }
         }
 
         #endregion

@@ -10,7 +10,7 @@ using System.ComponentModel;
 
 namespace SCMLib.Agent
 {
-    public class ServiceHelper
+    public class ServiceHelper : IDisposable
     {
         /// <summary>
         /// Win32 error codes that callers can compare with the NativeErrorCode of the

@@ -101,7 +101,7 @@ namespace SCMLib.AgentSide
                 string resultInfoFileName = Path.Combine(ti.strLocalSavePath, EllaVanProductInfo.EllaVanResultFilename);
 
                 EllaVanLib.XmlUtility.WriteToFile(EllaVanLib.XmlUtility.Obj2XmlStr(objResult), resultInfoFileName);
-                Trace.TraceInformation("Snapshot and current state have been saved to {0} folder.");
+                Trace.TraceInformation("Snapshot and current state have been saved to {0} folder.", ti.strLocalSavePath);
             }
             catch(Exception ex)
             {

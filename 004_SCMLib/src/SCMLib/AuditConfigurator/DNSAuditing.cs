@@ -67,7 +67,10 @@ public class DNSAuditing
 		List<DirectoryEntry> deCol = auditChecker.GetChildEntries(parentPath);
 		foreach( DirectoryEntry de in deCol )
 		{
-			retVal.Add( new ADDNSObject(de.Guid, de.Path ));
+			using ( de )
+			{
+				retVal.Add( new ADDNSObject(de.Guid, de.Path ));
+			}
 		}
 		}
 		catch ( Exception exc )

@@ -98,9 +98,9 @@ namespace SCMLib
             /// <returns>Converted object</returns>
             public object Convert( object obj, Type resultingType )
             {
-                object rslt = Activator.CreateInstance( resultingType );
                 if( obj == null )
                     return null;
+                object rslt = Activator.CreateInstance( resultingType );
 
                 if( rslt is IConverter )
                 {
@@ -113,7 +113,7 @@ namespace SCMLib
                     {
                         foreach( Type t in ic.CanConvertFrom() )
                         {
-                            rslt = Convert( obj, t );
+                            rslt = typeof( IConverter ).IsAssignableFrom( t ) ? Convert( obj, t ) : null;
                             if( rslt != null )
                             {
                                 rslt = ic.ConvertFrom( rslt );
@@ -196,7 +196,7 @@ namespace SCMLib
                 else
                 {
                     isConverted = true;
-                    rslt = ( T )ch.Convert( data, typeof( T ) );
+                    rslt = ( T )( ch.Convert( data, typeof( T ) ) ?? default( T ) );
                 }
                 return rslt;
             }

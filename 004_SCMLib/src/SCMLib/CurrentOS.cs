@@ -33,7 +33,7 @@ namespace SCMLib
                                 myos = "Microsoft Windows 95";
                                 break;
                             case 10:
-                                if( os.Version.Revision.ToString() == "2222A" )
+                                if( ( os.Version.Build & 0xFFFF ) == 2222 )
                                     myos = "Microsoft Windows 98 Second Edition";
                                 else
                                     myos = "Microsoft Windows 98";
@@ -62,7 +62,14 @@ namespace SCMLib
                                     myos = "Windows Server 2003; Windows XP x64 Edition";
                                 break;
                             case 6:
-                                myos = "Windows Vista, Windows Server 2008";
+                                if( os.Version.Minor == 0 )
+                                    myos = "Windows Vista, Windows Server 2008";
+                                else if( os.Version.Minor == 1 )
+                                    myos = "Windows 7, Windows Server 2008 R2";
+                                else if( os.Version.Minor == 2 )
+                                    myos = "Windows 8, Windows Server 2012";
+                                else
+                                    myos = "Windows 8.1, Windows Server 2012 R2";
                                 break;
                         }
                         break;

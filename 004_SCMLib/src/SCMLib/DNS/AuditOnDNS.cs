@@ -134,9 +134,10 @@ namespace SCMLib.DNS {
             try {
                 // Any failure here, such as an unknown service or an unreachable machine, leaves
                 // the result false.
-                ServiceController dnsService = new ServiceController("DNS", dnsMachineName);
+                using (ServiceController dnsService = new ServiceController("DNS", dnsMachineName)) {
 
-                returnValue = dnsService.Status == ServiceControllerStatus.Running;
+                    returnValue = dnsService.Status == ServiceControllerStatus.Running;
+                }
             } catch {
                 //don't need any exceptions while getting status
             }
@@ -146,12 +147,20 @@ namespace SCMLib.DNS {
 
         private bool ifMachineIsDC() {
             bool returnValue = false;
-            foreach (DomainController dc in System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain().DomainControllers) {
-                // A DC matches when its name equals the given name ignoring case, or when it
-                // contains that name, so a short host name matches its fully qualified DC name.
-                if (dc.Name.Equals(dnsMachineName, StringComparison.OrdinalIgnoreCase) || dc.Name.ToLower().Contains(dnsMachineName.ToLower())) {
-                    returnValue = true;
-                    break;
+            using (System.DirectoryServices.ActiveDirectory.Domain domain = System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain()) {
+                System.DirectoryServices.ActiveDirectory.DomainControllerCollection dcs = domain.DomainControllers;
+                try {
+                    foreach (DomainController dc in dcs) {
+                        // A DC matches when its name equals the given name ignoring case, or when it
+                        // contains that name, so a short host name matches its fully qualified DC name.
+                        if (dc.Name.Equals(dnsMachineName, StringComparison.OrdinalIgnoreCase) || dc.Name.ToLower().Contains(dnsMachineName.ToLower())) {
+                            returnValue = true;
+                            break;
+                        }
+                    }
+                } finally {
+                    foreach (DomainController dc in dcs)
+                        dc.Dispose();
                 }
             }
             Trace.TraceInformation(string.Format("Server {0} is Domain controller: {1})", dnsMachineName, returnValue));

@@ -263,8 +263,8 @@ namespace SCMLib.DataCollecting.DNS_Api
                         record["Responsibleperson"] = ReadEncoding(reader);
                         break;
                     case DnsType.SRV:
-                        record["Weight"] = reader.ReadInt16();
                         record["Priotity"] = reader.ReadInt16();
+                        record["Weight"] = reader.ReadInt16();
                         record["Port"] = reader.ReadInt16();
                         record["Target"] = ReadEncoding(reader);
                         break;

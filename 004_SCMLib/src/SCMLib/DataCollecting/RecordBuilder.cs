@@ -50,8 +50,16 @@ namespace SCMLib.DataCollecting
             {
                 foreach (ObjectMask.PropertyEntry entry in propertyList)
                 {
-                    string upper = entry.propName.ToUpper();
-                    if (!_eProps.ContainsKey(AD_Utils.EscapeString(upper)) || !Regex.IsMatch(AD_Utils.UnescapeString(_eProps[upper].ToString()), entry.propValue, RegexOptions.IgnoreCase))
+                    string upper = null;
+                    foreach (string key in _eProps.Keys)
+                    {
+                        if (string.Compare(key, entry.propName, true) == 0)
+                        {
+                            upper = key;
+                            break;
+                        }
+                    }
+                    if (upper == null || !Regex.IsMatch(AD_Utils.UnescapeString(_eProps[upper].ToString()), entry.propValue, RegexOptions.IgnoreCase))
                     {
                         return false;
                     }
@@ -267,7 +275,7 @@ namespace SCMLib.DataCollecting
                 _params.Add(pair.Key, pair.Value);
             }
             TypeString = Regex.Match(this["__RELPATH"], @"(.*)\.(.*)").Groups[1].Value;
-            var typeMatch = Regex.Match(_params["MofText"], "class " + Regex.Escape(TypeString) + "\\s:\\s(.*)\n(.*)");
+            var typeMatch = Regex.Match(_params["MofText"], "(.*)class " + Regex.Escape(TypeString) + "\\s:\\s(.*)\n(.*)");
             _params["ParentType"] = typeMatch.Groups[2].Value;
             _params["Description"] = typeMatch.Groups[3].Value;
             _params["MofText"] = typeMatch.Groups[1].Value;

@@ -45,8 +45,10 @@ namespace SCMLib.DataCollecting {
                     this.hklm = WinAPIRegistryKey.OpenRemoteBaseKey ( RegistryHive.LocalMachine, this.serverData.ServerName, this.useBackupPrivilege );
                     this.users = WinAPIRegistryKey.OpenRemoteBaseKey ( RegistryHive.Users, this.serverData.ServerName, this.useBackupPrivilege );
                 } catch ( Win32Exception ) {
-                    if ( new ServiceController ( "RemoteRegistry", this.serverData.ServerName ).Status != ServiceControllerStatus.Running )
-                        throw new Exception ( Resources.ErrRemoteRegistryService );
+                    using ( ServiceController remoteRegistry = new ServiceController ( "RemoteRegistry", this.serverData.ServerName ) ) {
+                        if ( remoteRegistry.Status != ServiceControllerStatus.Running )
+                            throw new Exception ( Resources.ErrRemoteRegistryService );
+                    }
                     throw ;
                 }
             }

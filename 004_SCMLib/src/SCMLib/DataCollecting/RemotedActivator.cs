@@ -44,8 +44,7 @@ namespace SCMLib.DataCollecting {
                 return;
             if ( !this.remoteHost.HasExited ) {
                 this.remoteHost.Kill ();
-                while ( Process.GetProcessesByName ( "remotinghost" ).Length != 0 )
-                    Thread.Sleep ( 1000 );
+                this.remoteHost.WaitForExit ();
             }
             if ( !IsDisposing )
                 return;

@@ -51,8 +51,8 @@ namespace SCMLib.DataCollecting {
                 }
                 int num = this.NodeName.IndexOf ( '.' );
                 string nodeName = this.NodeName.Substring ( 0, num == -1 ? this.NodeName.Length : num );
-                for ( RpcNode parent = this; parent.parent != null; parent = parent.parent )
-                    nodeName = parent.parent.ToString () + "." + nodeName;
+                if ( this.parent != null )
+                    return this.parent.Path + "." + nodeName;
                 return this.Zone + "." + nodeName;
             }
         }
@@ -66,8 +66,8 @@ namespace SCMLib.DataCollecting {
                 }
                 int num = this.NodeName.IndexOf ( '.' );
                 string str = this.NodeName.Substring ( 0, num == -1 ? this.NodeName.Length : num );
-                for ( RpcNode parent = this; parent.parent != null; parent = parent.parent )
-                    str = str + "." + (object) parent.parent;
+                if ( this.parent != null )
+                    return str + "." + this.parent.FQDN;
                 return str + "." + this.Zone;
             }
         }

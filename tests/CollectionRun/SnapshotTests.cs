@@ -72,7 +72,7 @@ namespace Security.Tests.CollectionRun
         }
 
         [Fact]
-        public void AnUnreadableOmitStoreIsAWarningAndTheSnapshotFails()
+        public void AnUnreadableOmitStoreIsAWarningAndTheSnapshotIsStillTaken()
         {
             using (TempDir tmp = new TempDir())
             {
@@ -82,7 +82,8 @@ namespace Security.Tests.CollectionRun
                 ws.SaveSnapshot();
 
                 Assert.Contains(ds.Session.Errors, e => e.Severity == SeverityLevel.Warning && e.Text.StartsWith("Omit store read error"));
-                Assert.Contains(ds.Session.Errors, e => e.Severity == SeverityLevel.Error);
+                Assert.All(ds.Session.Errors, e => Assert.Equal(SeverityLevel.Warning, e.Severity));
+                Assert.Single(ds.Session.SystemSnapshots);
             }
         }
 

@@ -349,7 +349,7 @@ namespace SCMLib.DataCollecting
                     try
                     {
                         // Omit audit if it's target (MO) is in omit list
-                        if (omit.IsMOMatch(taskInfo.UnescapedProfileName) || omit.IsServerMatch(node.ServerData.ServerName))
+                        if (omit != null && (omit.IsMOMatch(taskInfo.UnescapedProfileName) || omit.IsServerMatch(node.ServerData.ServerName)))
                         {
                             return;
                         }

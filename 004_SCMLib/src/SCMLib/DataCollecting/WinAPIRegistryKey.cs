@@ -360,7 +360,7 @@ namespace SCMLib.DataCollecting
             retKey.SetPlatformInstance(this.TargetPlatform);
 	        retKey.liteSam = this.liteSam;
             retKey.SetHive(this.Hive);
-            retKey.SetPath();
+            retKey.path = string.Format(@"{0}\{1}", this.path, name);
             return retKey;
         }
 
@@ -880,7 +880,7 @@ namespace SCMLib.DataCollecting
                 if ((value is Int32) || (value is Int16) || (value is UInt32) || (value is UInt16) || (value is Byte) || (value is Char))
                 {
                     valuetype = RegistryValueKind.DWord;
-                    value = (Int32)Convert.ToUInt32(value);
+                    value = ((value is Int32) || (value is Int16)) ? Convert.ToInt32(value) : (Int32)Convert.ToUInt32(value);
                 }
                 if ((value is Int64) || (value is UInt64))
                 {
@@ -949,7 +949,7 @@ namespace SCMLib.DataCollecting
                     case RegistryValueKind.String:
                     case RegistryValueKind.ExpandString:
                     case RegistryValueKind.MultiString:
-                        gch = GCHandle.Alloc(Encoding.Unicode.GetBytes(value.ToString()), GCHandleType.Pinned);
+                        gch = GCHandle.Alloc(Encoding.Unicode.GetBytes(value is string[] ? string.Join("\0", (string[])value) + "\0\0" : value.ToString()), GCHandleType.Pinned);
                         cbData = (gch.Target as Array).Length;
                         break;
 

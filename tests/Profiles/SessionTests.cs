@@ -112,6 +112,7 @@ namespace Security.Tests.Profiles
 
                 ServerSessionHelper.RemoveSessionData(dir, found[0]);
                 Assert.Equal(2, new ServerSessionKeeper(repos.Path, Edition).Get("mo", "localhost").Count);
+                Assert.False(File.Exists(errorFiles[0]));
             }
         }
 

@@ -77,7 +77,11 @@ namespace SCMLib {
         /// </summary>
         ~DataSaver() {
             if (writeOnClose) {
-                SaveSession(true);
+                try {
+                    SaveSession(true);
+                } catch (Exception e) {
+                    Tracer.TraceFormatInfo("Failed to save session because {0}", e);
+                }
             }
 
             try {
@@ -93,6 +97,7 @@ namespace SCMLib {
             // changes made through this saver show up in the caller's object too; without the
             // finalizer save, only explicit SaveSession calls write anything.
             this.writeOnClose = false;
+            this.monitorName = moMame;
             this.edition = session.Edition;
             this.saveToDir = dir;
             this.serverSession = session;
@@ -164,17 +169,17 @@ namespace SCMLib {
 
         /// <summary>
         /// Only the other session's snapshots and errors are taken over; its changes and event logs
-        /// are not. Snapshot entries are added before their files are copied, and File.Copy without
-        /// overwrite throws if a file of that name already exists in saveToDir, which leaves the
-        /// remaining files uncopied.
+        /// are not. Snapshot entries and errors are added only after all files are copied; File.Copy
+        /// without overwrite throws if a file of that name already exists in saveToDir, which leaves
+        /// the remaining files uncopied and nothing added to the session.
         /// </summary>
         public void MergeSession(string sessionFile) {
             var s = ServerSessionLoader.LoadFromFile(sessionFile);
-            serverSession.SystemSnapshots.AddRange(s.SystemSnapshots);
-            AddError(s.Errors);
             string thisDir = Directory.GetParent(sessionFile).FullName;
             foreach (SystemSnapshotFile first in s.SystemSnapshots)
                 File.Copy(Funcs.Combine(thisDir, first.FileName), Funcs.Combine(saveToDir, first.FileName));
+            serverSession.SystemSnapshots.AddRange(s.SystemSnapshots);
+            AddError(s.Errors);
         }
 
         public string ServerName {
@@ -262,7 +267,7 @@ namespace SCMLib {
 
         /// <summary>
         /// Passed to FilterErrors when the error text is built in SaveSession; it is assigned only
-        /// by the first constructor.
+        /// by both constructors.
         /// </summary>
         private string monitorName;
 
@@ -313,11 +318,12 @@ namespace SCMLib {
 
                 // A failure writing the session file propagates to the caller; only the error file
                 // write below is caught. If no error file name exists yet, evaluating
-                // ErrorFileFullName adds one to ErrorFiles after the session file was written, so
-                // that name reaches disk only on the next save.
+                // ErrorFileFullName adds one to ErrorFiles before the session file is written, so
+                // the saved session lists it.
+                string errorFileFullName = ErrorFileFullName;
                 ServerSessionLoader.SaveToFile(serverSession, SessionFullName);
                 try {
-                    File.WriteAllText(ErrorFileFullName, serverSession.GetWarningText(serverSession.FilterErrors(monitorName)));
+                    File.WriteAllText(errorFileFullName, serverSession.GetWarningText(serverSession.FilterErrors(monitorName)));
                 } catch (Exception) {
                     Tracer.TraceFormatInfo("Impossible to ");
                 }

@@ -61,7 +61,8 @@ namespace SCMLib
 		{
 			XmlDocument xd=new XmlDocument();
 			xd.XmlResolver=null;
-			xd.Load(new StreamReader(filename, System.Text.Encoding.Unicode));
+			using (StreamReader reader=new StreamReader(filename, System.Text.Encoding.Unicode))
+				xd.Load(reader);
 			List<XmlNode> nodes=new List<XmlNode>();
 
 			XmlNodeList xnl = xd.SelectNodes("//SnapShot/Objects/Object");
@@ -206,7 +207,7 @@ namespace SCMLib
 
 			private void AddProperty(string key, string value)
 			{
-				while (ht.ContainsKey(key))
+				while (ht.ContainsKey(key.Replace('_', ' ')))
 					key=key + KnownNames.DuplicateKeySuffix;
 				ht[key.Replace('_', ' ')]=value.Replace('_', ' ');
 			}

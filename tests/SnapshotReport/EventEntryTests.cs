@@ -68,6 +68,15 @@ namespace Security.Tests.SnapshotReport
         }
 
         [Fact]
+        public void LegacyUserAccountManagement_IsUserCreated()
+        {
+            ELEntry e = new ELEntry(Line(F("Category", "User Account Management"), F("UserID", "bob")));
+
+            Assert.Equal(624, e.m_eventid);
+            Assert.Equal("\\User\\bob", e.m_path);
+        }
+
+        [Fact]
         public void InstallerEvent_SplitsTheUserIntoDomainAndName()
         {
             ELEntry e = new ELEntry(Line(F("Source", "windows_installer"), F("user", "DOM\\carol"), F("UserID", "Product A")));

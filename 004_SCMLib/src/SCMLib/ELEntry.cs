@@ -528,7 +528,8 @@ namespace SCMLib
       private void ProcessAsLegacyATGeneric()
       {
           m_elt = EventLogType.localuserandgroup;
-          if (m_str.Contains("Account Management"))
+          if (m_str.Contains("Account Management") && !m_str.Contains("User Account Management")
+                && !m_str.Contains("Computer Account Management"))
              this.ProcessAsLegacyLocalGroupCreated();
           else
               if (m_str.Contains("Logon/Logoff"))
@@ -1533,7 +1534,7 @@ namespace SCMLib
                      if ( end_index > -1 )
                         image_path = image_path.Substring( 0, end_index ).Trim();
 
-                     if ( scem.strObjectPath.Contains( image_path ) )
+                     if ( !String.IsNullOrEmpty( image_path ) && scem.strObjectPath.Contains( image_path ) )
                         return scem.ww_timespamp < this.m_timestamp;
                   }
                }
@@ -1599,6 +1600,8 @@ namespace SCMLib
 
          }
 
+         if ( m_path_temp.Contains( "xnullx" ) )
+            m_path_temp = m_path_temp.Replace( "xnullx", String.Empty );
          if ( m_path_temp.Contains( "XNULLX" ) )
             m_path_temp = m_path_temp.Replace( "XNULLX", String.Empty );
 

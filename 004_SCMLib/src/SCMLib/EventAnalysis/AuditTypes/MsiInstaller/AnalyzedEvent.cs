@@ -21,7 +21,7 @@ namespace SCMLib.EventAnalysis.AuditTypes.MsiInstaller
             int pos = this.programName.IndexOf( " v.");
             if (pos > 0)
             {
-                this.programName = this.programName.Remove(0, pos + 1);
+                this.programName = this.programName.Remove(pos);
             }
             // if architecture exists in the name string, remove it
             int pos2 = this.programName.IndexOf(Resources.MSIarchSubstring);

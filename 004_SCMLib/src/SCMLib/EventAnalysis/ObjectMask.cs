@@ -30,11 +30,7 @@ namespace SCMLib.EventAnalysis
             AuditSet set = new AuditSet();
             set.Categories = list;
 
-            AuditSet aSet = Funcs.XmlDeserialize<AuditSet>(AuditSet.GetAuditString());
-            aSet.Categories.AddRange(set.Categories);
-            System.IO.File.WriteAllText("Setup/1.txt", Funcs.XmlSerialize(aSet));
-
-            while (true)
+            while (!sr.EndOfStream)
             {
                 List<ObjectMask> maskList = new List<ObjectMask>();
 
@@ -45,7 +41,7 @@ namespace SCMLib.EventAnalysis
 
                     ObjectMask currentObjectMask;
 
-                    if (readLine.Trim() == string.Empty)
+                    if (readLine == null || readLine.Trim() == string.Empty)
                         break;
 
                     words = readLine.Split(':');
@@ -66,6 +62,12 @@ namespace SCMLib.EventAnalysis
 
                 list.Add(cat);
             }
+
+            sr.Close();
+
+            AuditSet aSet = Funcs.XmlDeserialize<AuditSet>(AuditSet.GetAuditString());
+            aSet.Categories.AddRange(set.Categories);
+            System.IO.File.WriteAllText("Setup/1.txt", Funcs.XmlSerialize(aSet));
         }
     }
 }

@@ -28,6 +28,8 @@ namespace SCMLib.EventAnalysis
         {
             this.ObjectName = rule.ObjectName;
             this.PropertyName = rule.PropertyName;
+            this.PropertyDisplayName = rule.PropertyDisplayName;
+            this.flags = rule.flags;
             this.valueDisplayNames = Funcs.DeepCopy<List<PropertyValue>>(rule.valueDisplayNames);
             this.DisplayTemplate = Funcs.DeepCopy<StringTemplate>(rule.DisplayTemplate);
             this.dbObjectType = rule.dbObjectType;

@@ -65,6 +65,7 @@ namespace SCMLib.EventAnalysis
             }
 			catch (Exception ex) {
                 Tracer.TraceFormatInfo("Failed to get differences from WMI snapshots for {0}. ({1})", serverName, ex);
+				errorList.Add(new Error(SeverityLevel.Error, serverName, String.Format(Properties.Resources.DataAnalysisErrors, serverName, ex.Message)));
             }
 
 			// Prepare audit analyzer data

@@ -62,7 +62,7 @@ namespace Security.Tests.Analysis
                 List<string> paths = new List<string>();
                 foreach (SCChangeElem e in new ChangesFileReader(files, d.Dir))
                     paths.Add(e.strObjectPath);
-                Assert.Equal(new[] { "Service://R1", "Service://R2" }, paths);
+                Assert.Equal(new[] { "Service://R1", "Service://R2", "Service://R1", "Service://R2" }, paths);
             }
         }
 

@@ -72,7 +72,7 @@ namespace SCMLib.EventAnalysis.Streams
 				Tracer.TraceFormatInfo(
 						"change file type {0} not supported",
 						currentFile.FileType);
-				return false;
+				return NextFile();
 			}
 
 			return true;
@@ -142,6 +142,7 @@ namespace SCMLib.EventAnalysis.Streams
 
 		public void Dispose()
 		{
+			CloseCurrentFile();
 		}
 
 		#endregion

@@ -82,6 +82,8 @@ namespace SCMLib.EventAnalysis.Streams
 				input.Reset();
 			}
 
+			currents.Clear();
+			currentKeys.Clear();
 			ready = false;
 		}
 

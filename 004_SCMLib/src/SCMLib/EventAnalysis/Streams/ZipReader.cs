@@ -69,7 +69,7 @@ namespace SCMLib.EventAnalysis.Streams
             }
             catch (Exception)
             {
-                return false;
+                return this.OpenFile();
             }
             
             return true;
@@ -122,9 +122,10 @@ namespace SCMLib.EventAnalysis.Streams
 
             if (zf != null)
                 zf.Close();
+            zf = null;
             if (fs != null)
                 fs.Close();
-            initialized = false;
+            fs = null;
         }
 
         #region IEnumerator<T> Members
@@ -209,6 +210,7 @@ namespace SCMLib.EventAnalysis.Streams
 
         public void Dispose()
         {
+            this.Close();
         }
 
         #endregion

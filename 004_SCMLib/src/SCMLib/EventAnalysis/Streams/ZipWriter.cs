@@ -27,7 +27,7 @@ namespace SCMLib.EventAnalysis.Streams
         {
             if (!initialized)
             {
-                fs = new FileStream(fullFileName, FileMode.OpenOrCreate);
+                fs = new FileStream(fullFileName, FileMode.Create);
                 zip = new ZipOutputStream(fs);
                 zip.UseZip64 = ICSharpCode.SharpZipLib.Zip.UseZip64.Off;
                 string fileName = Path.GetFileName(fullFileName);
@@ -94,6 +94,7 @@ namespace SCMLib.EventAnalysis.Streams
                 zip.CloseEntry();
                 zip.Finish();
                 zip.Flush();
+                zip = null;
             }
             if (fs!=null)
             {

@@ -13,7 +13,7 @@ namespace SCMLib
 
         public void Compress(string filename_uncompr, string m_pathDump)
         {
-            string formatStr = "/c MakeCab.exe /d CompressionType={0} /F {2} /L {1}";
+            string formatStr = "/d CompressionType={0} /F \"{2}\" /L \"{1}\"";
             string metodName = "LZX";
 
             string dirName;
@@ -52,10 +52,12 @@ namespace SCMLib
                 info.Arguments = i;
                 info.CreateNoWindow = true;
                 info.WindowStyle = ProcessWindowStyle.Hidden;
-                Process proc = Process.Start(info);
-                Trace.TraceInformation("Shell Processing");
-                proc.WaitForExit();
-                Trace.TraceInformation("MakeCab completed");
+                using (Process proc = Process.Start(info))
+                {
+                    Trace.TraceInformation("Shell Processing");
+                    proc.WaitForExit();
+                    Trace.TraceInformation("MakeCab completed");
+                }
             }
             catch (Exception e)
             {

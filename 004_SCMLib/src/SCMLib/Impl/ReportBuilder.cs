@@ -39,8 +39,8 @@ namespace SCMLib.Impl
                 string serverDir = ServerSessionHelper.GetServerSessionDir(taskInfo.strLocalSavePath, taskInfo.profileName, serverName, Globals.Edition);
                 ServerSession session = ds.Session;
                 ServerSession previousSession = ServerSessionHelper.GetPreviousSession(serverDir, ds.Session);
-                Tracer.TraceFormatInfo("Build report for session %1", Funcs.Combine(serverDir, session.FileName));
-                Tracer.TraceFormatInfo("and session %1", previousSession != null ? Funcs.Combine(serverDir, previousSession.FileName) : "without previous session");
+                Tracer.TraceFormatInfo("Build report for session {0}", Funcs.Combine(serverDir, session.FileName));
+                Tracer.TraceFormatInfo("and session {0}", previousSession != null ? Funcs.Combine(serverDir, previousSession.FileName) : "without previous session");
 
                 try
                 {
@@ -51,7 +51,7 @@ namespace SCMLib.Impl
                 }
                 catch (Exception ex)
                 {
-                    Tracer.TraceFormatInfo("Exception at ReportBuilder.BuildReport2: serverName = %1, ex = %2", ds.ServerName, ex);
+                    Tracer.TraceFormatInfo("Exception at ReportBuilder.BuildReport2: serverName = {0}, ex = {1}", ds.ServerName, ex);
                     ds.AddError(new SCMLib.ServerSessions.Error(SeverityLevel.Error, ds.ServerName, ex.Message));
                 }
             }

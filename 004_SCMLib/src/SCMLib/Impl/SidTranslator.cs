@@ -41,7 +41,11 @@ namespace SCMLib.Impl
         public static GlobalCatalog GetGcByDomain(string domainDnsName)
         {
             DirectoryContext ctx = new DirectoryContext(DirectoryContextType.Domain, domainDnsName);
-            return Domain.GetDomain(ctx).Forest.FindGlobalCatalog();
+            using (Domain domain = Domain.GetDomain(ctx))
+            using (Forest forest = domain.Forest)
+            {
+                return forest.FindGlobalCatalog();
+            }
 
         }//GetGcByDomain
     }//public class SidTranslator

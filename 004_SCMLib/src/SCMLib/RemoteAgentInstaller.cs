@@ -136,7 +136,8 @@ namespace SCMLib
             finally
             {
                 Tracer.TraceFormatInfo(Resources.STR_AGENT_STOP_WATCHING, scp.Path.Server);
-                watcher.Stop();
+                if (watcher.IsAlive)
+                    watcher.Stop();
             }
         }
 

@@ -37,9 +37,9 @@ namespace SCMLib.Impl
             get
             {
                 if (myThread != null)
-                    return myThread.ThreadState == ThreadState.Stopped
+                    return (myThread.ThreadState & ThreadState.Stopped) != 0
 						||
-						myThread.ThreadState == ThreadState.Aborted;
+						(myThread.ThreadState & ThreadState.Aborted) != 0;
                 return false;
             }
         }
@@ -54,6 +54,7 @@ namespace SCMLib.Impl
                 myThread.Priority = priority;
                 myThread.IsBackground = IsBackground;
                 myThread.SetApartmentState(apState);
+                stopFlag = false;
                 myThread.Start();
             }
         }
@@ -86,11 +87,13 @@ namespace SCMLib.Impl
 
         public void Join(int timeOut)
         {
+            Thread t;
             lock (syncRoot)
             {
-                if (myThread != null && myThread.ThreadState != System.Threading.ThreadState.Unstarted)
-                    myThread.Join(timeOut);
+                t = myThread;
             }
+            if (t != null && t.ThreadState != System.Threading.ThreadState.Unstarted)
+                t.Join(timeOut);
         }
 
         public void Abort()

@@ -65,8 +65,9 @@ namespace SCMLib
                 sr4 = null;
                 Trace.TraceInformation("List of virtualized classes loaded");
             }
-            catch
+            catch (System.Exception ex)
             {
+                Trace.TraceError("Failed to load configuration files: " + ex);
                 if (sr1 != null)
                 {
                     sr1.Close();

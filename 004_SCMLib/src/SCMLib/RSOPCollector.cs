@@ -4,8 +4,9 @@ using System.Text.RegularExpressions;
 
 namespace SCMLib{
     public class RSOPCollector{
-        string  mCmdLine = "gpresult /S {0} > {1}";
+        string  mCmdLine = "gpresult /S {0} > \"{1}\"";
         string m_LastError = String.Empty;
+        int m_LastExitCode = 0;
         static readonly Regex mSafeServer = new Regex(@"^[A-Za-z0-9._\-]*$");
         static readonly char[] mShellChars = new char[] { '&', '|', '<', '>', '^', '"', '%' };
 
@@ -34,7 +35,7 @@ namespace SCMLib{
                 }
                 string sText = ExecuteCommandSync(String.Format(mCmdLine,server, m_pathDump)) ;
                 m_LastError = sText;
-                result = true;
+                result = m_LastExitCode == 0;
             }
             
             catch (Exception ex)
@@ -62,11 +63,15 @@ namespace SCMLib{
                 // do not create the black window                
                 procStartInfo.CreateNoWindow = true;
                
-                Process proc = new Process();
+                using (Process proc = new Process())
+                {
                 proc.StartInfo = procStartInfo;
                 proc.Start();
                 // get the output
                 result = proc.StandardOutput.ReadToEnd();
+                proc.WaitForExit();
+                m_LastExitCode = proc.ExitCode;
+                }
 
         return result ;
         }

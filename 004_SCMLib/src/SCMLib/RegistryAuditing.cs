@@ -35,7 +35,7 @@ namespace SCMLib
                 {
                     string msg = "Invalid Registry key format: " + root + ". Skipping this key";
                     Trace.TraceWarning(msg);
-                    return;
+                    continue;
                 }
                 else
                 {
@@ -58,6 +58,7 @@ namespace SCMLib
                     sw.WriteLine("Date of action: " + DateTime.Now.ToString());
                     sw.WriteLine(permissions_set_fail_list_data.ToString());
                 }
+                permissions_set_fail_list_data.Length = 0;
             }
         }
 
@@ -156,7 +157,7 @@ namespace SCMLib
             }
             string providerArea = strRegKey.Substring(0, i);
             string key = strRegKey.Substring(i + 1).Trim("\\".ToCharArray());
-            bool bRet = CheckRegPermission(ConvertToRegistryHiveType(providerArea), key.Replace("\\\\", string.Empty), server_name);
+            bool bRet = CheckRegPermission(ConvertToRegistryHiveType(providerArea), key.Replace("\\\\", "\\"), server_name);
             if (bRet)
             {
                 return true;
@@ -169,7 +170,9 @@ namespace SCMLib
             try
             {
                 // Open the key for write access.
-                RegistryKey regKey = RegistryKey.OpenRemoteBaseKey(hDefKey, server).OpenSubKey(sSubKeyName, true);
+                using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(hDefKey, server))
+                using (RegistryKey regKey = baseKey.OpenSubKey(sSubKeyName, true))
+                {
                 RegistrySecurity AccessControl = regKey.GetAccessControl(AccessControlSections.Audit);
                 IdentityReference AccountIdentity = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                 if (enable)
@@ -196,6 +199,7 @@ namespace SCMLib
                 }
                 // Set the new access settings.
                 regKey.SetAccessControl(AccessControl);
+                }
             }
             catch (Exception e)
             {
@@ -218,7 +222,9 @@ namespace SCMLib
 
             try
             {
-                RegistryKey myKey = RegistryKey.OpenRemoteBaseKey(hDefKey, server).OpenSubKey(sSubKeyName);
+                using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(hDefKey, server))
+                using (RegistryKey myKey = baseKey.OpenSubKey(sSubKeyName))
+                {
                 if (myKey == null)
                     return false;
                 RegistrySecurity AccessControl = myKey.GetAccessControl(AccessControlSections.Audit);
@@ -251,6 +257,7 @@ namespace SCMLib
                     permissions_set_fail_list_data.Append(
                         string.Format("Failed to check registry audit permissions for server '{0}', key '{1}'. Details: {2}",
                                       server, server_key, e.Message));
+                }
                 }
             }
             catch (Exception e)

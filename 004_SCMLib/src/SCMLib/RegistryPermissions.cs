@@ -28,9 +28,10 @@ namespace SCMLib
             try
             {
 
-                RegistryKey regKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(GetRegistryRoot(sDefKey), this.serverName);
+                using (RegistryKey regKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(GetRegistryRoot(sDefKey), this.serverName))
 
-                RegistryKey rKey = regKey.OpenSubKey(sSubKeyName, false);
+                using (RegistryKey rKey = regKey.OpenSubKey(sSubKeyName, false))
+                {
 
                 RegistrySecurity rs = rKey.GetAccessControl(AccessControlSections.All);
 
@@ -68,6 +69,7 @@ namespace SCMLib
 
 
                 LastResult = resultRS.GetSecurityDescriptorSddlForm(AccessControlSections.All);
+                }
 
             }
             catch (System.Exception e)

@@ -24,9 +24,9 @@ namespace SCMLib
 			scope.Connect();
 
 			string guid = Path.GetRandomFileName();
-			string serverRoot = System.Environment.SystemDirectory + @"\..\" + server;
-			string temppath = Funcs.Combine(serverRoot, new string[] { @"Windows\Temp", "remoteagenttemp", guid });
 			string agentShareDir = GetUNCShareDir(scope, @"Windows\Temp");
+			string serverRoot = agentShareDir;
+			string temppath = Funcs.Combine(serverRoot, new string[] { "remoteagenttemp", guid });
 
 			string tempShare = Funcs.Combine(agentShareDir, new string[] { "remoteagenttemp", guid });
 
@@ -222,14 +222,14 @@ namespace SCMLib
 
 		private string GetUNCShareDir(ManagementScope scp, string path)
 		{
-			string questr = string.Format("Select Name from Win32_Share Where Path = '{0}'", path);
+			string questr = string.Format("Select Name from Win32_Share Where Path LIKE '%{0}'", path.Replace(@"\", @"\\"));
 			ObjectQuery query = new ObjectQuery(questr);
 			ManagementObjectSearcher s = new ManagementObjectSearcher(scp, query);
 
             foreach ( ManagementObject item in s.Get() )
             {
                 string sharename = ( string ) item.Properties[ Resources.STR_AGENT_WMI_SHARE ].Value;
-                return sharename;
+                return @"\\" + scp.Path.Server + @"\" + sharename;
             }
 
 			throw new IndexOutOfRangeException(string.Format(Resources.STR_AGENT_GET_UNC_EXCEPTION, path, scp.Path.Server));

@@ -79,9 +79,11 @@ namespace SCMLib
 
             if (output != null)
             {
-                StreamWriter writer = new StreamWriter(this.outputFilePath);
-                writer.Write(output.ToString());
-                writer.Close();
+                using (StreamWriter writer = new StreamWriter(this.outputFilePath))
+                {
+                    writer.Write(output.ToString());
+                    writer.Close();
+                }
             }
 
             this.step = Resources.ReportViewerEnd;

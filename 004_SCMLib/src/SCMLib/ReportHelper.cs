@@ -85,18 +85,19 @@ namespace SCMLib
         /// <returns>File name selected or null if cancelled.</returns>
         public string ShowSaveDialog(string fileNameToSave)
         {
-            SaveFileDialog dlg = new SaveFileDialog();
+            using (SaveFileDialog dlg = new SaveFileDialog())
+            {
+                dlg.Filter = CommandTemplates.GenerateExportFilter();
 
-            dlg.Filter = CommandTemplates.GenerateExportFilter();
-
-            dlg.FileName = fileNameToSave;
-            dlg.CheckFileExists = false;
-            dlg.OverwritePrompt = true;
-            dlg.CheckPathExists = true;
-            dlg.Title = Properties.Resources.STR_SAVE_REPORT;
-            if (dlg.ShowDialog() == DialogResult.OK)
-                return dlg.FileName;
-            return null;
+                dlg.FileName = fileNameToSave;
+                dlg.CheckFileExists = false;
+                dlg.OverwritePrompt = true;
+                dlg.CheckPathExists = true;
+                dlg.Title = Properties.Resources.STR_SAVE_REPORT;
+                if (dlg.ShowDialog() == DialogResult.OK)
+                    return dlg.FileName;
+                return null;
+            }
         }
         /// <summary>
         /// Creates and shows Save File Dialog. It will automatically fill the next file name and file extension fields.

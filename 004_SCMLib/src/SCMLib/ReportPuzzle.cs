@@ -120,11 +120,14 @@ namespace SCMLib
 				}
 				else
 				{
+					fsito = changes != null ? changes.changes : null;
 					ChChangedSequence();
 				}
 			}
-			catch( Exception )
+			catch( Exception e )
 			{
+				if (reportErrors.Count == 0)
+					this.reportErrors.Add(string.Format(Strings.FScript["SKIP"], serverName, (e.Message + e.StackTrace)));
 				Trace.TraceInformation("SCMLIB: Can't create report '" );
 			}
 

@@ -149,6 +149,11 @@ namespace SCMLib
                         this.ProcessLogEntry(fschanges, ele);
                     }
                 }
+                catch (IOException ioe)
+                {
+                    Trace.TraceInformation(ioe.ToString());
+                    break;
+                }
                 catch (Exception fe)
                 {
                     Trace.TraceInformation(fe.ToString());

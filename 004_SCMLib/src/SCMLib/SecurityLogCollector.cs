@@ -235,7 +235,7 @@ namespace SCMLib
             {
                 ITaskConfig config = CreateITaskConfig(appLogFilter, "Microsoft-Windows-TaskScheduler/Analytic");
 
-                Agent.Operations.LastEventInfo lei = GetLEIForordinary(leiList, "Microsoft-Windows-TaskScheduler/Operational");
+                Agent.Operations.LastEventInfo lei = GetLEIForordinary(leiList, "Microsoft-Windows-TaskScheduler/Analytic");
                 config.SetLastPosition(lei.LastRn, lei.LastTw);
                 config.SetSavePath(ds.SaveToDir);
                 config.PreferredAPI = 3;

@@ -36,7 +36,7 @@ namespace SCMLib.ServerAnalysis
 
         public int GetHashCode(T obj)
         {
-            return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.ServerData.ServerName);
+            return obj.ServerData.ServerName == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(obj.ServerData.ServerName);
         }
 
         #endregion

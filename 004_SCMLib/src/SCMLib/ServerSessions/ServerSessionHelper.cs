@@ -130,7 +130,7 @@ namespace SCMLib.ServerSessions
             string timeStr = SCSnapFunctions.GetUnifiedDate(time);
             
             //attaching errors
-            string[] errorFiles = Directory.GetFiles(dir, timeStr + Globals.SnapshotFileExtension(Globals.Edition) + Globals.ErrorFile);
+            string[] errorFiles = Directory.GetFiles(dir, timeStr + Globals.SnapshotFileExtension(edition) + Globals.ErrorFile);
             
             foreach (string errorFile in errorFiles)
             {
@@ -160,7 +160,7 @@ namespace SCMLib.ServerSessions
             }
 
             //attaching snapshots
-            string[] snapFiles = Directory.GetFiles(dir, timeStr + Globals.SnapshotFileExtension(Globals.Edition));
+            string[] snapFiles = Directory.GetFiles(dir, timeStr + Globals.SnapshotFileExtension(edition));
             
             foreach (string snapFile in snapFiles)
             {

@@ -241,7 +241,7 @@ namespace SCMLib{
 
 	    	    }
                 } catch(Exception e) {
-                    Tracer.TraceFormatInfo("CollectAudit: Change object processing by filter2 crushed={0}", ext.Change.strObjectPath, e);
+                    Tracer.TraceFormatInfo("CollectAudit: Change object processing by filter2 crushed={0}; e={1}", ext.Change.strObjectPath, e);
                 }
 			}
 

@@ -387,6 +387,7 @@ namespace SCMLib
 				return false;
 			m_dictAddedObjects.Clear();
 			m_dictRemovedObjects.Clear();
+			m_dictModifiedObjects.Clear();
 			return IsAsdded(oldDump, newDump) | IsRemoved_Modified(oldDump, newDump);
 		}
 

@@ -883,7 +883,7 @@ namespace SCMLib
                     SCChangeElem elem = (SCChangeElem)changes.changes[index];
                     if (elem.strObjectPath.StartsWith(ObjectPathPrefix, StringComparison.OrdinalIgnoreCase))
                     {
-                        elem.strObjectPath = elem.strObjectPath.Replace(ObjectPathPrefix, ObjectPathReplacement);
+                        elem.strObjectPath = ObjectPathReplacement + elem.strObjectPath.Substring(ObjectPathPrefix.Length);
                     }
                 }
             }
@@ -907,7 +907,7 @@ namespace SCMLib
                     for (int detailIndex = 0; detailIndex < elem.arrDetails.Count; detailIndex++)
                     {
                         SCChangeDetails detail = (SCChangeDetails)elem.arrDetails[detailIndex];
-                        string fullName = elem.strObjectPath + PropertyPatternSeparator + detail.strNewVal + "*";
+                        string fullName = elem.strObjectPath + PropertyPatternSeparator + detail.strPropName + "*";
                         foreach (DictionaryEntry entry in excluded)
                         {
                             if (EllaVanLib.AD_Utils.IsInWildcards(fullName, entry.Key.ToString()))

@@ -105,12 +105,14 @@ namespace SCMLib.Win32Api {
 
         public static string ConvertShortSDDLSidsToFull(RegistrySecurity rs)
 		{
-			ArrayList iRs = new ArrayList(rs.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier)));
-			iRs.AddRange(rs.GetAuditRules(true, true, typeof(System.Security.Principal.SecurityIdentifier)));
 			string strReplaced = rs.GetSecurityDescriptorSddlForm(AccessControlSections.All);
-			strReplaced = ReplaceShortSidWithLongAccName(strReplaced, @"A;;(.{8})(?:x{2}(.{36}))?;;;S-1-5-21-[0123456789]{9,10}-[0123456789]{9,10}-[0123456789]{9,10}-(\d{3,4})", Array.ConvertAll<object, IdentityReference>(iRs.ToArray(), a => (a as AuthorizationRule).IdentityReference));
-			strReplaced = ReplaceShortSidWithLongAccName(strReplaced, @"(O:)S-1-5-21-[0123456789]{9,10}-[0123456789]{9,10}-[0123456789]{9,10}-(\d{3,4})", new IdentityReference[] { rs.GetOwner(typeof(System.Security.Principal.SecurityIdentifier)) });
-			strReplaced = ReplaceShortSidWithLongAccName(strReplaced, @"(G:)S-1-5-21-[0123456789]{9,10}-[0123456789]{9,10}-[0123456789]{9,10}-(\d{3,4})", new IdentityReference[] { rs.GetGroup(typeof(System.Security.Principal.SecurityIdentifier)) });
+			string strAcePattern = @"(A;;.{8}(?:x{2}.{36})?;;;)(S-1-5-21-[0123456789]{9,10}-[0123456789]{9,10}-[0123456789]{9,10}-\d{3,4})";
+			ArrayList iRs = new ArrayList();
+			foreach (Match mAce in Regex.Matches(strReplaced, strAcePattern))
+				iRs.Add(new SecurityIdentifier(mAce.Groups[2].Value).Translate(typeof(System.Security.Principal.NTAccount)));
+			strReplaced = ReplaceShortSidWithLongAccName(strReplaced, strAcePattern, (IdentityReference[])iRs.ToArray(typeof(IdentityReference)));
+			strReplaced = ReplaceShortSidWithLongAccName(strReplaced, @"(O:)S-1-5-21-[0123456789]{9,10}-[0123456789]{9,10}-[0123456789]{9,10}-(\d{3,4})", new IdentityReference[] { rs.GetOwner(typeof(System.Security.Principal.NTAccount)) });
+			strReplaced = ReplaceShortSidWithLongAccName(strReplaced, @"(G:)S-1-5-21-[0123456789]{9,10}-[0123456789]{9,10}-[0123456789]{9,10}-(\d{3,4})", new IdentityReference[] { rs.GetGroup(typeof(System.Security.Principal.NTAccount)) });
 			return strReplaced;
 		}
 		#endregion 

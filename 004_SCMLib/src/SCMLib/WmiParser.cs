@@ -290,7 +290,7 @@ namespace SCMLib
                         if (sOld == null)
                             sOld = string.Empty;
                         else
-                            sOld += Globals.sdsSeperatorSZ;
+                            sOld += strDelimiter;
                         sOld += pair.Key;
                     }
                 }
@@ -317,7 +317,7 @@ namespace SCMLib
                         if (sNew == null)
                             sNew = string.Empty;
                         else
-                            sNew += Globals.sdsSeperatorSZ;
+                            sNew += strDelimiter;
                         sNew += pair.Key;
                     }
                 }

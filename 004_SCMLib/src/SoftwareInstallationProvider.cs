@@ -56,6 +56,7 @@ sealed class SoftwareInstallationProvider : RemoteRegistryCollectorProvider
         foreach (RegistryKeyInfo primaryDescription in products)
         {
             LinkedListNode<RegistryKeyInfo> existedEntry = institutionDescriptions.Find(primaryDescription);
+            if (existedEntry == null) { institutionDescriptions.AddLast(primaryDescription); continue; }
             foreach (string usr in primaryDescription.GetEntries())
             {
                 if (existedEntry != null && !existedEntry.Value.GetEntries().Contains(usr))
@@ -117,7 +118,7 @@ sealed class SoftwareInstallationProvider : RemoteRegistryCollectorProvider
                                 {
                                     if (copyHive.SubKeyCount == 0 || !copyHive.SubKeyExist("Installer")) { continue; }
                                 }
-                                productKeyHive = HKLM.OpenSubKey(string.Format(@"{0}\Installer\UserData", accountSid), HKLM.liteSam);
+                                productKeyHive = HKLM.OpenSubKey(string.Format(@"{0}\Installer\UserData", profileKeyPath), HKLM.liteSam);
                             }
                             catch (Exception e)
                             {
@@ -236,6 +237,11 @@ sealed class SoftwareInstallationProvider : RemoteRegistryCollectorProvider
                 }
             }
 
+            foreach (WinAPIRegistryKey hive in hives)
+            {
+                if (hive != null && !object.ReferenceEquals(hive, HKLM)) hive.Dispose();
+            }
+
             return results;
         }
 
@@ -293,7 +299,8 @@ sealed class SoftwareInstallationProvider : RemoteRegistryCollectorProvider
                     {
                         try
                         {
-                            homepath = System.IO.Path.Combine(hiveroot.OpenSubKey(usrSID, REGSAM.KEY_EXECUTE).GetValue("ProfileImagePath").ToString(), "NTUSER.DAT");
+                            using (WinAPIRegistryKey profileKey = hiveroot.OpenSubKey(usrSID, REGSAM.KEY_EXECUTE))
+                                homepath = System.IO.Path.Combine(profileKey.GetValue("ProfileImagePath").ToString(), "NTUSER.DAT");
                             if (!IsServerLocalhost) homepath = String.Format(@"\\{0}\{1}", serverData.ServerName, homepath.Replace(':', '$'));
                             if (!System.IO.File.Exists(homepath)) continue;
                             Users.LoadKey(usrSID, homepath);
@@ -307,7 +314,7 @@ sealed class SoftwareInstallationProvider : RemoteRegistryCollectorProvider
                             string errorMessage = string.Format(Resources.RegistryHiveLoadFail, sourceName, serverData.ServerName, e.Message);
                             if (errorHandler(errorMessage, GetVaildErrorCodeFromException(e), new RecordBuilder(serverData.ServerName, NameSpace, WMIClassList[0]), ToString()))
                             {
-                                System.Diagnostics.Trace.TraceError(@"SCM_CollecEng: SoftwareInstallationRemovalProvider: {0}{1}{0} userSID {2}, hivepath {3}", System.Environment.NewLine, errorMessage, e, usrSID, homepath);
+                                System.Diagnostics.Trace.TraceError(@"SCM_CollecEng: SoftwareInstallationRemovalProvider: {0}{1}{0}{2}{0} userSID {3}, hivepath {4}", System.Environment.NewLine, errorMessage, e, usrSID, homepath);
                             }
                         }
                     }

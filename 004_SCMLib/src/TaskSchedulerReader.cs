@@ -23,8 +23,14 @@ internal static class TaskSchedulerReader
 		bool isUsingWMI = false;
 		try
 		{
-			localTaskServiceVer = new TaskService().HighestSupportedVersion;
-			targetTaskServiceVer = new TaskService(machineName).HighestSupportedVersion;
+			using (TaskService localService = new TaskService())
+			{
+				localTaskServiceVer = localService.HighestSupportedVersion;
+			}
+			using (TaskService targetService = new TaskService(machineName))
+			{
+				targetTaskServiceVer = targetService.HighestSupportedVersion;
+			}
 			isUsingWMI = localTaskServiceVer.Minor > 1
 				? localTaskServiceVer < targetTaskServiceVer
 				: PlatformInfo.GetComputerPlatforom(machineName).Version >= 60;

@@ -26,6 +26,7 @@ using Win32Unicode;
       if (!WindowsAccountApi.LookupAccountName(sysName, accountName, (byte[])null, ref cbSid, stringBuilder1, ref cchReferencedDomainName, ref peUse) && Marshal.GetLastWin32Error() != 122)
         NetApi.ThrowIfError(Marshal.GetLastWin32Error());
       byte[] Sid = new byte[cbSid];
+      stringBuilder1.EnsureCapacity(cchReferencedDomainName);
       if (!WindowsAccountApi.LookupAccountName(sysName, accountName, Sid, ref cbSid, stringBuilder1, ref cchReferencedDomainName, ref peUse))
         NetApi.ThrowIfError(Marshal.GetLastWin32Error());
       return new SecurityIdentifier(Sid, 0);

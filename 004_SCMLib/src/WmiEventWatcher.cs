@@ -110,10 +110,7 @@ sealed class WmiEventWatcher : ThreadWrapper
                 }
 
                 KeyValuePair<NamedIdKey, int> process;
-                if (useFallback)
-                    process = GetFromEvent(watchEvent);
-                else
-                    process = GetFromFallback(watchEvent);
+                process = GetFromEvent(watchEvent);
 
                 Tracer.TraceFormatInfo("ServerMonitor: storing process {0} {1} {2} on {3}", process.Key.GetName(), process.Key.GetId(), process.Value, serverName);
 
@@ -177,7 +174,10 @@ sealed class WmiEventWatcher : ThreadWrapper
     {
         try
         {
-            string s =  new ManagementClass(scope, pt, null).ClassPath.ToString();                
+            using (ManagementClass mc = new ManagementClass(scope, pt, null))
+            {
+                string s = mc.ClassPath.ToString();
+            }
         }
         catch (ManagementException ex)
         {

@@ -46,7 +46,10 @@ internal abstract class WmiQueryBase : WmiObjectNode
         string escapedPath = (tarElementPath == null) ? null : tarElementPath.Replace("'", "\\'");
         using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(this.GetManagementObject().Scope, new SelectQuery(name, string.Format("{0} and __PATH like '%{1}%'", whereClause, escapedPath))))
         {
-            result = Array.ConvertAll<ManagementBaseObject, WmiObjectNode>(new List<ManagementBaseObject>(this.EnumerateItems<ManagementBaseObject>(searcher.Get())).ToArray(), converterFunc);
+            using (ManagementObjectCollection items = searcher.Get())
+            {
+                result = Array.ConvertAll<ManagementBaseObject, WmiObjectNode>(new List<ManagementBaseObject>(this.EnumerateItems<ManagementBaseObject>(items)).ToArray(), converterFunc);
+            }
         }
         return result;
     }

@@ -42,7 +42,7 @@ namespace sessioninterfaces
             int attemps = 0;
             do
             {
-                backupName = System.IO.Path.Combine(_path, AD_Utils.ConstructFileName(DateTime.Now)) + "." + EXTENSION;
+                backupName = System.IO.Path.Combine(_path, AD_Utils.ConstructFileName(DateTime.Now)) + EXTENSION;
                 attemps++;
             }
             while (File.Exists(backupName) && attemps < MAX_GENERATION_ATTEMPS);

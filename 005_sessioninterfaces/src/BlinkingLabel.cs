@@ -46,6 +46,16 @@ namespace sessioninterfaces
             _tmrBlinker.Stop();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _tmrBlinker.Stop();
+                _tmrBlinker.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         //tmrBlinker
         //timer to fire in interval to alter the color
         private void tmrBlinker_Tick(object sender, System.EventArgs e)

@@ -103,12 +103,12 @@ namespace sessioninterfaces.ChangesManager
                 bool fileIsGZip = IsFileCompressed(filename);
                 if (fileIsGZip)
                 {
-                    Stream fileStream = new FileStream(filename, FileMode.Open);
+                    Stream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                     decompressedStream = new GZipStream(fileStream, CompressionMode.Decompress);
                 }
                 else
                 {                    
-                    decompressedStream = new FileStream(filename, FileMode.Open);
+                    decompressedStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                 }
 
                 try
@@ -207,7 +207,7 @@ namespace sessioninterfaces.ChangesManager
         {
             int[] gZipByteFirstFour = new int[2] { 0x1f, 0x8b };
             bool fileIsGZip = true;
-            FileStream fileStream = File.Open(filename, FileMode.Open);
+            FileStream fileStream = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
             foreach (int byteValue in gZipByteFirstFour)
             {
                 if (byteValue != fileStream.ReadByte())

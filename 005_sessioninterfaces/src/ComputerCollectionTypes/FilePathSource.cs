@@ -27,6 +27,7 @@ namespace sessioninterfaces.ComputerCollectionTypes
         /// GetItems reads it.
         /// </summary>
         private volatile List<string> _items;
+        [NonSerialized]
         private FileSystemWatcher fsw;
         private string _path;
 
@@ -91,9 +92,11 @@ namespace sessioninterfaces.ComputerCollectionTypes
             }
             else
             {
-                if (_items == null)
+                List<string> items = _items;
+                if (items == null)
                 {
-                    _items = AD_Utils.LoadTxtToList(_path);
+                    items = AD_Utils.LoadTxtToList(_path);
+                    _items = items;
                 }
                 // The watcher is created once and watches only this file name in its directory.
                 // After a delete the cache is null, and the next call reloads it.
@@ -108,7 +111,7 @@ namespace sessioninterfaces.ComputerCollectionTypes
                     fsw.Changed += new FileSystemEventHandler(ChangeFile);
                     fsw.EnableRaisingEvents = true;
                 }
-                return _items;
+                return items;
             }
         }
 

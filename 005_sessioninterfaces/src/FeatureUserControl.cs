@@ -128,7 +128,7 @@ namespace sessioninterfaces
 		/// Write-only; takes the 16x16 size from the icon and stores it as a bitmap in the picture
 		/// box.
 		/// </summary>
-		public System.Drawing.Icon Image { set { this._FeatureImage.Image = new Icon(value, 16, 16).ToBitmap(); } }
+		public System.Drawing.Icon Image { set { System.Drawing.Image old = this._FeatureImage.Image; using (Icon icon = new Icon(value, 16, 16)) { this._FeatureImage.Image = icon.ToBitmap(); } if (old != null) old.Dispose(); } }
 		public string Text { get { return this._TextLink.Text; } set { this._TextLink.Text = value; } }
 		public Color ExtendedTextColor { get { return this._ExtTextLink.LinkColor; } set { this._ExtTextLink.ActiveLinkColor = value; this._ExtTextLink.LinkColor = value;} }
 		/// <summary>

@@ -128,12 +128,12 @@ namespace sessioninterfaces
         }
 
         /// <summary>
-        /// DateTime.Parse reads the literal with the current culture, so which field is taken as
-        /// the month depends on regional settings.
+        /// DateTime.Parse reads the literal with the invariant culture, so the month field is the
+        /// same under all regional settings.
         /// </summary>
         public static DateTime GetMinimalSessionGenerationDateTime()
         {
-            return DateTime.Parse(@"06/11/2007 15:00:00");
+            return DateTime.Parse(@"06/11/2007 15:00:00", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -332,10 +332,10 @@ namespace sessioninterfaces
                 // Hashtable enumeration order is unspecified, so the order in which the entries
                 // are processed is not fixed.
                 Hashtable htmlTags = new Hashtable();
-                htmlTags.Add(@"<", @"<");
-                htmlTags.Add(@"<script", @"<script");
-                htmlTags.Add(@"<style", @"<style");
-                htmlTags.Add(@"<!--", @"<!--");
+                htmlTags.Add(@"<", string.Empty);
+                htmlTags.Add(@"<script", @"</script>");
+                htmlTags.Add(@"<style", @"</style>");
+                htmlTags.Add(@"<!--", string.Empty);
                 htmlTags.Add(@"&nbsp", string.Empty);
                 bool isTagFound;
                 foreach (DictionaryEntry tag in htmlTags)
@@ -344,16 +344,17 @@ namespace sessioninterfaces
                     string closeTag = tag.Value.ToString();
 
                     isTagFound = true;
-                    // Each pass removes the span from "<" plus the key through the next ">", then,
-                    // when the entry's value is non-empty, the first matching closing tag; only
-                    // markup is removed, text between tags stays. The loop ends when no opening
-                    // match remains, no ">" follows it, or no closing tag is found.
+                    // Each pass removes the span from the key through the next ">" (";" for an
+                    // entity), then, when the entry's value is non-empty, the first matching
+                    // closing tag; only markup is removed, text between tags stays. The loop ends
+                    // when no opening match remains, no end character follows it, or no closing
+                    // tag is found.
                     do
                     {
-                        int startPos = text.IndexOf(@"<" + beginTag);
+                        int startPos = text.IndexOf(beginTag);
                         if (startPos == -1)
                             break;
-                        int endPos = text.IndexOf(@">", startPos);
+                        int endPos = text.IndexOf(beginTag.StartsWith(@"<") ? @">" : @";", startPos);
 
                         if (startPos != -1 && endPos != -1)
                             text = text.Remove(startPos, endPos - startPos + 1);
@@ -365,7 +366,7 @@ namespace sessioninterfaces
 
                         if (!string.IsNullOrEmpty(closeTag))
                         {
-                            startPos = text.IndexOf(@"</" + beginTag + @">");
+                            startPos = text.IndexOf(closeTag);
                             if (startPos == -1)
                                 break;
                             endPos = text.IndexOf(@">", startPos);
@@ -562,7 +563,10 @@ namespace sessioninterfaces
                 RKey = RK2.OpenSubKey(st2 + coreID);
             }
             if (RKey != null)
+            {
                 path = RKey.GetValue("InstallLocation", false).ToString();
+                RKey.Close();
+            }
             return path;
         }
 		
@@ -583,7 +587,10 @@ namespace sessioninterfaces
                 RKey = RK2.OpenSubKey(st2 + productcode);
             }
             if (RKey != null)
+            {
                 path = RKey.GetValue("InstallLocation", false).ToString();
+                RKey.Close();
+            }
             return path;
         }
 
@@ -609,7 +616,10 @@ namespace sessioninterfaces
                 RKey = RK2.OpenSubKey(st2 + productcode);
             }
             if (RKey != null)
+            {
                 path = RKey.GetValue(KeyName, def_ret_val).ToString();
+                RKey.Close();
+            }
             return path;
         }
 
@@ -629,7 +639,10 @@ namespace sessioninterfaces
                 RKey = RK2.OpenSubKey(st2 + productcode, true);
             }
             if (RKey != null)
+            {
                 RKey.SetValue(KeyName, settingVal);
+                RKey.Close();
+            }
             return !(RKey == null);
         }
 
@@ -997,7 +1010,8 @@ namespace sessioninterfaces
 
                 string[] subfolders = System.IO.Directory.GetDirectories(from, @"*", System.IO.SearchOption.TopDirectoryOnly);
                 foreach (string item in subfolders)
-                    MoveFolder(item, System.IO.Path.Combine(to, System.IO.Path.GetFileName(item)));
+                    if (!MoveFolder(item, System.IO.Path.Combine(to, System.IO.Path.GetFileName(item))))
+                        done = false;
 
                 //Handle files in the source folder           
                 string[] files = System.IO.Directory.GetFiles(from);

@@ -213,6 +213,7 @@ namespace SCMLib
             {
                 string szResult = "SmtpProceedOnSslError";
                 int result = ( int )key.GetValue( szResult, 1 );
+                key.Close();
                 return result;
             }
             return 1;

@@ -29,7 +29,7 @@ internal sealed class LocalIisChecker : IISChecker
             thread.IsBackground = true;
             thread.Start();
             Thread.Sleep(new TimeSpan(0, 0, 30));
-            if (thread.ThreadState == System.Threading.ThreadState.Running)
+            if (thread.IsAlive)
             {
                 thread.Abort();
             }

@@ -244,7 +244,8 @@ namespace EllaVanLib
                 new string[] { "name", "dNSHostName", "operatingSystem", "userAccountControl" }))
             {
                 searcher.PageSize = 1000;
-                foreach (System.DirectoryServices.SearchResult sr in searcher.FindAll())
+                using (System.DirectoryServices.SearchResultCollection found = searcher.FindAll())
+                foreach (System.DirectoryServices.SearchResult sr in found)
                 {
                     string name = sr.Properties["name"].Count > 0 ? (string)sr.Properties["name"][0] : null;
                     string os = sr.Properties["operatingSystem"].Count > 0 ? (string)sr.Properties["operatingSystem"][0] : string.Empty;

@@ -24,6 +24,7 @@ sealed class ProductKeyFinder : RegistryKeyInfo
     public static IEnumerable<RegistryKeyInfo> EnumerateProducts(WinAPIRegistryKey key, ErrorHandlerWithPredefinedProvider errorHandler, ServerData serverData)
     {
         foreach (WinAPIRegistryKey subkey in RegistryKeyInfo.CreateKeyEnumerator(key, errorHandler, serverData))
+        using (subkey)
         {
             RegistryKeyInfo description = null;
             try

@@ -14,6 +14,7 @@ sealed partial class UninstallEntry : RegistryKeyInfo
     public static IEnumerable<RegistryKeyInfo> EnumerateUninstallEntries(WinAPIRegistryKey key, ErrorHandlerWithPredefinedProvider errorHandler, ServerData serverData)
     {
         foreach (WinAPIRegistryKey subkey in RegistryKeyInfo.CreateKeyEnumerator(key, errorHandler, serverData))
+        using (subkey)
         {
             RegistryKeyInfo description = null;
             try

@@ -102,7 +102,7 @@ namespace SCMLib.Agent
                         }
                         catch (Exception ex)
                         {
-                            Tracer.TraceFormatInfo("Had exception while trying to delete message from session: %s; %s", packetName, ex);
+                            Tracer.TraceFormatInfo("Had exception while trying to delete message from session: {0}; {1}", packetName, ex);
                         }
                     }
                 }

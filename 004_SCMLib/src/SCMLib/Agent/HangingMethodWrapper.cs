@@ -32,7 +32,7 @@ namespace SCMLib.Agent
                 catch (Exception tex)
                 {
                     ex = tex;
-                    Tracer.TraceFormatInfo("In Hanging Wrapper: was exception: %s", tex);
+                    Tracer.TraceFormatInfo("In Hanging Wrapper: was exception: {0}", tex);
                 }
             });
             thr.IsBackground = true;
@@ -46,7 +46,7 @@ namespace SCMLib.Agent
                 }
                 catch (Exception tex)
                 {
-                    Tracer.TraceFormatInfo("Exception while trying to abort hanging thread: %s", tex);
+                    Tracer.TraceFormatInfo("Exception while trying to abort hanging thread: {0}", tex);
                 }
                 finally
                 {

@@ -92,7 +92,7 @@ namespace Security.Tests.Analysis
             return File.ReadAllText(file);
         }
 
-        // S3/S5: the collection run's analysis of its own snapshots, and the report of the range.
+        // The collection run's analysis of its own snapshots, and the report of the range.
         [Fact]
         public void CollectorSnapshotsAreAnalysedIntoChangesAndReported()
         {

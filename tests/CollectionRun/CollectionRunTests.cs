@@ -14,7 +14,7 @@ using V2 = SCMLib.TaskInfo.Version2;
 namespace Security.Tests.CollectionRun
 {
     /// <summary>
-    /// S1: the collection run from its start (CollectionRun.exe's Main), with a profile that names
+    /// The collection run from its start (CollectionRun.exe's Main), with a profile that names
     /// this machine and mails to an SMTP server on this machine.
     /// </summary>
     [Collection("TaskSchedulerStore")]
@@ -45,7 +45,7 @@ namespace Security.Tests.CollectionRun
             File.Delete(new CmdLineParser(Globals.Edition).GetXmlConfigPath(name));
         }
 
-        // S1: the run started as the scheduler starts it: every server goes through its collection
+        // The run started as the scheduler starts it: every server goes through its collection
         // thread, a server this machine cannot identify (its LSA does not answer here) is an error
         // of the run, and the report of the run with its errors is mailed to the administrator.
         [Fact]

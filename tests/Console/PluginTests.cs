@@ -8,7 +8,7 @@ using Xunit;
 namespace Security.Tests.Console
 {
     /// <summary>
-    /// C5: the configuration-monitor plug-in as the outside console calls it.
+    /// The configuration-monitor plug-in as the outside console calls it.
     /// </summary>
     [Collection("TaskSchedulerStore")]
     public class PluginTests

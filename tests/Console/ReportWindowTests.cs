@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests.Console
 {
     /// <summary>
-    /// C4: the report window lists the servers and snapshots under the save path and writes the
+    /// The report window lists the servers and snapshots under the save path and writes the
     /// report between two of them.
     /// </summary>
     [Collection("TaskSchedulerStore")]

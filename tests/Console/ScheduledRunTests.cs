@@ -13,7 +13,7 @@ using Xunit;
 namespace Security.Tests.Console
 {
     /// <summary>
-    /// C3: the scheduled run the settings window schedules, run through the start, and the mail
+    /// The scheduled run the settings window schedules, run through the start, and the mail
     /// it sends to the administrators.
     /// </summary>
     [Collection("TaskSchedulerStore")]

@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests.Console
 {
     /// <summary>
-    /// C1/C2: the settings window and its audit settings dialog, with the Task Scheduler stand-in in
+    /// The settings window and its audit settings dialog, with the Task Scheduler stand-in in
     /// a folder of the test's own.
     /// </summary>
     [Collection("TaskSchedulerStore")]

@@ -21,7 +21,7 @@ namespace Security.Tests.Profiles
             return ti.GetServers(new List<SCMLib.ServerSessions.Error>());
         }
 
-        // S6: a Version0 command line becomes a Version2 profile that saves and loads back.
+        // A Version0 command line becomes a Version2 profile that saves and loads back.
         [Fact]
         public void Version0CommandLineLoadsAsVersion2AndSavesBack()
         {
@@ -130,7 +130,7 @@ namespace Security.Tests.Profiles
             Assert.Null(TaskInfoLoader.LoadTaskInfoFromArgs("-PROF"));
         }
 
-        // C1/C3: the scheduled command line of the console's profile reads back into a profile.
+        // The scheduled command line of the console's profile reads back into a profile.
         [Fact]
         public void ScheduledCommandLineReadsBackIntoTheProfile()
         {

@@ -40,7 +40,7 @@ namespace Security.Tests.Profiles
             return ti;
         }
 
-        // S6: a server session saves and loads through its loader with every kind of error.
+        // A server session saves and loads through its loader with every kind of error.
         [Fact]
         public void ServerSessionSavesAndLoadsWithItsFilesAndErrors()
         {
@@ -70,7 +70,7 @@ namespace Security.Tests.Profiles
             }
         }
 
-        // S1 side of S6: DataSaver writes the sessions the helper then finds in the repository.
+        // DataSaver writes the sessions the helper then finds in the repository.
         [Fact]
         public void DataSaverSessionsAreFoundWithTheirPredecessor()
         {
@@ -193,7 +193,7 @@ namespace Security.Tests.Profiles
             Assert.Contains("no servers", common.ErrorText);
         }
 
-        // S7: the plug-in lists a managed object's run sessions and deletes them.
+        // The plug-in lists a managed object's run sessions and deletes them.
         [Fact]
         public void SessionProviderListsAndDeletesSessions()
         {

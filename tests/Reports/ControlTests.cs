@@ -15,7 +15,7 @@ namespace Security.Tests.Reports
             return (T)parent.Controls.Find(name, true).Single();
         }
 
-        // S8: the audit check boxes load the profile's flags and save them back; the free edition
+        // The audit check boxes load the profile's flags and save them back; the free edition
         // takes none of the full edition's flags.
         [Fact]
         public void AuditCheckBoxesLoadAndSaveTheFlagsOfTheFreeEdition()
@@ -63,7 +63,7 @@ namespace Security.Tests.Reports
             }
         }
 
-        // S8: the report viewer lists the servers with closed sessions and their sessions.
+        // The report viewer lists the servers with closed sessions and their sessions.
         [Fact]
         public void ChangeViewerListsTheServerAndItsSessions()
         {

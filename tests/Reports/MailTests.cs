@@ -26,7 +26,7 @@ namespace Security.Tests.Reports
             ti.lstAdminAddrs.AddRange(admins);
         }
 
-        // S5: the run's e-mail report, built and sent as the collection run does it.
+        // The run's e-mail report, built and sent as the collection run does it.
         [Fact]
         public void EmailReportOfTheRunArrivesAtTheAdministrator()
         {
@@ -155,7 +155,7 @@ namespace Security.Tests.Reports
 
         private const string CoreKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{BD0783A9-425D-4906-81C3-2BEB9CE468B3}";
 
-        // S5: the subscription mail goes out through Subscription.dll from the core folder.
+        // The subscription mail goes out through Subscription.dll from the core folder.
         [Fact]
         public void SubscriptionMailReachesTheSubscribersAndFailuresComeBackAsWarnings()
         {

@@ -21,7 +21,7 @@ namespace Security.Tests.Reports
             get { return SCMLib.Properties.Resources.STR_COMM_VER; }
         }
 
-        // S5: the report for a range of sessions, as the report window asks for it.
+        // The report for a range of sessions, as the report window asks for it.
         [Fact]
         public void ReportForTwoSessionsListsTheChangesOfTheChangesFile()
         {

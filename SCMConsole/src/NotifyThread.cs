@@ -112,7 +112,7 @@ internal sealed class ProgressTask : EllaVanLib.ILongTask
 	/// </summary>
 	public void RunTask()
 	{
-		controller.mf( first, second, dates, taskInfo, objectName);
+		controller.WriteReport( first, second, dates, taskInfo, objectName);
 		succeeded = !controller.IsAborted();
 		if ( progressBar != null )
 		{

@@ -25,7 +25,7 @@ sealed class ProgressController
 
     public void SetAborted(bool value) { m_cancelMediatePoint = value; }
 
-    /// <summary>The report file the last mf wrote.</summary>
+    /// <summary>The report file the last WriteReport wrote.</summary>
     public string ReportPath = string.Empty;
 
     /// <summary>
@@ -33,7 +33,7 @@ sealed class ProgressController
     /// WMIReportPuzzle) and writes it as an HTML file beside the server's snapshots; on failure or
     /// cancel the controller is left aborted.
     /// </summary>
-    public void mf(int first, int second, List<DateTime> dates, CTaskInfo taskInfo, string objectName)
+    public void WriteReport(int first, int second, List<DateTime> dates, CTaskInfo taskInfo, string objectName)
     {
         try
         {

@@ -12,11 +12,11 @@ internal sealed class CompressedEventStream<T0> {
 
     private System.IO.MemoryStream dictionaryStream;
     private SCMLib.EventAnalysis.Streams.BinaryProvider<T0> provider;
-    private ft currentBlock;
+    private CompressedBlock currentBlock;
     private int currentOffset;
     private ICSharpCode.SharpZipLib.Zip.Compression.Inflater inflater = new ICSharpCode.SharpZipLib.Zip.Compression.Inflater();
     private ICSharpCode.SharpZipLib.Zip.Compression.Deflater deflater = new ICSharpCode.SharpZipLib.Zip.Compression.Deflater();
-    private System.Collections.Generic.List<ft> blocks = new System.Collections.Generic.List<ft>();
+    private System.Collections.Generic.List<CompressedBlock> blocks = new System.Collections.Generic.List<CompressedBlock>();
     private int lastDictionaryRange;
     private int addedCount;
     private int writtenCount;
@@ -56,11 +56,11 @@ internal sealed class CompressedEventStream<T0> {
                 int last;
                 GetDictionaryRange(out first, out last);
                 if (deflater.IsFinished || currentBlock == null) {
-                    currentBlock = new ft();
+                    currentBlock = new CompressedBlock();
                     blocks.Add(currentBlock);
-                    currentBlock.avv = (int)compressedStream.Position;
-                    currentBlock.avt = dictionaryOffsets[first];
-                    currentBlock.avu = dictionaryOffsets[last] - dictionaryOffsets[first];
+                    currentBlock.CompressedOffset = (int)compressedStream.Position;
+                    currentBlock.DictionaryOffset = dictionaryOffsets[first];
+                    currentBlock.DictionaryLength = dictionaryOffsets[last] - dictionaryOffsets[first];
                     currentOffset = 0;
                     System.DateTime started;
                     if (lastDictionaryRange != (first << 16) + last) {
@@ -72,7 +72,7 @@ internal sealed class CompressedEventStream<T0> {
 
                     System.DateTime setStarted = System.DateTime.UtcNow;
                     deflater.Reset();
-                    deflater.SetDictionary(dictionaryStream.GetBuffer(), dictionaryOffsets[first], currentBlock.avu);
+                    deflater.SetDictionary(dictionaryStream.GetBuffer(), dictionaryOffsets[first], currentBlock.DictionaryLength);
                     dictionarySetTime += System.DateTime.UtcNow - setStarted;
                     dictionarySetCount++;
                 }
@@ -88,7 +88,7 @@ internal sealed class CompressedEventStream<T0> {
         return value;
     }
 
-    private void FinishBlock(ICSharpCode.SharpZipLib.Zip.Compression.Deflater blockDeflater, ft block, System.IO.MemoryStream output) {
+    private void FinishBlock(ICSharpCode.SharpZipLib.Zip.Compression.Deflater blockDeflater, CompressedBlock block, System.IO.MemoryStream output) {
         int count;
         blockDeflater.Finish();
         while (true) {
@@ -98,7 +98,7 @@ internal sealed class CompressedEventStream<T0> {
             }
 
             output.Write(buffer, 0, count);
-            block.avw += count;
+            block.CompressedLength += count;
         }
     }
 
@@ -117,22 +117,22 @@ internal sealed class CompressedEventStream<T0> {
             }
 
             compressedStream.Write(buffer, 0, count);
-            currentBlock.avw += count;
+            currentBlock.CompressedLength += count;
         }
     }
 
     public T0 Read(int blockIndex, int offset, int length) {
-        ft block = blocks[blockIndex];
+        CompressedBlock block = blocks[blockIndex];
         inflater.Reset();
-        inflater.SetInput(compressedStream.GetBuffer(), block.avv, block.avw);
+        inflater.SetInput(compressedStream.GetBuffer(), block.CompressedOffset, block.CompressedLength);
         int required = offset + length;
         if (scratchStream.Length < required) {
             scratchStream.SetLength(required);
             scratchStream.Seek(0, System.IO.SeekOrigin.Begin);
         }
 
-        int dictionaryOffset = block.avt;
-        int dictionaryLength = block.avu;
+        int dictionaryOffset = block.DictionaryOffset;
+        int dictionaryLength = block.DictionaryLength;
         int total = 0;
         do {
             int inflated = inflater.Inflate(scratchStream.GetBuffer(), total, (int)scratchStream.Length - total);
@@ -166,8 +166,8 @@ internal sealed class CompressedEventStream<T0> {
 
     public int GetTotalCompressedSize() {
         int total = 0;
-        foreach (ft block in blocks) {
-            total += block.avw;
+        foreach (CompressedBlock block in blocks) {
+            total += block.CompressedLength;
         }
 
         return total;

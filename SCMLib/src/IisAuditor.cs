@@ -48,17 +48,17 @@ internal sealed class IisAuditor {
     /// </summary>
     /// <param name="iisVersion">IIS version for which checker is requested</param>
     /// <returns>IIS Checker for the specified IIS version</returns>
-    private SCMLib.IIS.IISChecker GetChecker(dd iisVersion) {
-        if (iisVersion == dd.None) {
+    private SCMLib.IIS.IISChecker GetChecker(IisVersion iisVersion) {
+        if (iisVersion == IisVersion.None) {
             iisVersion = GetVersionFromOs();
         }
 
         IisCheckerFactoryBase factory = null;
         switch (iisVersion) {
-        case dd.IIS6_0:
+        case IisVersion.IIS6_0:
             factory = new IisCheckerFactory2();
             break;
-        case dd.IIS7_5:
+        case IisVersion.IIS7_5:
             factory = new IisCheckerFactory();
             break;
         }
@@ -70,8 +70,8 @@ internal sealed class IisAuditor {
         return factory.CreateChecker();
     }
 
-    private dd GetVersionFromOs() {
-        dd version = dd.None;
+    private IisVersion GetVersionFromOs() {
+        IisVersion version = IisVersion.None;
         System.OperatingSystem os = System.Environment.OSVersion;
         int major = os.Version.Major;
         int minor = os.Version.Minor;
@@ -79,17 +79,17 @@ internal sealed class IisAuditor {
             switch (major) {
             case 5:
                 if (minor == 2) {
-                    version = dd.IIS6_0;
+                    version = IisVersion.IIS6_0;
                 }
 
                 break;
             case 6:
                 switch (minor) {
                 case 0:
-                    version = dd.IIS7_0;
+                    version = IisVersion.IIS7_0;
                     break;
                 case 1:
-                    version = dd.IIS7_5;
+                    version = IisVersion.IIS7_5;
                     break;
                 }
 
@@ -101,8 +101,8 @@ internal sealed class IisAuditor {
         return version;
     }
 
-    private dd GetVersionFromRegistry() {
-        dd version = dd.None;
+    private IisVersion GetVersionFromRegistry() {
+        IisVersion version = IisVersion.None;
         try {
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringTable.axq(1787415000));
             if (key != null) {
@@ -114,11 +114,11 @@ internal sealed class IisAuditor {
                 }
                 if (!string.IsNullOrEmpty(value)) {
                     if (value == StringTable.axq(1787414807)) {
-                        version = dd.IIS6_0;
+                        version = IisVersion.IIS6_0;
                     } else if (value == StringTable.axq(1787414809)) {
-                        version = dd.IIS7_0;
+                        version = IisVersion.IIS7_0;
                     } else if (value == StringTable.axq(1787414787)) {
-                        version = dd.IIS7_5;
+                        version = IisVersion.IIS7_5;
                     }
                 }
             }

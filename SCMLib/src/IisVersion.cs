@@ -1,7 +1,7 @@
 /// <summary>
 /// IIS version found on a computer.
 /// </summary>
-internal enum dd
+internal enum IisVersion
 {
     None,
     IIS6_0,

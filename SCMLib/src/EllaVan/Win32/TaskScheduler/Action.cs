@@ -42,7 +42,7 @@ namespace EllaVan.Win32.TaskScheduler
         /// <summary>
         /// Empty hook for subclasses; the base class does nothing with target.
         /// </summary>
-        internal virtual void PrepareTarget(dr target)
+        internal virtual void PrepareTarget(ActionTarget target)
         {
         }
 

@@ -4,7 +4,7 @@ namespace EllaVan.Win32.TaskScheduler
     /// The target an action is prepared for (<see cref="Action.PrepareTarget"/>); none of its
     /// members is called.
     /// </summary>
-    internal sealed class dr
+    internal sealed class ActionTarget
     {
     }
 }

@@ -32,7 +32,7 @@ namespace AuditConfigurator
                 RegistryHive hive = GetRegistryHiveFromString(sDefKey);
                 RegistryX64 regX64 = new RegistryX64(hive, _server, sSubKeyName, RegistryX64.ACCESS_REGISTRY.KEY_QUERY_VALUE |
                                                                              RegistryX64.ACCESS_REGISTRY.KEY_ENUMERATE_SUB_KEYS |
-                                                                             (RegistryX64.ACCESS_REGISTRY)0x00020000 |
+                                                                             RegistryX64.ACCESS_REGISTRY.READ_CONTROL |
                                                                              (RegistryX64.ACCESS_REGISTRY)0x01000000 |
                                                                              RegistryX64.ACCESS_REGISTRY.KEY_WOW64_64KEY);
                 key = regX64.OpenedKey;

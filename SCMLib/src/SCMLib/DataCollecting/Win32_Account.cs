@@ -29,7 +29,7 @@ namespace SCMLib.DataCollecting
 
 
             SID = sss;
-            buy(server, it.Sid2Name(sss));
+            SetNameAndDomain(server, it.Sid2Name(sss));
         }
 
 
@@ -42,13 +42,13 @@ namespace SCMLib.DataCollecting
 
                 Domain = domain;
                 Name = name;
-                buy(server, accName);
+                SetNameAndDomain(server, accName);
             }
             catch
             {
-                buy(server, accName);
+                SetNameAndDomain(server, accName);
             }
-            buz();
+            ClearPathValue();
 
             path = String.Format(RegistryAPI.GetString("AD_SCM_TITLE.DE5E7DE1.1D66.4899.9F73.A037BF03231C"), server.ServerName, Domain, Name);
         }
@@ -82,10 +82,10 @@ namespace SCMLib.DataCollecting
                 Description = account.Get(RegistryAPI.GetString("Description.26FFE8D7.5320.485f.9D99.CC756785B3C3")).ToString();
             }
 
-            buz();
+            ClearPathValue();
         }
 
-        private void buy(ServerData server, string wmiName)
+        private void SetNameAndDomain(ServerData server, string wmiName)
         {
             string[] mas = wmiName.Split('\\');
             LocalAccount = (mas.Length < 2 || string.Compare(mas[0], server.NetBiosName, true) == 0);
@@ -116,7 +116,7 @@ namespace SCMLib.DataCollecting
             }
         }
 
-        private void buz()
+        private void ClearPathValue()
         {
             values[RegistryAPI.GetString("PATH.E4688E92.11EC.40e6.ABCF.558F7E990274")] = null;
         }

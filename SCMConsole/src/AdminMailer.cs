@@ -16,48 +16,48 @@ using System.Diagnostics;
 /// </summary>
 public sealed class AdminMailer
 {
-	private SCMLib.CTaskInfo fp;
-	private string fq;
-	private string fr;
-	private string fo = String.Empty;
-	private string fs = String.Empty;
+	private SCMLib.CTaskInfo taskInfo;
+	private string body;
+	private string heading;
+	private string attachmentPath = String.Empty;
+	private string subjectSuffix = String.Empty;
 
 	public string LastError = String.Empty;
 
 	public string GetAttachmentPath()
 	{
-		return fo;
+		return attachmentPath;
 	}
 
 	public void SetAttachmentPath(string value)
 	{
-		fo = value;
+		attachmentPath = value;
 	}
 
 	public string GetHeading()
 	{
-		return fr;
+		return heading;
 	}
 
 	public void SetHeading(string value)
 	{
-		fr = value;
+		heading = value;
 	}
 
 	public string GetSubjectSuffix()
 	{
-		return fs;
+		return subjectSuffix;
 	}
 
 	public void SetSubjectSuffix(string value)
 	{
-		fs = value;
+		subjectSuffix = value;
 	}
 
 	public AdminMailer(SCMLib.CTaskInfo scmAni, string bodyMergedPages)
 	{
-		fp = scmAni;
-		fq = bodyMergedPages;
+		taskInfo = scmAni;
+		body = bodyMergedPages;
 	}
 
 	/// <summary>
@@ -67,14 +67,14 @@ public sealed class AdminMailer
 	public bool SendToAdmins()
 	{
 		bool successСode = true;  
-		foreach ( String adminAddr in fp.lstAdminAddrs) 
+		foreach ( String adminAddr in taskInfo.lstAdminAddrs) 
 		{
 			MailMessage message1 = new MailMessage(); 
 			message1.Subject = MessageStrings.ke() + GetSubjectSuffix();
 			message1.IsBodyHtml = true; 
 
-			if ( fq.Length > 0 ) 
-				message1.Body = fq; // ​ если тело уже создано, то используем его 
+			if ( body.Length > 0 ) 
+				message1.Body = body; // ​ если тело уже создано, то используем его 
 			else
 			{ 
 				message1.Body = MessageStrings.kx();
@@ -95,7 +95,7 @@ public sealed class AdminMailer
 			try
 			{
 				message1.To.Add(adminAddr);
-				_SendEmail(fp, message1);
+				_SendEmail(taskInfo, message1);
 			}
 			catch (System.Runtime.InteropServices.COMException ex)
 			{

@@ -9,9 +9,9 @@ internal sealed class AccountEventParser : AccountEventParserBase
 
     protected override void ResolvePartValue()
     {
-        if (!string.IsNullOrEmpty(apa))
+        if (!string.IsNullOrEmpty(memberKey))
         {
-            strParts.TryGetValue(apa, out apb);
+            strParts.TryGetValue(memberKey, out memberName);
         }
     }
 
@@ -19,41 +19,41 @@ internal sealed class AccountEventParser : AccountEventParserBase
     {
         if (EventId == 4732 || EventId == 4733)
         {
-            aow = StringTable.axq(1787409764);
-            aox = StringTable.axq(1787409680);
-            aou = StringTable.axq(1787414746);
-            apa = StringTable.axq(1787414737);
+            userKey = StringTable.axq(1787409764);
+            domainKey = StringTable.axq(1787409680);
+            targetNameKey = StringTable.axq(1787414746);
+            memberKey = StringTable.axq(1787414737);
         }
         if (EventId == 4731 || EventId == 4734 || EventId == 4720 || EventId == 4726)
         {
-            aow = StringTable.axq(1787414639);
-            aox = StringTable.axq(1787409736);
-            aou = StringTable.axq(1787414700);
+            userKey = StringTable.axq(1787414639);
+            domainKey = StringTable.axq(1787409736);
+            targetNameKey = StringTable.axq(1787414700);
         }
         if (EventId == 4738)
         {
-            aow = StringTable.axq(1787409736);
-            aox = StringTable.axq(1787409764);
-            aou = StringTable.axq(1787414737);
+            userKey = StringTable.axq(1787409736);
+            domainKey = StringTable.axq(1787409764);
+            targetNameKey = StringTable.axq(1787414737);
         }
         if (EventId == 4735)
         {
-            aow = StringTable.axq(1787414639);
-            aox = StringTable.axq(1787409736);
-            aou = StringTable.axq(1787414700);
+            userKey = StringTable.axq(1787414639);
+            domainKey = StringTable.axq(1787409736);
+            targetNameKey = StringTable.axq(1787414700);
         }
         if (EventId == 4723 || EventId == 4724)
         {
-            aow = StringTable.axq(1787414639);
-            aox = StringTable.axq(1787409736);
-            aou = StringTable.axq(1787414700);
-            aov = StringTable.axq(1787414737);
+            userKey = StringTable.axq(1787414639);
+            domainKey = StringTable.axq(1787409736);
+            targetNameKey = StringTable.axq(1787414700);
+            targetDomainKey = StringTable.axq(1787414737);
         }
         if (EventId == 4781)
         {
-            aow = StringTable.axq(1787409736);
-            aox = StringTable.axq(1787409764);
-            aou = StringTable.axq(1787414737);
+            userKey = StringTable.axq(1787409736);
+            domainKey = StringTable.axq(1787409764);
+            targetNameKey = StringTable.axq(1787414737);
             ape = StringTable.axq(1787414700);
             apc = StringTable.axq(1787414737);
         }

@@ -8,17 +8,17 @@ using System;
 internal abstract class AccountEventParserBase : SCMLib.EventAnalysis.ParsedEventBase
 {
     /// <summary>Key of the name of the user who made the change.</summary>
-    protected string aow;
+    protected string userKey;
     /// <summary>Key of the domain of the user who made the change.</summary>
-    protected string aox;
+    protected string domainKey;
     /// <summary>Key of the name of the account (user or group) that was changed.</summary>
-    protected string aou;
+    protected string targetNameKey;
     /// <summary>Key of the domain of the account that was changed.</summary>
-    protected string aov;
+    protected string targetDomainKey;
     /// <summary>Key of the part the event adds or removes (the group member).</summary>
-    protected string apa;
+    protected string memberKey;
     /// <summary>Value of the part the event adds or removes, read by ResolvePartValue.</summary>
-    protected string apb;
+    protected string memberName;
     /// <summary>Key of the account's name after a rename.</summary>
     protected string apc;
     /// <summary>Key of the account's name before a rename.</summary>
@@ -26,12 +26,12 @@ internal abstract class AccountEventParserBase : SCMLib.EventAnalysis.ParsedEven
 
     public override void SetLine(string line)
     {
-        apb = null;
+        memberName = null;
         base.SetLine(line);
         ResolvePartValue();
     }
 
-    /// <summary>Reads the value of the part (apb) from the key apa.</summary>
+    /// <summary>Reads the value of the part (memberName) from the key memberKey.</summary>
     protected abstract void ResolvePartValue();
 
     protected override void InitUser()
@@ -39,8 +39,8 @@ internal abstract class AccountEventParserBase : SCMLib.EventAnalysis.ParsedEven
         base.InitUser();
         if (!string.IsNullOrEmpty(user))
             return;
-        if (!string.IsNullOrEmpty(aow))
-            strParts.TryGetValue(aow, out user);
+        if (!string.IsNullOrEmpty(userKey))
+            strParts.TryGetValue(userKey, out user);
     }
 
     protected override void InitDomain()
@@ -48,8 +48,8 @@ internal abstract class AccountEventParserBase : SCMLib.EventAnalysis.ParsedEven
         base.InitDomain();
         if (!string.IsNullOrEmpty(domain))
             return;
-        if (!string.IsNullOrEmpty(aox))
-            strParts.TryGetValue(aox, out domain);
+        if (!string.IsNullOrEmpty(domainKey))
+            strParts.TryGetValue(domainKey, out domain);
     }
 
     private string Value(string key)
@@ -62,20 +62,20 @@ internal abstract class AccountEventParserBase : SCMLib.EventAnalysis.ParsedEven
 
     public string GetTargetName()
     {
-        return Value(aou);
+        return Value(targetNameKey);
     }
 
     public string GetTargetDomain()
     {
-        return Value(aov);
+        return Value(targetDomainKey);
     }
 
     public string GetMemberName()
     {
-        return apb;
+        return memberName;
     }
 
-    /// <summary>The other name of a renamed account (the one the event does not keep under aou).</summary>
+    /// <summary>The other name of a renamed account (the one the event does not keep under targetNameKey).</summary>
     public string GetNewTargetName()
     {
         return Value(ape);

@@ -13,9 +13,9 @@ internal sealed class PrimaryEventParser : AccountEventParserBase
 
     protected override void ResolvePartValue()
     {
-        if (!string.IsNullOrEmpty(apa))
+        if (!string.IsNullOrEmpty(memberKey))
         {
-            strParts.TryGetValue(apa, out apb);
+            strParts.TryGetValue(memberKey, out memberName);
         }
     }
 
@@ -25,29 +25,29 @@ internal sealed class PrimaryEventParser : AccountEventParserBase
         {
             case 636:
             case 637:
-                aow = StringTable.axq(1787409736);
-                aox = StringTable.axq(1787409764);
-                aou = StringTable.axq(1787414746);
-                apa = StringTable.axq(1787414737);
+                userKey = StringTable.axq(1787409736);
+                domainKey = StringTable.axq(1787409764);
+                targetNameKey = StringTable.axq(1787414746);
+                memberKey = StringTable.axq(1787414737);
                 break;
             case 627:
             case 628:
-                aow = StringTable.axq(1787409903);
-                aox = StringTable.axq(1787414639);
-                aou = StringTable.axq(1787414700);
-                aov = StringTable.axq(1787414737);
+                userKey = StringTable.axq(1787409903);
+                domainKey = StringTable.axq(1787414639);
+                targetNameKey = StringTable.axq(1787414700);
+                targetDomainKey = StringTable.axq(1787414737);
                 break;
             case 685:
-                aow = StringTable.axq(1787409736);
-                aox = StringTable.axq(1787409764);
-                aou = StringTable.axq(1787414737);
+                userKey = StringTable.axq(1787409736);
+                domainKey = StringTable.axq(1787409764);
+                targetNameKey = StringTable.axq(1787414737);
                 ape = StringTable.axq(1787414700);
                 apc = StringTable.axq(1787414737);
                 break;
             default:
-                aow = StringTable.axq(1787409903);
-                aox = StringTable.axq(1787414639);
-                aou = StringTable.axq(1787414700);
+                userKey = StringTable.axq(1787409903);
+                domainKey = StringTable.axq(1787414639);
+                targetNameKey = StringTable.axq(1787414700);
                 break;
         }
     }

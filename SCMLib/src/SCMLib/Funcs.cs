@@ -513,6 +513,7 @@ namespace SCMLib
                 stream.Position = 0;
                 BinaryFormatter serializer = new BinaryFormatter();
                 serializer.SurrogateSelector = OperatingSystemSurrogate.Selector();
+                serializer.Binder = new sessioninterfaces.ChangesManager.KnownTypesBinder();
                 target = (T)serializer.Deserialize( stream );
             }
 
@@ -534,6 +535,7 @@ namespace SCMLib
                 stream.Position = 0;
                 BinaryFormatter serializer = new BinaryFormatter();
                 serializer.SurrogateSelector = OperatingSystemSurrogate.Selector();
+                serializer.Binder = new sessioninterfaces.ChangesManager.KnownTypesBinder();
                 target = serializer.Deserialize( stream );
             }
 

@@ -114,6 +114,7 @@ namespace sessioninterfaces.ChangesManager
                 try
                 {
                     var formatter = new BinaryFormatter();
+                    formatter.Binder = new KnownTypesBinder();
                     entries = (T)formatter.Deserialize(decompressedStream);
                 }
                 catch

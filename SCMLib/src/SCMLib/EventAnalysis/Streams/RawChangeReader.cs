@@ -17,7 +17,7 @@ namespace SCMLib.EventAnalysis.Streams
         private readonly string storeDir;
         private readonly ChangesFile file;
         private FileStream fs;
-        private readonly BinaryFormatter bf = new BinaryFormatter();
+        private readonly BinaryFormatter bf = new BinaryFormatter { Binder = new sessioninterfaces.ChangesManager.KnownTypesBinder() };
         private SCChangeElem current;
 
         public RawChangeReader(string storeDir, ChangesFile file)

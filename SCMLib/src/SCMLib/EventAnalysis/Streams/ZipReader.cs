@@ -19,7 +19,7 @@ namespace SCMLib.EventAnalysis.Streams
         private long indexInFile = -1;
         private long numIndexInFile = -1;
         private ZipFile zf;
-        private BinaryFormatter bf = new BinaryFormatter();
+        private BinaryFormatter bf = new BinaryFormatter { Binder = new sessioninterfaces.ChangesManager.KnownTypesBinder() };
         private T current;
 
         public ZipReader(string fileName)

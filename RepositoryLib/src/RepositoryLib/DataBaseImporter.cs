@@ -754,7 +754,7 @@ namespace RepositoryLib
                             prevFile.FileName = fN;
                             prevFile.Description = string.Empty;
                             prevFile.ImportedCount = 0;
-                            prevFile.SkippedCount = 0;
+                            prevFile.SkippedCount = serverID;
                             prevFile.ErrorCount = 0;
                             prevFile.RetryCount = 0;
 
@@ -766,14 +766,15 @@ namespace RepositoryLib
 
                         prevFileName = fN;
 
-                        // Stores the file's last parsed line, with codes, payload and signature
-                        // fields fixed at zero, as that file's EventRecordRow.
+                        // Stores the file's last parsed line, with the registered server's id, and
+                        // the other codes, payload and signature fields fixed at zero, as that
+                        // file's EventRecordRow.
                         if (_rec != null)
                         {
                             DateTime longTimeCreate = getdatefromutc(_rec.TimeWritten);
 
                             stats.ComputerName = _rec.Computer;
-                            stats.EventTypeCode = 0;
+                            stats.EventTypeCode = serverID;
                             stats.EventIdCode = 0;
                             stats.CategoryCode = 0;
                             stats.LogName = fT;

@@ -137,7 +137,10 @@ internal sealed class RecordChangeProcessor
         {
             List<RegistryLinkRule> rules;
             if (!CheckForRegistryRegisterRule.TryGetValue(elem.strObjectPath, out rules))
+            {
+                converlist.Add(elem);
                 continue;
+            }
 
             foreach (RegistryLinkRule rule in rules)
             {

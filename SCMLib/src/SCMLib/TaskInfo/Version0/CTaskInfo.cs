@@ -198,7 +198,7 @@ namespace SCMLib.TaskInfo.Version0
                         break;
                     }
                 }
-                if(!found)
+                if(found)
                     newServers.Add(server);
             }
             this.ServerList = newServers;

@@ -344,6 +344,8 @@ namespace SCMLib
             foreach (DictionaryEntry de in original_registry_checking)
             {
                 string s = de.Key.ToString().Trim("\\".ToCharArray());
+                if (item == s)
+                    return false;
                 if ((item != s) && (!string.IsNullOrEmpty(item.Trim())))
                     bValid = true;
             }

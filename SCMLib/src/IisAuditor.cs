@@ -58,6 +58,7 @@ internal sealed class IisAuditor {
         case IisVersion.IIS6_0:
             factory = new IisCheckerFactory2();
             break;
+        case IisVersion.IIS7_0:
         case IisVersion.IIS7_5:
             factory = new IisCheckerFactory();
             break;

@@ -35,6 +35,10 @@ namespace Security.Tests.SnapshotReport
             {
                 WMINotifier.m_ClassVirtualizer.PrintToFile(written);
                 Assert.Contains("classname Win32_GroupUser", File.ReadAllLines(written));
+                // The known errors read back as they were written.
+                WMINotifier.m_ErrorParser.PrintToFile(written);
+                using (StreamReader reader = new StreamReader(written))
+                    Assert.Equal("yes", new WMIErrorParser(reader).GetErrorObject("0x800706BA", "COMException", "Win32_Service").GetStrBlock());
             }
             finally
             {

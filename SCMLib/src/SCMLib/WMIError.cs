@@ -59,11 +59,11 @@ namespace SCMLib
 
 		public void PrintToStream(StreamWriter sw)
 		{
-			sw.WriteLine("code: " + m_strCode);
-			sw.WriteLine("type: " + m_strType);
-			sw.WriteLine("wmi_class: " + m_strWMIClass);
-			sw.WriteLine("text: " + m_strText);
-			sw.WriteLine("block: " + m_strBlock);
+			sw.WriteLine("code " + m_strCode);
+			sw.WriteLine("type " + m_strType);
+			sw.WriteLine("wmi_class " + m_strWMIClass);
+			sw.WriteLine("text " + m_strText);
+			sw.WriteLine("block " + m_strBlock);
 		}
 	}
 }

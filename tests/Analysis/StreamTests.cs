@@ -86,12 +86,13 @@ namespace Security.Tests.Analysis
             }
         }
         [Fact]
-        public void AdevtWriter_ResetClosesTheFileAndMayBeRepeated()
+        public void AdevtWriter_FlushAndResetBeforeAWriteAndRepeatedResetsDoNothing()
         {
             using (AnalysisData d = new AnalysisData())
             {
                 string path = Path.Combine(d.Dir, "w.evt");
                 AdevtWriter writer = new AdevtWriter(path);
+                writer.Flush();
                 writer.Reset();
                 writer.Write("EID~7040");
                 writer.Write("EID~7045");

@@ -420,7 +420,8 @@ namespace SCMLib.EventAnalysis.Streams
         }
 
         public void Flush() {
-            sw.Flush();
+            if (inited)
+                sw.Flush();
         }
 
         #endregion

@@ -94,6 +94,15 @@ namespace Security.Tests.Profiles
         }
 
         [Fact]
+        public void Version0RemoveOddServersKeepsOnlyTheListedOnes()
+        {
+            V0.CTaskInfo v0 = new V0.CTaskInfo();
+            v0.ServerList = new List<string> { "alpha", "beta", "gamma" };
+            v0.RemoveOddServers(new List<string> { "BETA", "delta" });
+            Assert.Equal(new[] { "beta" }, v0.ServerList);
+        }
+
+        [Fact]
         public void ManagedObjectProfileSavesAndLoadsByName()
         {
             string mo = "mo" + Guid.NewGuid().ToString("N");

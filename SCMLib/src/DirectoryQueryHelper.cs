@@ -49,6 +49,20 @@ internal sealed class DirectoryQueryHelper
         }
     }
 
+    /// <summary>The text as a literal value in a search filter (RFC 4515): \ * ( ) and NUL are escaped.</summary>
+    private static string EscapeFilterValue(string text)
+    {
+        StringBuilder escaped = new StringBuilder();
+        foreach (char c in text)
+        {
+            if (c == '\\' || c == '*' || c == '(' || c == ')' || c == '\0')
+                escaped.AppendFormat("\\{0:x2}", (int)c);
+            else
+                escaped.Append(c);
+        }
+        return escaped.ToString();
+    }
+
     public ICollection SearchDirectory(string filterOfSelectedElements, DirectoryContextType serverType, string serverName)
     {
         DirectoryContext directoryContext = new DirectoryContext(serverType, serverName);
@@ -63,7 +77,7 @@ internal sealed class DirectoryQueryHelper
             currentDomain = Domain.GetDomain(directoryContext);
             rootEntry = currentDomain.GetDirectoryEntry();
 
-            string filter = string.Format("(|(cn={0})(uid={0})(samAccountName={0}))", filterOfSelectedElements);
+            string filter = string.Format("(|(cn={0})(uid={0})(samAccountName={0}))", EscapeFilterValue(filterOfSelectedElements));
 
             searcher = new DirectorySearcher(rootEntry, filter, new string[] { "distinguishedName", "sAMAccountName" });
 
@@ -101,7 +115,7 @@ internal sealed class DirectoryQueryHelper
 
         try
         {
-            string filter = string.Format("(|(cn={0})(uid={0})(samAccountName={0}))", filterOfSelectedElements);
+            string filter = string.Format("(|(cn={0})(uid={0})(samAccountName={0}))", EscapeFilterValue(filterOfSelectedElements));
 
             string searchBase = GetDomain(serverName);
             string[] attrs = { "distinguishedName", "sAMAccountName" };
@@ -132,7 +146,7 @@ internal sealed class DirectoryQueryHelper
 
             connection.AuthType = AuthType.Kerberos;
 
-            string filter = string.Format("(servicePrincipalName=ldap/{0}*)", name);
+            string filter = string.Format("(servicePrincipalName=ldap/{0}*)", EscapeFilterValue(name));
 
             string[] attrs = new string[] { "sAMAccountName" };
 

@@ -171,5 +171,46 @@ namespace Security.Tests.SnapshotReport
                 Assert.Single(notifier.m_fsc.changes);
             }
         }
+
+        [Fact]
+        public void BuildReport_WithMinimizedTrafficAnswersAlsoWhenTheFirstDumpIsMissing()
+        {
+            using (ReportData d = new ReportData())
+            {
+                CTaskInfo ti = new CTaskInfo();
+                ti.ServerList.Add(ReportData.Server);
+                WMISnapShot snap = new WMISnapShot(ti);
+                snap.lstPathDumps.Add(Path.Combine(d.Dir, SCSnapshot.ConstructFileName(T1)));
+                snap.snapErrors.Add(new WMISnapShot.WMISnapError("unreachable", false, 0));
+
+                Assert.Equal(CTaskInfo.strCountChanges + "=1", new WMINotifier().BuildReport(snap, ti));
+            }
+        }
+
+        // The agents' change sets (minimized traffic): a last server without one leaves the report as it is.
+        [Fact]
+        public void BuildReportWithChanges_EndsTheReportAlsoWhenTheLastServerHasNoChanges()
+        {
+            using (ReportData d = new ReportData())
+            {
+                CTaskInfo ti = new CTaskInfo();
+                ti.ServerList.Add(ReportData.Server);
+                ti.strLocalSavePath = d.Root;
+                Func<string[], string> build = dumps =>
+                {
+                    WMISnapShot snap = new WMISnapShot(ti);
+                    snap.lstPathDumps.AddRange(dumps);
+                    SCChanges changes = new SCChanges(ReportData.Server);
+                    changes.changes.Add(Security.Tests.Reports.ReportRepository.TwoChanges()[0]);
+                    snap.list_changes[ReportData.Server.ToLower()] = changes;
+                    return new WMINotifier().BuildReportWithChanges(snap, ti, T1);
+                };
+                string first = Path.Combine(d.Dir, SCSnapshot.ConstructFileName(T1));
+                string report = build(new[] { first });
+
+                Assert.EndsWith("[footer]", report);
+                Assert.Equal(report, build(new[] { first, Path.Combine(d.Root, "SRV2", SCSnapshot.ConstructFileName(T1)) }));
+            }
+        }
     }
 }

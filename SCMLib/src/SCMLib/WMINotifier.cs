@@ -95,6 +95,8 @@ namespace SCMLib
             if (snap != null && snap.lstPathDumps != null)
             {
                 Trace.TraceInformation("HKLM SavedDump pathdumpcount==" + snap.lstPathDumps.Count.ToString());
+                // The footer goes after the last server that has a change entry.
+                int lastIndex = snap.lstPathDumps.FindLastIndex(delegate(string p) { return snap.list_changes[WMISnapShot.GetServerNameByPathDamp(p).ToLower()] != null; });
 
                 for (int i = 0; i < snap.lstPathDumps.Count; i++)
                 {
@@ -136,7 +138,7 @@ namespace SCMLib
                                 m_fsc.strServerName = puzzle.serverName;
                                 m_fsc.dt_First_Snapshot = changes.dt_First_Snapshot;
                             }
-                            AppendPuzzleToReport(snap, sbReportBody, ref maxResult, ref reportHeader, sbReportErrors, ref allBodiesCount, allServersCount, ref allSuccessesCount, ref allWarningsCount, ref reportNoChanges, ref reportForAll, ref reportForSome, i, puzzle);
+                            AppendPuzzleToReport(snap, sbReportBody, ref maxResult, ref reportHeader, sbReportErrors, ref allBodiesCount, allServersCount, ref allSuccessesCount, ref allWarningsCount, ref reportNoChanges, ref reportForAll, ref reportForSome, i == lastIndex ? snap.lstPathDumps.Count - 1 : i, puzzle);
                         }
                         catch (Exception ex)
                         {
@@ -404,7 +406,7 @@ namespace SCMLib
                     }
                     if (m_TaskInfo.bMinimizeNetworkTraffic)
                     {
-                        if (string.IsNullOrEmpty(previousDump))
+                        if (string.IsNullOrEmpty(previousDump) && m_fsc != null)
                             m_fsc.dt_First_Snapshot = DateTime.MinValue;
                         return CTaskInfo.strCountChanges + "=1";
                     }

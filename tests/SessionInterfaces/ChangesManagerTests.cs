@@ -11,6 +11,12 @@ namespace Security.Tests.SessionInterfaces
 {
     public class ChangesManagerTests
     {
+        [Serializable]
+        public class CallerChange
+        {
+            public int Id;
+        }
+
         [Fact]
         public void SavedChangesReadBackAndTheFileHoldsOnlyTheSerializedObject()
         {
@@ -30,15 +36,16 @@ namespace Security.Tests.SessionInterfaces
         }
 
         [Fact]
-        public void ArchivedChangesAreGZipAndReadBackByFullName()
+        public void ArchivedChangesOfTheCallersOwnTypeAreGZipAndReadBackByFullName()
         {
             using (TempDir dir = new TempDir())
             {
                 CM cm = new CM(dir.Path, eSessionProvider.espSCM);
-                string file = cm.SaveChanges(new List<int> { 1, 2, 3 }, "packed.changes", true);
+                List<CallerChange> changes = new List<CallerChange> { new CallerChange { Id = 1 }, new CallerChange { Id = 2 } };
+                string file = cm.SaveChanges(changes, "packed.changes", true);
 
                 Assert.True(CM.IsFileCompressed(file));
-                Assert.Equal(new List<int> { 1, 2, 3 }, cm.ReadChanges<List<int>>(file, string.Empty));
+                Assert.Equal(new[] { 1, 2 }, cm.ReadChanges<List<CallerChange>>(file, string.Empty).ConvertAll(c => c.Id));
             }
         }
 

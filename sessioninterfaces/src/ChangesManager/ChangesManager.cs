@@ -114,7 +114,7 @@ namespace sessioninterfaces.ChangesManager
                 try
                 {
                     var formatter = new BinaryFormatter();
-                    formatter.Binder = new KnownTypesBinder();
+                    formatter.Binder = new KnownTypesBinder(typeof(T));
                     entries = (T)formatter.Deserialize(decompressedStream);
                 }
                 catch

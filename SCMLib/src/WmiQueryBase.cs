@@ -20,9 +20,10 @@ internal abstract class WmiQueryBase : WmiObjectNode
     public abstract WmiObjectNode[] GetChildren();
     public abstract SCMLib.DataCollecting.RecordBuilder[] GetRecordBuilders();
 
+    /// <summary>Every instance of the class that has a name (CreateChild names each child by it).</summary>
     protected WmiObjectNode[] QueryInstances(string name)
     {
-        return this.QueryObjects(name, "DefaultWhereClause");
+        return this.QueryObjects(name, "Name IS NOT NULL");
     }
 
     protected virtual WmiObjectNode CreateChild(ManagementBaseObject mo)

@@ -15,7 +15,7 @@ namespace Security.Tests.Analysis
         private static readonly DateTime T = new DateTime(2024, 6, 1, 10, 0, 0);
 
         [Fact]
-        public void Accumulator_ResetStartsTheFileAgainAndRewritingTruncates()
+        public void Accumulator_ResetStartsTheFileAgainRewritingTruncatesAndDisposeAfterCloseDoesNothing()
         {
             using (AnalysisData d = new AnalysisData())
             {
@@ -30,6 +30,7 @@ namespace Security.Tests.Analysis
 
                 Accumulator<SCChangeElem> again = new Accumulator<SCChangeElem>(path);
                 again.Close();
+                again.Dispose();
                 Assert.Empty(Paths(new ChangesFile(again), d.Dir));
             }
         }

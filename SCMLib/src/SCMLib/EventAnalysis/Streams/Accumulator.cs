@@ -88,6 +88,7 @@ namespace SCMLib.EventAnalysis.Streams
                 zStream.CloseEntry();
 				zStream.Finish();
 				zStream.Flush();
+				zStream = null;
 			}
 
 			if(fStream != null)
@@ -185,6 +186,7 @@ namespace SCMLib.EventAnalysis.Streams
 				zStream.CloseEntry();
 				zStream.Finish();
 				zStream.Flush();
+				zStream = null;
 			}
 
 			if (fStream != null)

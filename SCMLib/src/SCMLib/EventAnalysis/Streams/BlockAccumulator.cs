@@ -93,6 +93,7 @@ namespace SCMLib.EventAnalysis.Streams
 			if (zStream != null) {
 				zStream.Finish();
 				zStream.Flush();
+				zStream = null;
 			}
 
 			if(fStream != null)
